@@ -1,0 +1,14 @@
+using System.Text.Json.Serialization;
+
+namespace Jalridex.Mddso.Api.Dtos.Jobs;
+
+/// <summary>
+/// Serialized by member name, so renaming a member changes the JSON contract.
+/// </summary>
+[JsonConverter(typeof(JsonStringEnumConverter))]
+public enum ReferenceSelectionMode
+{
+    Specific,
+    Default,
+    All
+}

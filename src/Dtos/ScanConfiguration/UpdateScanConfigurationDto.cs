@@ -1,0 +1,23 @@
+using System.ComponentModel.DataAnnotations;
+using System.Diagnostics.CodeAnalysis;
+using Jalridex.Mddso.Api.ValidationAttributes;
+
+namespace Jalridex.Mddso.Api.Dtos.ScanConfiguration;
+
+[ExcludeFromCodeCoverage(Justification = "We do not have unit tests for Dtos")]
+public sealed record UpdateScanConfigurationDto
+{
+    /// <summary>
+    /// Length limits apply only when Name is supplied, because these attributes treat null as
+    /// valid.
+    /// </summary>
+    [MinLength(3), MaxLength(50)]
+    public string? Name { get; init; }
+
+    public string? ScanPoolId { get; init; }
+
+    [CollectionMaxCount(50), CollectionValuesMaxLength(255)]
+    public IEnumerable<string>? Rules { get; init; }
+
+    public string? UserAgent { get; init; }
+}

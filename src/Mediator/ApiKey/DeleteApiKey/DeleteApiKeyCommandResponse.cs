@@ -1,0 +1,16 @@
+namespace Jalridex.Mddso.Api.Mediator.ApiKey.DeleteApiKey;
+
+public class DeleteApiKeyCommandResponse : HandlerResponse
+{
+    /// <summary>
+    /// Internal, so code outside this assembly sees only the inherited response key and message.
+    /// </summary>
+    internal ResultType Result { get; init; }
+
+    internal enum ResultType
+    {
+        Success,
+        FailedApiKeyNotFound,
+        FailedToDeleteApiKey
+    }
+}

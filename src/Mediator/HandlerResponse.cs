@@ -1,0 +1,106 @@
+using System.Runtime.Serialization;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+
+namespace Jalridex.Mddso.Api.Mediator;
+
+[Serializable]
+public class HandlerResponse
+{
+    /// <summary>
+    /// Internal so only this assembly can set the outcome; defaults to Success when a response is
+    /// built without one.
+    /// </summary>
+    [DataMember]
+    internal ResultType Result { get; init; } = ResultType.Success;
+
+    [DataMember]
+    public string? ResponseKey { get; init; }
+
+    [DataMember]
+    public string? ResponseMessage { get; init; }
+
+    internal enum ResultType
+    {
+        /// <summary>
+        /// Operation completed.
+        /// Success result always corresponds to a HTTP 200 response.
+        /// </summary>
+        Success,
+
+        /// <summary>
+        /// Error identified within request, and the server couldn't handle it.
+        /// ResultType.Error always corresponds to a HTTP 400 response.
+        /// </summary>
+        Error,
+
+        /// <summary>
+        /// Operation undone due to server issues.
+        /// InternalError always corresponds to a HTTP 500 response.
+        /// </summary>
+        InternalError,
+
+        /// <summary>
+        /// Some or all of the requested resource could not be found.
+        /// NotFound always corresponds to a HTTP 404 response.
+        /// </summary>
+        NotFound,
+
+        /// <summary>
+        /// Performed multiple actions in a single operation, some of which may have failed. 
+        /// Regardless, enough information is returned to identify and handle the result of each and every action.
+        /// MultiStatus always corresponds to a HTTP 207 response.
+        /// </summary>
+        MultiStatus,
+    }
+}
+
+public static class HandlerResponseExtensions
+{
+    /// <summary>
+    /// MultiStatus is not counted as failed, because part of its actions may have succeeded.
+    /// </summary>
+    internal static bool IsFailed(this HandlerResponse.ResultType resultType) =>
+        resultType is
+            HandlerResponse.ResultType.Error or
+            HandlerResponse.ResultType.InternalError or
+            HandlerResponse.ResultType.NotFound;
+
+    internal static int MapToHttpStatusCode(this HandlerResponse.ResultType resultType)
+    {
+        // Must agree with ReturnStatusCodesForHandlerResponse; any unmapped value falls back to
+        // 500 in both.
+        return resultType switch
+        {
+            HandlerResponse.ResultType.Success => 200,
+            HandlerResponse.ResultType.Error => 400,
+            HandlerResponse.ResultType.InternalError => 500,
+            HandlerResponse.ResultType.NotFound => 404,
+            HandlerResponse.ResultType.MultiStatus => 207,
+            _ => 500
+        };
+    }
+    public static ActionResult ReturnStatusCodesForHandlerResponse<T>(
+        this ControllerBase controller,
+        T handlerResponse,
+        Func<T, object?>? extractField = null)
+        where T : HandlerResponse
+    {
+        // With no extractor the whole response becomes the body; with one, only its result is sent
+        // on Success and MultiStatus.
+        var field = extractField is not null ? extractField.Invoke(handlerResponse) : handlerResponse;
+
+        // Failure results always send the full handler response as the body so ResponseKey and
+        // ResponseMessage reach the client, whatever extractField returns.
+        return handlerResponse.Result switch
+        {
+            HandlerResponse.ResultType.Success => field as ActionResult ?? controller.Ok(field),
+            HandlerResponse.ResultType.Error => controller.BadRequest(handlerResponse),
+            HandlerResponse.ResultType.InternalError => controller.StatusCode(StatusCodes.Status500InternalServerError,
+                handlerResponse),
+            HandlerResponse.ResultType.NotFound => controller.NotFound(handlerResponse),
+            HandlerResponse.ResultType.MultiStatus => controller.StatusCode(StatusCodes.Status207MultiStatus, field),
+            _ => controller.StatusCode(StatusCodes.Status500InternalServerError, handlerResponse)
+        };
+    }
+}
