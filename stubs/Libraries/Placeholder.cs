@@ -1,0 +1,1 @@
+namespace jalridex.mdss.eventbus.common; public class UserInfo { }
