@@ -1,5 +1,65 @@
+using Asp.Versioning;
+using FluentValidation;
+using Jalridex.Mddso.Api.Configuration;
+using Jalridex.Mddso.Api.Constants;
+using Jalridex.Mddso.Api.Hubs;
+using Scalar.AspNetCore;
+using Serilog;
+
+Log.Logger = new LoggerConfiguration()
+    .MinimumLevel.Information()
+    .MinimumLevel.Override("Microsoft.AspNetCore", Serilog.Events.LogEventLevel.Warning)
+    .WriteTo.Console()
+    .CreateLogger();
+
 var builder = WebApplication.CreateBuilder(args);
+builder.Host.UseSerilog();
+
+var services = builder.Services;
+
+// Controllers, with v1 assumed where a controller declares no version, so /api/v1/... and the
+// unversioned api/[controller] aliases both answer.
+services.AddControllers();
+services.AddApiVersioning(options =>
+    {
+        options.DefaultApiVersion = new ApiVersion(1, 0);
+        options.AssumeDefaultVersionWhenUnspecified = true;
+        options.ReportApiVersions = true;
+    })
+    .AddMvc()
+    .AddApiExplorer(options =>
+    {
+        options.GroupNameFormat = "'v'VVV";
+        options.SubstituteApiVersionInUrl = true;
+    });
+
+services.AddAuthz();
+services.BuildCorsConfig(builder.Environment);
+services.AddDistributedCache();
+services.AddHttpClient();
+services.AddMediatR(configuration => configuration.RegisterServicesFromAssembly(typeof(Program).Assembly));
+services.AddValidatorsFromAssembly(typeof(Program).Assembly);
+services.AddSignalR();
+services.AddOpenApi("v1", options => options.AddDocumentTransformer<OpenApiMetadataTransformer>());
+
+services.Configure<StuckFileRecoveryOptions>(builder.Configuration.GetSection(StuckFileRecoveryOptions.SectionName));
+
 var app = builder.Build();
+
+app.UseSerilogRequestLogging();
+if (CorsConfigBuilder.ShouldAllowCors(app.Environment))
+{
+    app.UseCors();
+}
+app.UseAuthentication();
+app.UseAuthorization();
+
+app.MapControllers();
+app.MapHub<CrossDomainTransferHub>(HubConstants.Paths.CrossDomainTransfer);
+app.MapOpenApi();
+app.MapScalarApiReference();
+
 app.Run();
 
+/// <summary>The gateway's start; public so tests can host it.</summary>
 public partial class Program;
