@@ -1,0 +1,11 @@
+namespace Mddso.Common.Telemetry;
+
+/// <summary>
+/// Names of the product's meters, for listeners and exporters.
+/// </summary>
+public static class TelemetryMeters
+{
+    public const string Inventory = "Mddso.Inventory";
+
+    public const string Scans = "Mddso.Scans";
+}
