@@ -1,0 +1,77 @@
+// In common/ rather than stubs/Libraries: this maker namespace works on the product's CommonDbContext
+// (Mddso.Common.Data.Contexts), and stubs/Libraries cannot reference common/ without a cycle.
+using System.Security.Cryptography;
+using System.Text;
+
+namespace jalridex.mdss.database.common;
+
+/// <summary>
+/// AES-CBC with PKCS7 padding. A ciphertext is Base64 of a fresh random 16-byte IV followed by the
+/// encrypted UTF-8 bytes.
+/// </summary>
+public sealed class ManagedAes
+{
+    private const int IvLength = 16;
+    private readonly byte[] key;
+
+    public ManagedAes(byte[] key)
+    {
+        if (key.Length is not (16 or 24 or 32))
+        {
+            throw new InvalidOperationException("The database encryption key must be 16, 24 or 32 bytes long.");
+        }
+
+        this.key = key;
+    }
+
+    /// <summary>
+    /// Decodes a stored key: Base64 of 16, 24 or 32 bytes (the installer writes 32).
+    /// </summary>
+    public static byte[] ParseKey(string storedKey)
+    {
+        try
+        {
+            var bytes = Convert.FromBase64String(storedKey.Trim());
+            if (bytes.Length is 16 or 24 or 32)
+            {
+                return bytes;
+            }
+        }
+        catch (FormatException)
+        {
+        }
+
+        throw new InvalidOperationException("The stored database encryption key is not Base64 of 16, 24 or 32 bytes.");
+    }
+
+    public string EncryptUtf8ToBase64(string plainText)
+    {
+        using var aes = Aes.Create();
+        aes.Key = key;
+        aes.GenerateIV();
+        var cipher = aes.EncryptCbc(Encoding.UTF8.GetBytes(plainText), aes.IV, PaddingMode.PKCS7);
+
+        var result = new byte[IvLength + cipher.Length];
+        aes.IV.CopyTo(result, 0);
+        cipher.CopyTo(result, IvLength);
+        return Convert.ToBase64String(result);
+    }
+
+    /// <summary>
+    /// Throws <see cref="FormatException"/> for text that is not Base64 and
+    /// <see cref="CryptographicException"/> for data not encrypted with this key.
+    /// </summary>
+    public string DecryptUtf8FromBase64(string cipherText)
+    {
+        var data = Convert.FromBase64String(cipherText);
+        if (data.Length < IvLength + 16)
+        {
+            throw new CryptographicException("The encrypted value is too short.");
+        }
+
+        using var aes = Aes.Create();
+        aes.Key = key;
+        var plain = aes.DecryptCbc(data.AsSpan(IvLength), data.AsSpan(0, IvLength), PaddingMode.PKCS7);
+        return Encoding.UTF8.GetString(plain);
+    }
+}
