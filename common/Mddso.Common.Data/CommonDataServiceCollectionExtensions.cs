@@ -31,6 +31,10 @@ public static class CommonDataServiceCollectionExtensions
         services.TryAddScoped<IUserRepository, UserRepository>();
         services.TryAddScoped<IAuthTokenRepository, AuthTokenRepository>();
         services.TryAddScoped<ISmtpRepository, SmtpRepository>();
+        services.TryAddScoped<IJiraRepository, JiraRepository>();
+        services.TryAddScoped<ITeamsRepository, TeamsRepository>();
+        services.TryAddScoped<IGlobalLabelKeysRepository, GlobalLabelKeysRepository>();
+        services.TryAddScoped<ICrossDomainLogRepository, CrossDomainLogRepository>();
 
         services.TryAddScoped<IAuditLogger, AuditLogger>();
 

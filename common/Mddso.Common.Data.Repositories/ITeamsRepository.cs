@@ -1,0 +1,11 @@
+using Mddso.Common.Data.Entities;
+using Mddso.Common.Data.Repositories.Generics;
+
+namespace Mddso.Common.Data.Repositories;
+
+/// <summary>
+/// Microsoft Teams connections.
+/// </summary>
+public interface ITeamsRepository : IRepository<Teams>
+{
+}
