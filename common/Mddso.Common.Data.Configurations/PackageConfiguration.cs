@@ -1,0 +1,22 @@
+using Mddso.Common.Data.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+
+namespace Mddso.Common.Data.Configurations;
+
+/// <summary>
+/// Maps packages to table "packages"; repositories, vulnerabilities and labels are JSON columns.
+/// </summary>
+public sealed class PackageConfiguration : IEntityTypeConfiguration<Package>
+{
+    public void Configure(EntityTypeBuilder<Package> builder)
+    {
+        builder.ToTable("packages");
+        builder.HasKey(p => p.Id);
+        builder.HasIndex(p => p.Uid);
+        builder.HasIndex(p => new { p.Ecosystem, p.Name, p.Version });
+        builder.OwnsMany(p => p.Repositories, b => b.ToJson("Repositories"));
+        builder.OwnsMany(p => p.Vulnerabilities, b => b.ToJson("Vulnerabilities"));
+        builder.OwnsMany(p => p.Labels, b => b.ToJson("Labels"));
+    }
+}
