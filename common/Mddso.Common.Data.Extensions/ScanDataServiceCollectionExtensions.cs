@@ -1,0 +1,20 @@
+using Mddso.Common.Data.Repositories;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
+
+namespace Mddso.Common.Data.Extensions;
+
+/// <summary>
+/// Registers the scan, file and package repositories. Needs IDbContextFactory&lt;CommonDbContext&gt; registered.
+/// </summary>
+public static class ScanDataServiceCollectionExtensions
+{
+    public static IServiceCollection AddScanData(this IServiceCollection services)
+    {
+        services.TryAddScoped<IScanRepository, ScanRepository>();
+        services.TryAddScoped<IScanStatisticsRepository, ScanStatisticsRepository>();
+        services.TryAddScoped<jalridex.mdss.database.common.IFileRepository, FileRepository>();
+        services.TryAddScoped<IPackageRepository, PackageRepository>();
+        return services;
+    }
+}

@@ -1,0 +1,142 @@
+using System.Linq.Expressions;
+using Mddso.Common.Data.Contexts;
+using Mddso.Common.Data.Entities;
+using Mddso.Common.Models.Packages;
+using Microsoft.EntityFrameworkCore;
+
+namespace Mddso.Common.Data.Repositories;
+
+/// <summary>
+/// EF Core implementation of IPackageRepository.
+/// </summary>
+public sealed class PackageRepository(IDbContextFactory<CommonDbContext> contextFactory) : IPackageRepository
+{
+    public async Task<Package?> GetPackageById(string id, CancellationToken cancellationToken = default)
+    {
+        await using var context = await contextFactory.CreateDbContextAsync(cancellationToken);
+        return await context.Packages.AsNoTracking().FirstOrDefaultAsync(p => p.Id == id, cancellationToken);
+    }
+
+    public async Task<Package?> GetPackageByUid(string uid, CancellationToken cancellationToken = default)
+    {
+        await using var context = await contextFactory.CreateDbContextAsync(cancellationToken);
+        return await context.Packages.AsNoTracking().FirstOrDefaultAsync(p => p.Uid == uid, cancellationToken);
+    }
+
+    public async Task<List<Package>> GetFilteredPackages(Expression<Func<Package, bool>> predicate, CancellationToken cancellationToken = default)
+    {
+        await using var context = await contextFactory.CreateDbContextAsync(cancellationToken);
+        return await context.Packages.AsNoTracking().Where(predicate).ToListAsync(cancellationToken);
+    }
+
+    public async Task CreatePackage(Package package, CancellationToken cancellationToken = default)
+    {
+        await using var context = await contextFactory.CreateDbContextAsync(cancellationToken);
+        if (string.IsNullOrEmpty(package.Id))
+            package.Id = Guid.NewGuid().ToString("N");
+        package.LastUpdated = DateTime.UtcNow;
+
+        var exists = await context.Packages.AnyAsync(p => p.Id == package.Id, cancellationToken);
+        if (exists)
+            context.Packages.Update(package);
+        else
+            context.Packages.Add(package);
+        await context.SaveChangesAsync(cancellationToken);
+    }
+
+    public async Task<bool> DeletePackageById(string id, CancellationToken cancellationToken = default)
+    {
+        await using var context = await contextFactory.CreateDbContextAsync(cancellationToken);
+        return await context.Packages.Where(p => p.Id == id).ExecuteDeleteAsync(cancellationToken) > 0;
+    }
+
+    public async Task CleanupPackagesForDeletedScan(string scanId, CancellationToken cancellationToken = default)
+    {
+        await using var context = await contextFactory.CreateDbContextAsync(cancellationToken);
+        var packages = await context.Packages
+            .Where(p => p.Repositories.Any(r => r.ScanId == scanId))
+            .ToListAsync(cancellationToken);
+
+        foreach (var package in packages)
+        {
+            package.Repositories.RemoveAll(r => r.ScanId == scanId);
+            if (package.Repositories.Count == 0)
+                context.Packages.Remove(package);
+            else
+                package.LastUpdated = DateTime.UtcNow;
+        }
+
+        await context.SaveChangesAsync(cancellationToken);
+    }
+
+    public async Task<List<PackageLabel>> GetPackageLabels(string packageId, CancellationToken cancellationToken = default)
+    {
+        var package = await GetPackageById(packageId, cancellationToken);
+        return package?.Labels ?? [];
+    }
+
+    public Task AddPackageLabel(string packageId, PackageLabel label, CancellationToken cancellationToken = default) =>
+        ChangeLabels(packageId, labels =>
+        {
+            labels.RemoveAll(l => l.Key == label.Key);
+            labels.Add(new PackageLabel { Key = label.Key, Value = label.Value, ValueType = label.ValueType });
+        }, cancellationToken);
+
+    public Task UpdatePackageLabel(string packageId, string labelKey, string? newValue, string? valueType, CancellationToken cancellationToken = default) =>
+        ChangeLabels(packageId, labels =>
+        {
+            var label = labels.FirstOrDefault(l => l.Key == labelKey)
+                        ?? throw new KeyNotFoundException($"Package {packageId} has no label '{labelKey}'");
+            label.Value = newValue;
+            label.ValueType = valueType ?? label.ValueType;
+        }, cancellationToken);
+
+    public Task DeletePackageLabel(string packageId, string labelKey, CancellationToken cancellationToken = default) =>
+        ChangeLabels(packageId, labels => labels.RemoveAll(l => l.Key == labelKey), cancellationToken);
+
+    public async Task<List<Package>> SearchPackagesByLabel(string key, string? value, CancellationToken cancellationToken = default)
+    {
+        await using var context = await contextFactory.CreateDbContextAsync(cancellationToken);
+        return await context.Packages.AsNoTracking()
+            .Where(p => p.Labels.Any(l => l.Key == key && (value == null || l.Value == value)))
+            .ToListAsync(cancellationToken);
+    }
+
+    public async Task<IReadOnlyDictionary<PackageKey, List<PackageLabel>>> GetLabelsByEcosystemNameVersion(
+        IReadOnlyCollection<PackageKey> keys, CancellationToken cancellationToken = default)
+    {
+        var result = new Dictionary<PackageKey, List<PackageLabel>>();
+        if (keys.Count == 0)
+            return result;
+
+        var names = keys.Select(k => k.Name).Distinct().ToList();
+        await using var context = await contextFactory.CreateDbContextAsync(cancellationToken);
+        var candidates = await context.Packages.AsNoTracking()
+            .Where(p => names.Contains(p.Name))
+            .Select(p => new { p.Ecosystem, p.Name, p.Version, p.Labels })
+            .ToListAsync(cancellationToken);
+
+        var wanted = keys.ToHashSet();
+        foreach (var candidate in candidates)
+        {
+            var key = new PackageKey(candidate.Ecosystem, candidate.Name, candidate.Version);
+            if (!wanted.Contains(key))
+                continue;
+            if (!result.TryGetValue(key, out var labels))
+                result[key] = labels = [];
+            labels.AddRange(candidate.Labels.Where(l => labels.All(existing => existing.Key != l.Key)));
+        }
+
+        return result;
+    }
+
+    private async Task ChangeLabels(string packageId, Action<List<PackageLabel>> change, CancellationToken cancellationToken)
+    {
+        await using var context = await contextFactory.CreateDbContextAsync(cancellationToken);
+        var package = await context.Packages.FirstOrDefaultAsync(p => p.Id == packageId, cancellationToken)
+                      ?? throw new KeyNotFoundException($"Package {packageId} not found");
+        change(package.Labels);
+        package.LastUpdated = DateTime.UtcNow;
+        await context.SaveChangesAsync(cancellationToken);
+    }
+}
