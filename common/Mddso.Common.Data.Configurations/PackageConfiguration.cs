@@ -15,8 +15,8 @@ public sealed class PackageConfiguration : IEntityTypeConfiguration<Package>
         builder.HasKey(p => p.Id);
         builder.HasIndex(p => p.Uid);
         builder.HasIndex(p => new { p.Ecosystem, p.Name, p.Version });
-        builder.OwnsMany(p => p.Repositories, b => b.ToJson("Repositories"));
-        builder.OwnsMany(p => p.Vulnerabilities, b => b.ToJson("Vulnerabilities"));
-        builder.OwnsMany(p => p.Labels, b => b.ToJson("Labels"));
+        builder.ComplexCollection(p => p.Repositories, b => b.ToJson("Repositories"));
+        builder.ComplexCollection(p => p.Vulnerabilities, b => b.ToJson("Vulnerabilities"));
+        builder.ComplexCollection(p => p.Labels, b => b.ToJson("Labels"));
     }
 }

@@ -15,7 +15,7 @@ public sealed class ScanConfiguration : IEntityTypeConfiguration<ScanCompositePr
         builder.ToTable("scans");
         builder.HasKey(s => s.Id);
         builder.Property(s => s.StartTime).HasColumnType("timestamp with time zone");
-        builder.OwnsOne(s => s.AdditionalProperties, b => b.ToJson("AdditionalProperties"));
+        builder.ComplexProperty(s => s.AdditionalProperties, b => b.ToJson("AdditionalProperties"));
         builder.HasOne(s => s.ScanStatistics)
             .WithOne()
             .HasForeignKey<ScanStatistics>(st => st.Id)

@@ -17,8 +17,8 @@ public sealed class ScanStatisticsConfiguration : IEntityTypeConfiguration<ScanS
         builder.ToTable("scan_statistics");
         builder.HasKey(s => s.Id);
         builder.Property(s => s.RowVersion).IsRowVersion();
-        builder.OwnsMany(s => s.AllowedLicenses, b => b.ToJson("AllowedLicenses"));
-        builder.OwnsMany(s => s.BlockedLicenses, b => b.ToJson("BlockedLicenses"));
+        builder.ComplexCollection(s => s.AllowedLicenses, b => b.ToJson("AllowedLicenses"));
+        builder.ComplexCollection(s => s.BlockedLicenses, b => b.ToJson("BlockedLicenses"));
         builder.Property(s => s.RiskBreakdown)
             .HasColumnType("jsonb")
             .HasConversion(
