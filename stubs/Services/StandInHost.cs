@@ -1,4 +1,6 @@
 // Builds the stand-in services' host: each sibling service the gateway calls is a hosted service here.
+using Jalridex.StandIn.Services.Installer;
+using Mddso.Common.Data;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 
@@ -10,6 +12,15 @@ public static class StandInHost
     public static IHost Build(string[] args)
     {
         var builder = Host.CreateApplicationBuilder(args);
+        var connectionString = Environment.GetEnvironmentVariable("POSTGRESQL_URL")
+            ?? throw new InvalidOperationException("POSTGRESQL_URL is not set.");
+        var services = builder.Services;
+        services.AddCommonData(connectionString);
+        services.AddStackExchangeRedisCache(options => options.Configuration =
+            $"{Environment.GetEnvironmentVariable("CACHE_SERVICE_URL")}:{Environment.GetEnvironmentVariable("CACHE_SERVICE_PORT")}");
+
+        // The installer runs first: the schema and keys must exist before any other stand-in answers.
+        services.AddHostedService<InstallerStandIn>();
         return builder.Build();
     }
 }
