@@ -1,0 +1,12 @@
+// Minimal version written by the event-bus helper (needed by ICommonEventBusService); the owner of
+// Mddso.Common.Events completes it.
+using jalridex.mdss.eventbus.common;
+
+namespace Mddso.Common.Events;
+
+/// <summary>
+/// Reply to GetServiceAddressRpcEvent.
+/// </summary>
+public class GetServiceAddressRpcResponse : RpcResponse
+{
+}

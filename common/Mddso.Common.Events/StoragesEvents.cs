@@ -1,0 +1,22 @@
+using jalridex.mdss.eventbus.common;
+
+namespace Mddso.Common.Events;
+
+/// <summary>
+/// Routes of the protocol-specific storage services (exchange "storages_specific_storage"), one
+/// queue per protocol type. Callers build the queue and routing key per message.
+/// </summary>
+public static class StoragesEvents
+{
+    /// <summary>
+    /// Builds settings for a "direct" exchange, so a message goes only to queues bound with exactly
+    /// the same routing key.
+    /// </summary>
+    public static EventBusOptions GetDirectEventBusOptions(
+        string queueName,
+        string exchange,
+        string routingKey)
+    {
+        return new EventBusOptions(queueName, exchange, "direct", routingKey);
+    }
+}
