@@ -1,6 +1,7 @@
 // Stand-in for the maker's event-bus library (jalridex.mdss.eventbus.common): the bus on RabbitMQ (RabbitMQ.Client 7).
 using System.Collections.Concurrent;
 using System.Globalization;
+using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using Microsoft.Extensions.Logging;
@@ -130,13 +131,8 @@ internal sealed class RabbitMqEventBus : IEventBus, IAsyncDisposable
             {
                 logger.LogWarning("Event bus: no reply to {MessageType} on {Exchange}/{RoutingKey} within {Timeout}",
                     message.GetType().Name, options.Exchange, options.RoutingKey, timeout);
-                return new TResponse
-                {
-                    Result = RpcResponse.ResultType.Error,
-                    ResponseKey = "EVENT_BUS_RPC_TIMEOUT",
-                    ResponseMessage =
-                        $"No reply to {message.GetType().Name} on '{options.Exchange}/{options.RoutingKey}' within {timeout.TotalSeconds:0} s."
-                };
+                return ErrorResponse<TResponse>(RpcResponse.ResultType.Error, "EVENT_BUS_RPC_TIMEOUT",
+                    $"No reply to {message.GetType().Name} on '{options.Exchange}/{options.RoutingKey}' within {timeout.TotalSeconds:0} s.");
             }
 
             try
@@ -148,12 +144,8 @@ internal sealed class RabbitMqEventBus : IEventBus, IAsyncDisposable
             {
                 logger.LogError(e, "Event bus: unreadable reply to {MessageType} as {ResponseType}",
                     message.GetType().Name, typeof(TResponse).Name);
-                return new TResponse
-                {
-                    Result = RpcResponse.ResultType.InternalError,
-                    ResponseKey = "EVENT_BUS_RPC_UNREADABLE_REPLY",
-                    ResponseMessage = $"The reply to {message.GetType().Name} could not be read: {e.Message}"
-                };
+                return ErrorResponse<TResponse>(RpcResponse.ResultType.InternalError, "EVENT_BUS_RPC_UNREADABLE_REPLY",
+                    $"The reply to {message.GetType().Name} could not be read: {e.Message}");
             }
         }
         finally
@@ -441,6 +433,31 @@ internal sealed class RabbitMqEventBus : IEventBus, IAsyncDisposable
         {
             publishLock.Release();
         }
+    }
+
+    /// <summary>
+    /// A failed TResponse made by the bus itself. A response type that hides Result with an enum
+    /// of its own also gets that enum's failure value (Error, Failed, Fail or Failure), so the
+    /// failure does not read as that enum's first value.
+    /// </summary>
+    private static TResponse ErrorResponse<TResponse>(RpcResponse.ResultType result, string key, string text)
+        where TResponse : RpcResponse, new()
+    {
+        var response = new TResponse { Result = result, ResponseKey = key, ResponseMessage = text };
+        var ownResult = typeof(TResponse).GetProperty("Result", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+        if (ownResult is { CanWrite: true, PropertyType.IsEnum: true } && ownResult.PropertyType != typeof(RpcResponse.ResultType))
+        {
+            foreach (var name in new[] { "Error", "Failed", "Fail", "Failure" })
+            {
+                if (Enum.TryParse(ownResult.PropertyType, name, out var failure))
+                {
+                    ownResult.SetValue(response, failure);
+                    break;
+                }
+            }
+        }
+
+        return response;
     }
 
     private static BasicProperties CreateProperties(EventBusInternalMessage message) => new()
