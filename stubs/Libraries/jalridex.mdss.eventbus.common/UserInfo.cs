@@ -1,12 +1,13 @@
-// Stand-in for the maker's event-bus library (jalridex.mdss.eventbus.common). Minimal version written by helper `core`; owner: helper `bus`.
+// Stand-in for the maker's event-bus library (jalridex.mdss.eventbus.common): identity carried on log messages.
 namespace jalridex.mdss.eventbus.common;
 
 /// <summary>
-/// Identity of the user that triggered a bus message.
+/// The user on whose behalf a message is sent.
 /// </summary>
 [Serializable]
 public class UserInfo
 {
-    public string UserId { get; init; }
-    public string UserName { get; init; }
+    public string UserId { get; init; } = null!;
+
+    public string UserName { get; init; } = null!;
 }
