@@ -268,7 +268,7 @@ public static class AuthenticationConfigBuilder
         }
     }
 
-    private static bool IsUserValid(ClaimsPrincipal claimsPrincipal, Mddso.Common.Data.Composites.UserComposite user)
+    private static bool IsUserValid(ClaimsPrincipal claimsPrincipal, global::Mddso.Common.Data.Composites.UserComposite user)
     {
         var name = claimsPrincipal.FindFirstValue(ClaimTypes.Name);
         var givenname = claimsPrincipal.FindFirstValue(ClaimTypes.GivenName);

@@ -1,6 +1,6 @@
 using Microsoft.Extensions.Logging;
 using MediatR;
-using Mddso.Common.Data.Composites.ScanCompositeBase;
+using static Mddso.Common.Data.Composites.ScanCompositeBase;
 using Mddso.Common.Data.Projections;
 using Mddso.Common.Data.Repositories;
 using Mddso.Common.Events.Scans;

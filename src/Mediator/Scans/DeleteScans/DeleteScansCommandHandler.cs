@@ -59,7 +59,7 @@ public class DeleteScansCommandHandler(
     /// Publishes a non-forced delete event for one scan and records an audit entry for the attempt.
     /// </summary>
     private async Task DeleteScanAndLog(
-        Mddso.Common.Data.Projections.ScanCompositeProjectionSql scanProjection,
+        global::Mddso.Common.Data.Projections.ScanCompositeProjectionSql scanProjection,
         UserInfo userInfo,
         CancellationToken cancellationToken)
     {

@@ -13,7 +13,7 @@ using Microsoft.Extensions.Logging;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.eventbus.common;
 using System.Text.Json;
-using Mddso.Common.Data.Composites.ScanCompositeBase;
+using static Mddso.Common.Data.Composites.ScanCompositeBase;
 using Mddso.Common.Events.WebHooks;
 using jalridex.mdss.caching;
 using ProtocolType = Mddso.Common.Models.ProtocolType;

@@ -177,17 +177,17 @@ public sealed class GetScansQueryHandler : IRequestHandler<GetScansQueryRequest,
     /// <param name="requestedSeverities">Array of requested vulnerability types.</param>
     /// <returns>True if at least one vulnerability count is greater than zero.</returns>
     private static bool MatchesVulnerabilities(ScanStatistics? scanStatistics,
-        Mddso.Common.Models.VulnerabilityType[] requestedSeverities)
+        global::Mddso.Common.Models.VulnerabilityType[] requestedSeverities)
     {
         // Missing statistics count as zero for every severity, so such a scan never matches a
         // severity filter.
-        var severityCounts = new Dictionary<Mddso.Common.Models.VulnerabilityType, int>
+        var severityCounts = new Dictionary<global::Mddso.Common.Models.VulnerabilityType, int>
         {
-            { Mddso.Common.Models.VulnerabilityType.Critical, scanStatistics?.Critical ?? 0 },
-            { Mddso.Common.Models.VulnerabilityType.High, scanStatistics?.High ?? 0 },
-            { Mddso.Common.Models.VulnerabilityType.Medium, scanStatistics?.Medium ?? 0 },
-            { Mddso.Common.Models.VulnerabilityType.Low, scanStatistics?.Low ?? 0 },
-            { Mddso.Common.Models.VulnerabilityType.Unknown, scanStatistics?.Unknown ?? 0 }
+            { global::Mddso.Common.Models.VulnerabilityType.Critical, scanStatistics?.Critical ?? 0 },
+            { global::Mddso.Common.Models.VulnerabilityType.High, scanStatistics?.High ?? 0 },
+            { global::Mddso.Common.Models.VulnerabilityType.Medium, scanStatistics?.Medium ?? 0 },
+            { global::Mddso.Common.Models.VulnerabilityType.Low, scanStatistics?.Low ?? 0 },
+            { global::Mddso.Common.Models.VulnerabilityType.Unknown, scanStatistics?.Unknown ?? 0 }
         };
 
         // Matches on the first requested severity with a positive count; a severity absent from
