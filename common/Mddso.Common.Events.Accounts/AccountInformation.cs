@@ -1,0 +1,20 @@
+using Mddso.Common.Models;
+
+namespace Mddso.Common.Events.Accounts;
+
+/// <summary>
+/// What the accounts service needs to create an account. Credentials is JSON text.
+/// </summary>
+[Serializable]
+public class AccountInformation
+{
+    public string Name { get; init; }
+    public ProtocolType ProtocolType { get; init; }
+    public VendorType? VendorType { get; init; }
+    public string? Credentials { get; init; }
+    public string? ContentOfCredentialsFile { get; init; }
+    public IEnumerable<string>? StorageIds { get; init; }
+    public bool AutoDiscovery { get; init; }
+    public string? Description { get; init; }
+    public string? GroupId { get; init; }
+}

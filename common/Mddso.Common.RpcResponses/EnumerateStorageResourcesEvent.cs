@@ -1,0 +1,19 @@
+using System.Text.Json.Serialization;
+using jalridex.mdss.eventbus.common;
+using System.Text.Json.Nodes;
+using Mddso.Common.Models;
+
+namespace Mddso.Common.RpcResponses;
+
+/// <summary>
+/// Asks the protocol-specific storage service which resources (buckets, projects, registries) the credentials reach. Kept beside its reply because every caller imports this namespace.
+/// </summary>
+[method: JsonConstructor]
+[Serializable]
+public sealed class EnumerateStorageResourcesEvent() : EventBusInternalMessage
+{
+    public string StorageId { get; init; }
+    public ProtocolType ProtocolType { get; init; }
+    public VendorType VendorType { get; init; }
+    public JsonNode? StorageCredentials { get; init; }
+}

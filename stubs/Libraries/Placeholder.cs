@@ -1,1 +1,0 @@
-namespace jalridex.mdss.eventbus.common; public class UserInfo { }

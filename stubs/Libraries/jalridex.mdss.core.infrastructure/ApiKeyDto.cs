@@ -1,0 +1,16 @@
+// Stand-in for the maker's core infrastructure library (jalridex.mdss.core.infrastructure).
+namespace jalridex.mdss.core.infrastructure;
+
+/// <summary>
+/// An API key as kept by user management.
+/// </summary>
+[Serializable]
+public class ApiKeyDto
+{
+    public string Id { get; set; }
+    public string? Value { get; set; }
+    public string? Type { get; set; }
+    public string? UserId { get; set; }
+    public string? Scope { get; set; }
+    public DateTime? Expiration { get; set; }
+}
