@@ -3,10 +3,10 @@ using jalridex.mdss.eventbus.common;
 using System.Text.Json.Nodes;
 using Mddso.Common.Models;
 
-namespace Mddso.Common.RpcResponses;
+namespace Mddso.Common.Events;
 
 /// <summary>
-/// Asks the protocol-specific storage service which resources (buckets, projects, registries) the credentials reach. Kept beside its reply because every caller imports this namespace.
+/// Asks the protocol-specific storage service which resources (buckets, projects, registries) the credentials reach.
 /// </summary>
 [method: JsonConstructor]
 [Serializable]

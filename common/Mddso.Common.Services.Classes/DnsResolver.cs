@@ -1,7 +1,8 @@
-// Stand-in for the maker's core infrastructure library (jalridex.mdss.core.infrastructure).
 using System.Net;
 
-namespace jalridex.mdss.core.infrastructure;
+using Mddso.Common.Services.Interfaces;
+
+namespace Mddso.Common.Services.Classes;
 
 /// <summary>
 /// Takes the service address from SERVICE_ADDRESS when set, otherwise the first IPv4 address of this host

@@ -1,5 +1,4 @@
-// Stand-in for the maker's core infrastructure library (jalridex.mdss.core.infrastructure).
-namespace jalridex.mdss.core.infrastructure;
+namespace Mddso.Common.Services.Interfaces;
 
 /// <summary>
 /// Resolves the address under which this service instance is reachable by its siblings.
