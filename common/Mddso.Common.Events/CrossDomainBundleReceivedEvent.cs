@@ -1,12 +1,22 @@
-// Minimal version written by the event-bus helper (needed by ICommonEventBusService); the owner of
-// Mddso.Common.Events completes it.
+using System.Text.Json.Serialization;
 using jalridex.mdss.eventbus.common;
+using Mddso.Common.Models;
 
 namespace Mddso.Common.Events;
 
 /// <summary>
-/// Notice that a cross-domain bundle has arrived.
+/// Tells the service of a protocol that a cross-domain bundle arrived; the service pulls it from ServiceAddress over gRPC (InternalFileTransfer).
 /// </summary>
-public class CrossDomainBundleReceivedEvent : EventBusInternalMessage
+[method: JsonConstructor]
+[Serializable]
+public sealed class CrossDomainBundleReceivedEvent() : EventBusInternalMessage
 {
+    public ProtocolType ProtocolType { get; init; }
+    public string ServiceAddress { get; init; }
+    public string TransmissionId { get; init; }
+    public string LowsideStorageName { get; init; }
+    public string? Credentials { get; init; }
+    public string? RepositoryName { get; init; }
+    public string? Reference { get; init; }
+    public string? Organization { get; init; }
 }

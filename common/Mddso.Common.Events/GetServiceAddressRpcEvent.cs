@@ -1,12 +1,17 @@
-// Minimal version written by the event-bus helper (needed by ICommonEventBusService); the owner of
-// Mddso.Common.Events completes it.
+using System.Text.Json.Serialization;
 using jalridex.mdss.eventbus.common;
+using Mddso.Common.Models;
+using Mddso.Common.Services.Interfaces;
 
 namespace Mddso.Common.Events;
 
 /// <summary>
-/// Request for the address of the service handling a protocol type or capability.
+/// Asks which address serves a protocol (or a capability) on the internal network.
 /// </summary>
-public class GetServiceAddressRpcEvent : EventBusInternalMessage
+[method: JsonConstructor]
+[Serializable]
+public sealed class GetServiceAddressRpcEvent() : EventBusInternalMessage
 {
+    public ProtocolType? ProtocolType { get; init; }
+    public ServiceCapability? ServiceCapabilities { get; init; }
 }

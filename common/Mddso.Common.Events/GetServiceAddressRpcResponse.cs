@@ -1,12 +1,14 @@
-// Minimal version written by the event-bus helper (needed by ICommonEventBusService); the owner of
-// Mddso.Common.Events completes it.
+using System.Text.Json.Serialization;
 using jalridex.mdss.eventbus.common;
 
 namespace Mddso.Common.Events;
 
 /// <summary>
-/// Reply to GetServiceAddressRpcEvent.
+/// Reply to GetServiceAddressRpcEvent: the address (host or URL) of the service.
 /// </summary>
-public class GetServiceAddressRpcResponse : RpcResponse
+[method: JsonConstructor]
+[Serializable]
+public sealed class GetServiceAddressRpcResponse() : RpcResponse
 {
+    public string? ServiceAddress { get; init; }
 }

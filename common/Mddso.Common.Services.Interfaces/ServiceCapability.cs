@@ -1,10 +1,12 @@
-// Minimal version written by the event-bus helper (needed by ICommonEventBusService); the owner of
-// Mddso.Common.Services.Interfaces completes it.
 namespace Mddso.Common.Services.Interfaces;
 
 /// <summary>
-/// Something a service can do for others, advertised for service-address discovery.
+/// A kind of work a service can take on; services advertise their capabilities for address discovery.
 /// </summary>
 public enum ServiceCapability
 {
+    Scan = 0,
+    Cdr = 1,
+    ProcessFile = 2,
+    ProcessLargeFile = 3
 }

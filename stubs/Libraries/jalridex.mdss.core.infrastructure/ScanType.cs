@@ -1,16 +1,17 @@
-// Stand-in for the maker's scan type enum (jalridex.mdss.core.infrastructure). Minimal version written by the
-// data2 helper for the scans table; Realtime is an alias of RealTime.
+// Stand-in for the maker's core infrastructure library (jalridex.mdss.core.infrastructure).
 namespace jalridex.mdss.core.infrastructure;
 
 /// <summary>
-/// How a scan was triggered.
+/// How a scan was started. Some names are aliases of the same value.
 /// </summary>
 public enum ScanType
 {
-    Manual = 0,
-    OnDemand = 1,
-    ScanNow = 2,
-    Scheduled = 3,
-    RealTime = 4,
-    Realtime = RealTime
+    ScanNow = 0,
+    OnDemand = ScanNow,
+    Scheduled = 1,
+    RealTime = 2,
+    Realtime = RealTime,
+    Manual = 3,
+    SCAN_TYPE_CONTENT_RESCAN = 4,
+    SCAN_TYPE_FORCE_RESCAN = 5
 }
