@@ -19,4 +19,6 @@ public partial class CommonDbContext
     public DbSet<FileRemediationAction> ObjectRemediationActions => Set<FileRemediationAction>();
 
     public DbSet<Package> Packages => Set<Package>();
+
+    public DbSet<FileScanResult> FileScanResults => Set<FileScanResult>();
 }

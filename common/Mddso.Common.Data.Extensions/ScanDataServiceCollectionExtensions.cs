@@ -5,7 +5,7 @@ using Microsoft.Extensions.DependencyInjection.Extensions;
 namespace Mddso.Common.Data.Extensions;
 
 /// <summary>
-/// Registers the scan, file and package repositories. Needs IDbContextFactory&lt;CommonDbContext&gt; registered.
+/// Registers the scan, file and package repositories (plain and advanced queries). Needs IDbContextFactory&lt;CommonDbContext&gt; registered.
 /// </summary>
 public static class ScanDataServiceCollectionExtensions
 {
@@ -15,6 +15,8 @@ public static class ScanDataServiceCollectionExtensions
         services.TryAddScoped<IScanStatisticsRepository, ScanStatisticsRepository>();
         services.TryAddScoped<jalridex.mdss.database.common.IFileRepository, FileRepository>();
         services.TryAddScoped<IPackageRepository, PackageRepository>();
+        services.TryAddScoped<IScanAdvancedRepository, ScanAdvancedRepository>();
+        services.TryAddScoped<IFileAdvancedRepository, FileAdvancedRepository>();
         return services;
     }
 }

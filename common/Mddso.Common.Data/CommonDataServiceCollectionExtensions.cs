@@ -1,6 +1,7 @@
 using jalridex.mdss.database.common;
 using Mddso.Common.Data.Contexts;
 using Mddso.Common.Data.Repositories;
+using Mddso.Common.Data.Repositories.Mdss;
 using Mddso.Common.Logging;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -35,6 +36,9 @@ public static class CommonDataServiceCollectionExtensions
         services.TryAddScoped<ITeamsRepository, TeamsRepository>();
         services.TryAddScoped<IGlobalLabelKeysRepository, GlobalLabelKeysRepository>();
         services.TryAddScoped<ICrossDomainLogRepository, CrossDomainLogRepository>();
+        services.TryAddScoped<IWorkflowRepository, WorkflowRepository>();
+        services.TryAddScoped<IProjectRepository, ProjectRepository>();
+        services.TryAddScoped<IScanScheduleRepository, ScanScheduleRepository>();
 
         services.TryAddScoped<IAuditLogger, AuditLogger>();
 
