@@ -1,9 +1,18 @@
-// Minimal placeholder written by helper `core` so that its events compile; the owning helper writes the real type.
+using jalridex.mdss.core.infrastructure;
+using Mddso.Common.Models;
+
 namespace Mddso.Common.Data.Entities.ExtendedEntities;
 
 /// <summary>
-/// A file with its scan result.
+/// A file of a scan with the scanning engine's result for it (null until scanned).
 /// </summary>
-public class FileWithScanResult
+[Serializable]
+public class FileWithScanResult : FileBase
 {
+    /// <summary>
+    /// The engine's id of the result (its data id), null until scanned.
+    /// </summary>
+    public string? ScanResultId { get; set; }
+
+    public CoreScanResultRest? CoreResult { get; set; }
 }
