@@ -1,7 +1,9 @@
+using jalridex.mdss.core.infrastructure;
+
 namespace Mddso.Common.Models.Packages;
 
 /// <summary>
-/// A known vulnerability affecting a package (minimal version: the fields stored with packages).
+/// A known vulnerability affecting a package. FixedVersion lists fixing versions separated by ", ".
 /// </summary>
 public class Cve
 {
@@ -9,7 +11,7 @@ public class Cve
 
     public string? Source { get; set; }
 
-    public string? Severity { get; set; }
+    public Severity Severity { get; set; }
 
     public List<string>? Aliases { get; set; }
 
@@ -18,4 +20,8 @@ public class Cve
     public string? FixedVersion { get; set; }
 
     public List<string>? FixedVersions { get; set; }
+
+    public Epss? Epss { get; set; }
+
+    public List<CveRating>? Ratings { get; set; }
 }

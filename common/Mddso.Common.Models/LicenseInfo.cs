@@ -1,7 +1,7 @@
 namespace Mddso.Common.Models;
 
 /// <summary>
-/// A licence found on a package or file (minimal version: the fields stored in scan statistics).
+/// A licence found on a package or file: SPDX id, reference URL, category and usage restrictions.
 /// </summary>
 public class LicenseInfo
 {
@@ -10,4 +10,6 @@ public class LicenseInfo
     public string? Url { get; set; }
 
     public string? Category { get; set; }
+
+    public UsageRestriction? UsageRestriction { get; set; }
 }

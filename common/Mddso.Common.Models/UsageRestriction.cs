@@ -1,11 +1,13 @@
 namespace Mddso.Common.Models;
 
 /// <summary>
-/// Kind of restriction a licence places on use.
+/// What a licence permits, requires (conditions) and forbids (limitations).
 /// </summary>
-public enum UsageRestriction
+public class UsageRestriction
 {
-    Permissions,
-    Conditions,
-    Limitations,
+    public List<string>? Permissions { get; set; }
+
+    public List<string>? Conditions { get; set; }
+
+    public List<string>? Limitations { get; set; }
 }

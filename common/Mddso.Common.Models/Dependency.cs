@@ -1,0 +1,21 @@
+using Mddso.Common.Models.Packages;
+
+namespace Mddso.Common.Models;
+
+/// <summary>
+/// A package another package depends on, with its own findings.
+/// </summary>
+public class Dependency
+{
+    public string Ecosystem { get; set; } = string.Empty;
+
+    public string Group { get; set; } = string.Empty;
+
+    public string PackageName { get; set; } = string.Empty;
+
+    public string PackageVersion { get; set; } = string.Empty;
+
+    public List<SbomVulnerability>? Vulnerabilities { get; set; }
+
+    public VulnerabilityIssues? VulnerabilityCounts { get; set; }
+}
