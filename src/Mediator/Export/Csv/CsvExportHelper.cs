@@ -4,7 +4,7 @@ using CsvHelper;
 using Microsoft.Extensions.Logging;
 
 
-namespace Jalridex.Pritenex.Api.Mediator.Export.Csv;
+namespace Jalridex.Mddso.Api.Mediator.Export.Csv;
 
 
 public sealed class CsvExportHelper: ICsvExportHelper

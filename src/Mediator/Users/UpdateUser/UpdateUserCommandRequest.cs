@@ -1,8 +1,8 @@
 using MediatR;
-using Jalridex.Pritenex.Api.Dtos.Users;
-using Jalridex.Pritenex.Common;
+using Jalridex.Mddso.Api.Dtos.Users;
+using JetBrains.Annotations;
 
-namespace Jalridex.Pritenex.Api.Mediator.Users.UpdateUser;
+namespace Jalridex.Mddso.Api.Mediator.Users.UpdateUser;
 
 [UsedImplicitly]
 public record UpdateUserCommandRequest : IRequest<UpdateUserCommandResponse>
