@@ -97,6 +97,13 @@ public class HighsideConfigService(
             return false;
         }
 
+        if (stored.StorageId != configuration.StorageId
+            && await context.HighsideConfigurations.AnyAsync(c => c.StorageId == configuration.StorageId && c.Id != configuration.Id, cancellationToken))
+        {
+            logger.LogWarning("Storage {StorageId} already has another highside configuration.", configuration.StorageId);
+            return false;
+        }
+
         stored.StorageId = configuration.StorageId;
         stored.StorageName = configuration.StorageName;
         stored.LowsideStorageName = configuration.LowsideStorageName;

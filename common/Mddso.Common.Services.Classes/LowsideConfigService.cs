@@ -114,6 +114,13 @@ public class LowsideConfigService(
             return false;
         }
 
+        if (stored.StorageId != configuration.StorageId
+            && await context.LowsideConfigurations.AnyAsync(c => c.StorageId == configuration.StorageId && c.Id != configuration.Id, cancellationToken))
+        {
+            logger.LogWarning("Storage {StorageId} already has another lowside configuration.", configuration.StorageId);
+            return false;
+        }
+
         stored.StorageId = configuration.StorageId;
         stored.StorageName = configuration.StorageName;
         stored.ProtocolType = configuration.ProtocolType;
