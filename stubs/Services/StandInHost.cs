@@ -1,5 +1,8 @@
 // Builds the stand-in services' host: each sibling service the gateway calls is a hosted service here.
+using jalridex.mdss.eventbus.common;
 using Jalridex.StandIn.Services.Installer;
+using Jalridex.StandIn.Services.Notifications;
+using Jalridex.StandIn.Services.UserManagement;
 using Mddso.Common.Data;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
@@ -21,6 +24,10 @@ public static class StandInHost
 
         // The installer runs first: the schema and keys must exist before any other stand-in answers.
         services.AddHostedService<InstallerStandIn>();
+
+        services.AddEventBus();
+        services.AddHostedService<UserManagementStandIn>();
+        services.AddHostedService<NotificationsStandIn>();
         return builder.Build();
     }
 }

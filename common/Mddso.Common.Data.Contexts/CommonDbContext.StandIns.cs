@@ -1,0 +1,15 @@
+using Mddso.Common.Data.Entities;
+using Microsoft.EntityFrameworkCore;
+
+namespace Mddso.Common.Data.Contexts;
+
+/// <summary>
+/// Tables kept by the gateway's sibling services (user management's API keys and reset tokens),
+/// shared here so the stand-in services can store them in the same database.
+/// </summary>
+public partial class CommonDbContext
+{
+    public DbSet<UserApiKey> UserApiKeys => Set<UserApiKey>();
+
+    public DbSet<PasswordResetToken> PasswordResetTokens => Set<PasswordResetToken>();
+}

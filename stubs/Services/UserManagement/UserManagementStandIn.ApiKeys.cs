@@ -1,0 +1,96 @@
+// Stand-in for the platform's user-management service: the API-key routes, on table user_api_keys.
+// See UserManagementStandIn.cs.
+using jalridex.mdss.core.infrastructure;
+using jalridex.mdss.eventbus.common;
+using Jalridex.Mddso.Api.EventBus.Events.ApiKey;
+using Jalridex.Mddso.Api.EventBus.Events.ApiKey.RpcResponses;
+using Mddso.Common.Data.Entities;
+using Mddso.Common.Events.ApiKey;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Logging;
+
+namespace Jalridex.StandIn.Services.UserManagement;
+
+internal sealed partial class UserManagementStandIn
+{
+    // TODO: AddApiKeyRpcEvent and UpdateApiKeyRpcEvent are not in the gateway's build yet (AddApiKeyDto
+    // and UpdateApiKeyDto are missing); their routes get answered once they build.
+
+    /// <summary>
+    /// One key by id, by stored (encrypted) value, or the user's newest key; NotFound when none.
+    /// </summary>
+    private async Task<GetApiKeyRpcResponse> GetApiKey(GetApiKeyRpcEvent request, CancellationToken cancellationToken)
+    {
+        await using var context = await contextFactory.CreateDbContextAsync(cancellationToken);
+        var key = await MatchingKeys(context.UserApiKeys.AsNoTracking(), request.QueryType, request.Value)
+            .OrderByDescending(k => k.CreatedAt)
+            .FirstOrDefaultAsync(cancellationToken);
+        return key is null
+            ? Reply<GetApiKeyRpcResponse>(RpcResponse.ResultType.NotFound, "REST_API_MSG_FAILED_API_KEY_NOT_FOUND",
+                "The API Key could not be found.")
+            : new GetApiKeyRpcResponse
+            {
+                Result = RpcResponse.ResultType.Success,
+                ResponseKey = "REST_API_MSG_SUCCESS",
+                ResponseMessage = "Successful request",
+                ApiKey = ToDto(key)
+            };
+    }
+
+    /// <summary>
+    /// Every key matching the query, newest first (an empty list when none).
+    /// </summary>
+    private async Task<GetApiKeysRpcResponse> GetApiKeys(GetApiKeysRpcEvent request, CancellationToken cancellationToken)
+    {
+        await using var context = await contextFactory.CreateDbContextAsync(cancellationToken);
+        var keys = await MatchingKeys(context.UserApiKeys.AsNoTracking(), request.QueryType, request.Value)
+            .OrderByDescending(k => k.CreatedAt)
+            .ToListAsync(cancellationToken);
+        return new GetApiKeysRpcResponse
+        {
+            Result = RpcResponse.ResultType.Success,
+            ResponseKey = "REST_API_MSG_SUCCESS",
+            ResponseMessage = "Successful request",
+            ApiKeys = keys.Select(ToDto).ToList()
+        };
+    }
+
+    private async Task<DeleteApiKeyRpcResponse> DeleteApiKey(DeleteApiKeyRpcEvent request, CancellationToken cancellationToken)
+    {
+        await using var context = await contextFactory.CreateDbContextAsync(cancellationToken);
+        var deleted = await context.UserApiKeys.Where(k => k.Id == request.ApiKeyId).ExecuteDeleteAsync(cancellationToken);
+        if (deleted == 0)
+        {
+            return Reply<DeleteApiKeyRpcResponse>(RpcResponse.ResultType.NotFound, "REST_API_MSG_FAILED_API_KEY_NOT_FOUND",
+                "The API Key could not be found.");
+        }
+
+        logger.LogInformation("API key {ApiKeyId} deleted.", request.ApiKeyId);
+        return Success<DeleteApiKeyRpcResponse>("API Key was deleted successfully.");
+    }
+
+    /// <summary>
+    /// Value and ApiKey both match the stored value (the gateway sends it encrypted).
+    /// </summary>
+    private static IQueryable<UserApiKey> MatchingKeys(IQueryable<UserApiKey> keys, ApiKeyQueryType queryType, string? value)
+    {
+        value ??= string.Empty;
+        return queryType switch
+        {
+            ApiKeyQueryType.Id => keys.Where(k => k.Id == value),
+            ApiKeyQueryType.Value or ApiKeyQueryType.ApiKey => keys.Where(k => k.Value == value),
+            ApiKeyQueryType.UserId => keys.Where(k => k.UserId == value),
+            _ => keys.Where(_ => false)
+        };
+    }
+
+    private static ApiKeyDto ToDto(UserApiKey key) => new()
+    {
+        Id = key.Id,
+        Value = key.Value,
+        Type = key.Type,
+        Scope = key.Scope,
+        UserId = key.UserId,
+        Expiration = key.Expiration
+    };
+}
