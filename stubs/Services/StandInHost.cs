@@ -6,6 +6,7 @@ using Jalridex.StandIn.Services.UserManagement;
 using Mddso.Common.Data;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
 
 namespace Jalridex.StandIn.Services;
 
@@ -15,6 +16,9 @@ public static class StandInHost
     public static IHost Build(string[] args)
     {
         var builder = Host.CreateApplicationBuilder(args);
+        // Every SQL statement at Information would bury the stand-ins' own lines (e.g. the logged
+        // reset-password mail); statements are still logged when they fail.
+        builder.Logging.AddFilter("Microsoft.EntityFrameworkCore.Database.Command", LogLevel.Warning);
         var connectionString = Environment.GetEnvironmentVariable("POSTGRESQL_URL")
             ?? throw new InvalidOperationException("POSTGRESQL_URL is not set.");
         var services = builder.Services;
