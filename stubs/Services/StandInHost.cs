@@ -1,8 +1,12 @@
 // Builds the stand-in services' host: each sibling service the gateway calls is a hosted service here.
+using jalridex.mdss.eventbus.common;
 using Jalridex.StandIn.Services.Installer;
+using Jalridex.StandIn.Services.Notifications;
+using Jalridex.StandIn.Services.UserManagement;
 using Mddso.Common.Data;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
 
 namespace Jalridex.StandIn.Services;
 
@@ -12,6 +16,9 @@ public static class StandInHost
     public static IHost Build(string[] args)
     {
         var builder = Host.CreateApplicationBuilder(args);
+        // Every SQL statement at Information would bury the stand-ins' own lines (e.g. the logged
+        // reset-password mail); statements are still logged when they fail.
+        builder.Logging.AddFilter("Microsoft.EntityFrameworkCore.Database.Command", LogLevel.Warning);
         var connectionString = Environment.GetEnvironmentVariable("POSTGRESQL_URL")
             ?? throw new InvalidOperationException("POSTGRESQL_URL is not set.");
         var services = builder.Services;
@@ -21,6 +28,10 @@ public static class StandInHost
 
         // The installer runs first: the schema and keys must exist before any other stand-in answers.
         services.AddHostedService<InstallerStandIn>();
+
+        services.AddEventBus();
+        services.AddHostedService<UserManagementStandIn>();
+        services.AddHostedService<NotificationsStandIn>();
         return builder.Build();
     }
 }
