@@ -9,8 +9,9 @@ public class ApiKeyDto
 {
     public string Id { get; set; }
     public string? Value { get; set; }
-    public string? Type { get; set; }
+    public ApiKeyType? Type { get; set; }
     public string? UserId { get; set; }
-    public string? Scope { get; set; }
+    public ApiKeyScope? Scope { get; set; }
+    public DateTime? CreatedAt { get; set; }
     public DateTime? Expiration { get; set; }
 }

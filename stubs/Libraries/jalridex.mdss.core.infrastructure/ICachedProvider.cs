@@ -6,5 +6,8 @@ namespace jalridex.mdss.core.infrastructure;
 /// </summary>
 public interface ICachedProvider<T> : IReadCachedProvider<T> where T : class
 {
-    Task InvalidateEntry(string id, CancellationToken cancellationToken = default);
+    /// <summary>
+    /// Drops the cached entry of the id; true when the cache answered.
+    /// </summary>
+    Task<bool> InvalidateEntry(string id, CancellationToken cancellationToken = default);
 }

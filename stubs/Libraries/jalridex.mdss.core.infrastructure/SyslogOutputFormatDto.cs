@@ -2,12 +2,10 @@
 namespace jalridex.mdss.core.infrastructure;
 
 /// <summary>
-/// How the content of a connection is organised (shown in reports).
+/// Syslog message format as the REST API names it.
 /// </summary>
-public enum StorageContentType
+[Serializable]
+public enum SyslogOutputFormatDto
 {
-    None = 0,
-    File = 1,
-    Host = 2,
-    Registry = 3
+    Rfc3164 = 0
 }
