@@ -1,9 +1,8 @@
-// Stand-in for the maker's vulnerability severity enum (jalridex.mdss.core.infrastructure). Minimal
-// version written by the models2 helper (core owns this namespace): the members the gateway names.
+// Stand-in for the maker's core infrastructure library (jalridex.mdss.core.infrastructure).
 namespace jalridex.mdss.core.infrastructure;
 
 /// <summary>
-/// Severity of a vulnerability.
+/// Severity of a vulnerability (CVE).
 /// </summary>
 public enum Severity
 {
@@ -11,5 +10,5 @@ public enum Severity
     Low = 1,
     Medium = 2,
     High = 3,
-    Critical = 4,
+    Critical = 4
 }
