@@ -88,8 +88,8 @@ internal sealed partial class UserManagementStandIn
     {
         Id = key.Id,
         Value = key.Value,
-        Type = key.Type,
-        Scope = key.Scope,
+        Type = Enum.TryParse<ApiKeyType>(key.Type, out var type) ? type : null,
+        Scope = Enum.TryParse<ApiKeyScope>(key.Scope, out var scope) ? scope : null,
         UserId = key.UserId,
         Expiration = key.Expiration
     };
