@@ -1,6 +1,38 @@
 using Asp.Versioning;
 using FluentValidation;
 using Jalridex.Mddso.Api.Configuration;
+using Jalridex.Mddso.Api.EventBus;
+using Jalridex.Mddso.Api.Factories.Classes;
+using Jalridex.Mddso.Api.Factories.Interfaces;
+using Jalridex.Mddso.Api.Factories.Interfaces.UserQueries;
+using Jalridex.Mddso.Api.Helpers;
+using Jalridex.Mddso.Api.Helpers.Authentication;
+using Jalridex.Mddso.Api.Helpers.CoreEngines;
+using Jalridex.Mddso.Api.Helpers.CoreRules;
+using Jalridex.Mddso.Api.Helpers.ScanHelpers;
+using Jalridex.Mddso.Api.Helpers.Services;
+using Jalridex.Mddso.Api.Helpers.Webhook;
+using Jalridex.Mddso.Api.Helpers.Workflows;
+using Jalridex.Mddso.Api.Integrations;
+using Jalridex.Mddso.Api.Licensing.Helpers;
+using Jalridex.Mddso.Api.Licensing.Interfaces;
+using Jalridex.Mddso.Api.Mediator.Export.Csv;
+using Jalridex.Mddso.Api.Mediator.Ocm.EnrollmentPipeline;
+using Jalridex.Mddso.Api.Mediator.Ocm.UnEnrollmentPipeline;
+using Jalridex.Mddso.Api.Mediator.Scans.StartScan;
+using Jalridex.Mddso.Api.Mediator.Smtp.Helpers;
+using Jalridex.Mddso.Api.Mediator.Users.Helpers;
+using Jalridex.Mddso.Api.Queries.Classes;
+using Jalridex.Mddso.Api.Queries.Interfaces;
+using Jalridex.Mddso.Api.Authentication;
+using Jalridex.Mddso.Api.Validators;
+using Mddso.Common;
+using Mddso.Common.Data.Caching;
+using Mddso.Common.EventBus;
+using Mddso.Common.Services.Classes;
+using Mddso.Common.Services.Interfaces;
+using Mddso.Common.Services.Interfaces.ServiceSpecific.Strategies;
+using Mddso.Core.Common;
 using Jalridex.Mddso.Api.Constants;
 using Jalridex.Mddso.Api.Hubs;
 using Jalridex.Mddso.Api.Repositories;
@@ -52,7 +84,8 @@ services.AddHttpClient();
 services.AddHttpClient(HttpClientName.BasicClient);
 services.AddMediatR(configuration => configuration
     .RegisterServicesFromAssembly(typeof(Program).Assembly)
-    .RegisterServicesFromAssemblyContaining<GetLicenseQueryHandler>());
+    .RegisterServicesFromAssemblyContaining<GetLicenseQueryHandler>()
+    .AddOpenBehavior(typeof(ScansStartedMetricsBehavior<,>)));
 services.AddValidatorsFromAssembly(typeof(Program).Assembly);
 services.AddSignalR();
 services.AddOpenApi("v1", options => options.AddDocumentTransformer<OpenApiMetadataTransformer>());
@@ -63,10 +96,50 @@ services.AddScanData();
 services.AddEventBus();
 services.AddCacheServiceFactory();
 services.AddScoped<ICacheRepository, CacheRepository>();
+services.AddCrossDomainServices();
+services.AddAccountCachedProvider();
+services.AddDashboard();
+services.AddSingleton<IEventBusService, EventBusService>();
+services.AddSingleton<ICommonEventBusService>(sp => (EventBusService)sp.GetRequiredService<IEventBusService>());
+services.AddCacheableEventBusService();
+services.AddSingleton<IHttpClientProvider, HttpClientProvider>();
+services.AddSingleton<IStorageClient, StorageClient>();
+services.AddSingleton<IDnsResolver, DnsResolver>();
 
 // Licensing: the licence client of the licence server.
 services.AddSingleton<ILicenseTenantIdProvider, Jalridex.Mddso.Api.Licensing.LicenseTenantIdProvider>();
 services.AddSingleton<ILicenseClient, LicenseClient>();
+services.AddScoped<ILicenseActivationValidator, LicenseActivationValidator>();
+services.AddScoped<ILicenseHelper, LicenseHelper>();
+
+// Identity: tokens, secrets, users.
+services.AddScoped<ISecretManager, SecretManager>();
+services.AddScoped<IAuthTokenHelper, AuthTokenHelper>();
+services.AddScoped<ILoginDelayHandler, LoginDelayHandler>();
+services.AddScoped<IValidateUserHelper, ValidateUserHelper>();
+services.AddScoped<IUserQueryFactory, UserQueryFactory>();
+services.AddScoped<IVersionQueryFactory, VersionQueryFactory>();
+
+// Gateway helpers.
+services.AddScoped<IEnrollmentPipeline, EnrollmentPipelineCommandHandler>();
+services.AddScoped<IUnEnrollmentPipeline, UnEnrollmentPipelineCommandHandler>();
+services.AddScoped<ISmtpConfigTester, SmtpConfigTester>();
+services.AddScoped<IValidateSmtpServerHelper, ValidateSmtpServerHelper>();
+services.AddScoped<IJiraApiHelper, JiraApiHelper>();
+services.AddScoped<ICsvExportHelper, CsvExportHelper>();
+services.AddScoped<IScanHelper, ScanHelper>();
+services.AddScoped<IScanInstanceHelper, ScanInstanceHelper>();
+services.AddScoped<IScanInstanceRulesRetriever, ScanInstanceRulesRetriever>();
+services.AddScoped<IMdCoreEnginesStatusClient, MdCoreEnginesStatusClient>();
+services.AddScoped<IWebhookHelper, WebhookHelper>();
+services.AddScoped<IWorkflowResolver, WorkflowResolver>();
+services.AddScoped<IScanConfigurationValidator, ScanConfigurationValidator>();
+services.AddScoped<IScanScheduleValidator, ScanScheduleValidator>();
+services.AddScoped<IScanSourceValidator, ScanSourceValidator>();
+services.AddScoped<ILowsideFileDownloadService, LowsideFileDownloadService>();
+services.AddSingleton<IIncomingFileStreamRegistry, IncomingFileStreamRegistry>();
+services.AddScoped<IFileTransferStrategy, BundleFileTransferStrategy>();
+services.AddSingleton<IServiceCapabilityResolver, ApiServiceCapabilityResolver>();
 
 // Telemetry.
 services.AddSingleton<InventoryMetrics>();
@@ -75,9 +148,16 @@ services.AddSingleton<ITelemetryBootstrapper, TelemetryBootstrapper>();
 
 // Start: event bus, database key check, then the bus subscribers.
 services.AddSingleton<IDbKeyVerifier, DbKeyVerifier>();
+services.AddScoped<IScanService, ScanService>();
+services.AddSingleton<IDirectFileService, DirectFileService>();
 services.AddHostedService<Jalridex.Mddso.Api.ApiServiceHostedService>();
 
 services.Configure<StuckFileRecoveryOptions>(builder.Configuration.GetSection(StuckFileRecoveryOptions.SectionName));
+
+// The cross-domain hub's live log feed.
+services.AddSingleton<CrossDomainLogsBroadcaster>();
+services.AddSingleton<IPagedBroadcaster<CrossDomainTransferHub>>(sp => sp.GetRequiredService<CrossDomainLogsBroadcaster>());
+services.AddHostedService(sp => sp.GetRequiredService<CrossDomainLogsBroadcaster>());
 
 var app = builder.Build();
 
