@@ -18,7 +18,7 @@ using Jalridex.Mddso.Api.Mediator.Teams.UpdateTeamsConnection;
 using Jalridex.Mddso.Api.Mediator.Teams.DeleteTeamsConnection;
 using Jalridex.Mddso.Api.Mediator.Teams.GetTeamsConnection;
 using Jalridex.Mddso.Api.Mediator.Teams.GetTeamsConnections;
-using Jalridex.Mddso.Api.Mediator.HandlerResponse;
+using static Jalridex.Mddso.Api.Mediator.HandlerResponse;
 using Jalridex.Mddso.Api.Mediator.Settings.Telemetry;
 using Jalridex.Mddso.Api.Dtos.Settings.Telemetry;
 

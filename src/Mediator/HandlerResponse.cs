@@ -58,6 +58,18 @@ public class HandlerResponse
 public static class HandlerResponseExtensions
 {
     /// <summary>
+    /// Maps a bus reply's result to a handler result by meaning; the two enums differ in members and order.
+    /// </summary>
+    internal static HandlerResponse.ResultType ToHandlerResultType(this RpcResponse.ResultType resultType) =>
+        resultType switch
+        {
+            RpcResponse.ResultType.Success => HandlerResponse.ResultType.Success,
+            RpcResponse.ResultType.NotFound => HandlerResponse.ResultType.NotFound,
+            RpcResponse.ResultType.InternalError => HandlerResponse.ResultType.InternalError,
+            _ => HandlerResponse.ResultType.Error
+        };
+
+    /// <summary>
     /// MultiStatus is not counted as failed, because part of its actions may have succeeded.
     /// </summary>
     internal static bool IsFailed(this HandlerResponse.ResultType resultType) =>
