@@ -9,7 +9,7 @@ namespace jalridex.mdss.database.common;
 /// AES-CBC with PKCS7 padding. A ciphertext is Base64 of a fresh random 16-byte IV followed by the
 /// encrypted UTF-8 bytes.
 /// </summary>
-public sealed class ManagedAes
+public sealed class ManagedAes : IManagedAes
 {
     private const int IvLength = 16;
     private readonly byte[] key;

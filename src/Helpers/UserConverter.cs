@@ -8,7 +8,7 @@ internal static class UserConverter
     /// <summary>
     /// Field-for-field copy; the composite's Id becomes UserId on the DTO.
     /// </summary>
-    public static UserDto ConvertToDto(UserComposite item) => new()
+    public static UserDto ConvertToDto(this UserComposite item) => new()
     {
         UserId = item.Id,
         Username = item.UserName,

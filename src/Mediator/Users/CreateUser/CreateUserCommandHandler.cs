@@ -47,7 +47,7 @@ public class CreateUserCommandHandler(
 
         return new CreateUserCommandResponse
         {
-            Result = createUserResponse.Result,
+            Result = createUserResponse.Result.ToHandlerResultType(),
             ResponseKey = createUserResponse.ResponseKey,
             ResponseMessage = createUserResponse.ResponseMessage,
             UserDto = new()

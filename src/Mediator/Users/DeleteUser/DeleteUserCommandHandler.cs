@@ -32,7 +32,7 @@ public class DeleteUserCommandHandler(IEventBusService eventBusService, IEventBu
         // Result, key and message come straight from the back end reply.
         return new DeleteUserCommandResponse
         {
-            Result = deleteUserResponse.Result,
+            Result = deleteUserResponse.Result.ToHandlerResultType(),
             ResponseKey = deleteUserResponse.ResponseKey,
             ResponseMessage = deleteUserResponse.ResponseMessage
         };

@@ -80,7 +80,7 @@ namespace Jalridex.Mddso.Api.Mediator.Users.GetUsers
             // through as this handler's result.
             var response = new GetUsersQueryResponse
             {
-                Result = usersList.Result,
+                Result = usersList.Result.ToHandlerResultType(),
                 ResponseKey = usersList.ResponseKey,
                 ResponseMessage = usersList.ResponseMessage,
                 EnumerateUsersDto = enumerateUsers

@@ -41,7 +41,7 @@ public class RegisterUserCommandHandler(
         {
             return new RegisterUserCommandResponse
             {
-                Result = registerResponse.Result,
+                Result = registerResponse.Result.ToHandlerResultType(),
                 ResponseKey = registerResponse.ResponseKey,
                 ResponseMessage = registerResponse.ResponseMessage,
                 UserDto = new()
@@ -72,7 +72,7 @@ public class RegisterUserCommandHandler(
 
         return new RegisterUserCommandResponse
         {
-            Result = registerResponse.Result,
+            Result = registerResponse.Result.ToHandlerResultType(),
             ResponseKey = registerResponse.ResponseKey,
             ResponseMessage = registerResponse.ResponseMessage,
             UserDto = new()

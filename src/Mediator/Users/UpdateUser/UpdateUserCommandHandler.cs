@@ -72,7 +72,7 @@ public class UpdateUserCommandHandler(IUserRepository userRepository, IEventBusS
         {
             return new UpdateUserCommandResponse
             {
-                Result = updateUserResponse.Result,
+                Result = updateUserResponse.Result.ToHandlerResultType(),
                 ResponseKey = updateUserResponse.ResponseKey,
                 ResponseMessage = updateUserResponse.ResponseMessage
             };
@@ -83,7 +83,7 @@ public class UpdateUserCommandHandler(IUserRepository userRepository, IEventBusS
         {
             return new UpdateUserCommandResponse
             {
-                Result = updateUserResponse.Result,
+                Result = updateUserResponse.Result.ToHandlerResultType(),
                 ResponseKey = updateUserResponse.ResponseKey,
                 ResponseMessage = updateUserResponse.ResponseMessage
             };
@@ -111,7 +111,7 @@ public class UpdateUserCommandHandler(IUserRepository userRepository, IEventBusS
         // call.
         return new UpdateUserCommandResponse
         {
-            Result = updateUserResponse.Result,
+            Result = updateUserResponse.Result.ToHandlerResultType(),
             ResponseKey = updateUserResponse.ResponseKey,
             ResponseMessage = updateUserResponse.ResponseMessage
         };
