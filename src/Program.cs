@@ -4,6 +4,7 @@ using Jalridex.Mddso.Api.Configuration;
 using Jalridex.Mddso.Api.EventBus;
 using Jalridex.Mddso.Api.Factories.Classes;
 using Jalridex.Mddso.Api.Factories.Interfaces;
+using Jalridex.Mddso.Api.Factories.Interfaces.Licensing;
 using Jalridex.Mddso.Api.Factories.Interfaces.UserQueries;
 using Jalridex.Mddso.Api.Helpers;
 using Jalridex.Mddso.Api.Helpers.Authentication;
@@ -26,6 +27,10 @@ using Jalridex.Mddso.Api.Queries.Classes;
 using Jalridex.Mddso.Api.Queries.Interfaces;
 using Jalridex.Mddso.Api.Authentication;
 using Jalridex.Mddso.Api.Validators;
+using Jalridex.Mddso.Api.Telemetry;
+using Jalridex.Mddso.Api.Mediator.Settings.Telemetry;
+using Jalridex.Mddso.Api.Services.Export.Spdx;
+using Mddso.Common.Grpc.Client;
 using Mddso.Common;
 using Mddso.Common.Data.Caching;
 using Mddso.Common.EventBus;
@@ -77,6 +82,7 @@ services.AddApiVersioning(options =>
 var connectionString = Environment.GetEnvironmentVariable("POSTGRESQL_URL")
     ?? throw new InvalidOperationException("The 'POSTGRESQL_URL' environment variable is not set.");
 
+services.AddAuth();
 services.AddAuthz();
 services.BuildCorsConfig(builder.Environment);
 services.AddDistributedCache();
@@ -105,15 +111,19 @@ services.AddCacheableEventBusService();
 services.AddSingleton<IHttpClientProvider, HttpClientProvider>();
 services.AddSingleton<IStorageClient, StorageClient>();
 services.AddSingleton<IDnsResolver, DnsResolver>();
+services.AddSingleton<IInternalFileTransferClient, InternalFileTransferClient>();
 
 // Licensing: the licence client of the licence server.
 services.AddSingleton<ILicenseTenantIdProvider, Jalridex.Mddso.Api.Licensing.LicenseTenantIdProvider>();
 services.AddSingleton<ILicenseClient, LicenseClient>();
+services.AddScoped<ILicensingCommandFactory, LicensingCommandFactory>();
 services.AddScoped<ILicenseActivationValidator, LicenseActivationValidator>();
 services.AddScoped<ILicenseHelper, LicenseHelper>();
 
 // Identity: tokens, secrets, users.
 services.AddScoped<ISecretManager, SecretManager>();
+services.AddScoped<ISessionExtender, SessionExtender>();
+services.AddScoped<IHmacAuthHelper, HmacAuthHelper>();
 services.AddScoped<IAuthTokenHelper, AuthTokenHelper>();
 services.AddScoped<ILoginDelayHandler, LoginDelayHandler>();
 services.AddScoped<IValidateUserHelper, ValidateUserHelper>();
@@ -128,6 +138,7 @@ services.AddScoped<IValidateSmtpServerHelper, ValidateSmtpServerHelper>();
 services.AddScoped<IJiraApiHelper, JiraApiHelper>();
 services.AddScoped<ICsvExportHelper, CsvExportHelper>();
 services.AddScoped<IScanHelper, ScanHelper>();
+services.AddScoped<IScanConfigurationHelper, ScanConfigurationHelper>();
 services.AddScoped<IScanInstanceHelper, ScanInstanceHelper>();
 services.AddScoped<IScanInstanceRulesRetriever, ScanInstanceRulesRetriever>();
 services.AddScoped<IMdCoreEnginesStatusClient, MdCoreEnginesStatusClient>();
@@ -145,6 +156,11 @@ services.AddSingleton<IServiceCapabilityResolver, ApiServiceCapabilityResolver>(
 services.AddSingleton<InventoryMetrics>();
 services.AddSingleton<ScanMetrics>();
 services.AddSingleton<ITelemetryBootstrapper, TelemetryBootstrapper>();
+services.AddScoped<TelemetrySettingsStore>();
+services.AddScoped<ITelemetryCollectorFactory, TelemetryCollectorFactory>();
+
+// Exports.
+services.AddScoped<ISpdxFormatterFactory, SpdxFormatterFactory>();
 
 // Start: event bus, database key check, then the bus subscribers.
 services.AddSingleton<IDbKeyVerifier, DbKeyVerifier>();

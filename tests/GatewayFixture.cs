@@ -1,4 +1,5 @@
 using Jalridex.StandIn.Services;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.Hosting;
 
@@ -27,7 +28,8 @@ public sealed class GatewayFixture : IAsyncLifetime
         standIns = StandInHost.Build([]);
         await standIns.StartAsync();
 
-        Factory = new WebApplicationFactory<Program>();
+        // Production, as deployed: no development-only service validation or CORS.
+        Factory = new WebApplicationFactory<Program>().WithWebHostBuilder(host => host.UseEnvironment("Production"));
         Client = Factory.CreateClient();
     }
 
