@@ -1,7 +1,7 @@
 using System.Data.Common;
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using Mddso.Common.Data.Composites.ScanScheduleCompositeBase;
+using static Mddso.Common.Data.Composites.ScanScheduleCompositeBase;
 using Mddso.Common.Data.Contexts;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;

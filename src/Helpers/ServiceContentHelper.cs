@@ -9,6 +9,7 @@ using Mddso.Common.Models.Pagination;
 using Mddso.Common.RpcResponses;
 using Jalridex.Mddso.Api.Exceptions;
 using Jalridex.Mddso.Api.Extensions;
+using Jalridex.Mddso.Api.Helpers.Services;
 using Jalridex.Mddso.Api.Models;
 using Jalridex.Mddso.Api.Repositories;
 using System.Text.Json;

@@ -1,4 +1,5 @@
 using Mddso.Common.Data.Entities;
+using Jalridex.Mddso.Api.Models;
 
 namespace Jalridex.Mddso.Api.Validators;
 

@@ -1,3 +1,5 @@
+using Jalridex.Mddso.Api.Mediator;
+
 namespace Jalridex.Mddso.Api.Dtos.Scan.Create;
 
 /// <summary>

@@ -3,7 +3,7 @@
 using System.ComponentModel.DataAnnotations;
 using Mddso.Common.Services.Interfaces;
 using Jalridex.Mddso.Api.Constants;
-using HandlerResponse = Jalridex.Mddso.Api.Mediator.Common.HandlerResponse;
+using HandlerResponse = Jalridex.Mddso.Api.Mediator.HandlerResponse;
 
 namespace Jalridex.Mddso.Api.Mediator.Highside.DeleteHighsideConfig;
 

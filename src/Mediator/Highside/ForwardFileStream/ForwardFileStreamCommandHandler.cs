@@ -4,7 +4,7 @@ using Mddso.Common.Classes;
 using Mddso.Common.Services.Interfaces;
 using Microsoft.Extensions.Logging;
 using Jalridex.Mddso.Api.Helpers.Services;
-using HandlerResponse = Jalridex.Mddso.Api.Mediator.Common.HandlerResponse;
+using HandlerResponse = Jalridex.Mddso.Api.Mediator.HandlerResponse;
 // ReSharper disable InconsistentNaming
 
 namespace Jalridex.Mddso.Api.Mediator.Highside.ForwardFileStream;

@@ -2,7 +2,7 @@ using System.Text.Json;
 using Microsoft.Extensions.Logging;
 using MediatR;
 using Mddso.Common.Data.Entities;
-using Mddso.Common.Data.Composites.ScanScheduleCompositeBase;
+using static Mddso.Common.Data.Composites.ScanScheduleCompositeBase;
 using Mddso.Common.Data.Repositories;
 using Jalridex.Mddso.Api.Dtos.Jobs;
 using Jalridex.Mddso.Api.Extensions;

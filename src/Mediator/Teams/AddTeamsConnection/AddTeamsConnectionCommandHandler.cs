@@ -2,6 +2,7 @@ using Mddso.Common.Data.Entities;
 using Mddso.Common.Events.Teams;
 using jalridex.mdss.database.common;
 using jalridex.mdss.eventbus.common;
+using Jalridex.Mddso.Api.EventBus;
 
 namespace Jalridex.Mddso.Api.Mediator.Teams.AddTeamsConnection;
 
