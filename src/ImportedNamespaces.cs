@@ -18,3 +18,13 @@ namespace Jalridex.Mddso.Api.Models.Responses.DataModels.MetaScan { }
 namespace Jalridex.Mddso.Api.Models.Users.Authentication.Validator { }
 namespace Jalridex.Mddso.Api.Services.Events { }
 namespace Jalridex.Mddso.Api.SettingsOptions { }
+
+// Shared-library namespaces imported with nothing used from them; a namespace with no type is not part of
+// a library's metadata, so they are declared in this compilation.
+namespace Mddso.Common.Configurations { }
+namespace Mddso.Common.Enums { }
+namespace Mddso.Common.Exceptions { }
+namespace Mddso.Common.Models.MetaScan { }
+namespace Mddso.Common.Storage { }
+namespace Mddso.Common.Validators { }
+namespace Mddso.Grpc.MDCS { }

@@ -1,5 +1,5 @@
 using Mddso.Common.Data.Entities;
-using Jalridex.Mddso.Api.Models;
+using FluentValidation.Results;
 
 namespace Jalridex.Mddso.Api.Validators;
 
