@@ -1,3 +1,4 @@
+using Mddso.Common.Models;
 using Mddso.Common.Models.Packages;
 
 namespace Mddso.Common.Data.Entities;
@@ -31,6 +32,33 @@ public class Package
 
     public DateTime? ReleaseDate { get; set; }
 
+    /// <summary>
+    /// Whether the package is an archive (container layers report it; null when unknown).
+    /// </summary>
+    public bool? Archive { get; set; }
+
+    /// <summary>
+    /// Whether the package is an executable (container layers report it; null when unknown).
+    /// </summary>
+    public bool? Executable { get; set; }
+
+    /// <summary>
+    /// The package's licences, split by the workflow's licence policy.
+    /// </summary>
+    public Licenses? Licenses { get; set; }
+
+    /// <summary>
+    /// Hashes of the package's files and of the container steps that contained it.
+    /// </summary>
+    public List<Hash>? Hashes { get; set; }
+
+    public List<Dependency>? Dependencies { get; set; }
+
+    /// <summary>
+    /// Newest published version, as the engine reported it.
+    /// </summary>
+    public LatestPackageInfo? Latest { get; set; }
+
     public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
 
     public DateTime LastUpdated { get; set; } = DateTime.UtcNow;
@@ -40,4 +68,11 @@ public class Package
     public List<Cve> Vulnerabilities { get; set; } = [];
 
     public List<PackageLabel> Labels { get; set; } = [];
+
+    /// <summary>
+    /// Not stored. Set on a package built from one scan's findings: saving it merges it into the stored
+    /// package of the same id (repository references and hashes are combined, labels and creation time
+    /// kept) instead of replacing it.
+    /// </summary>
+    public bool MergeWithStored { get; set; }
 }

@@ -31,18 +31,107 @@ public sealed class PackageRepository(IDbContextFactory<CommonDbContext> context
 
     public async Task CreatePackage(Package package, CancellationToken cancellationToken = default)
     {
-        await using var context = await contextFactory.CreateDbContextAsync(cancellationToken);
         if (string.IsNullOrEmpty(package.Id))
             package.Id = Guid.NewGuid().ToString("N");
-        package.LastUpdated = DateTime.UtcNow;
 
-        var exists = await context.Packages.AnyAsync(p => p.Id == package.Id, cancellationToken);
-        if (exists)
-            context.Packages.Update(package);
-        else
-            context.Packages.Add(package);
-        await context.SaveChangesAsync(cancellationToken);
+        // Two scans (or two files of one scan) may save the same package at once: a lost insert race
+        // is retried once, which then finds the stored row and merges into it.
+        for (var attempt = 0; ; attempt++)
+        {
+            await using var context = await contextFactory.CreateDbContextAsync(cancellationToken);
+            package.LastUpdated = DateTime.UtcNow;
+            var stored = package.MergeWithStored
+                ? await context.Packages.FirstOrDefaultAsync(p => p.Id == package.Id, cancellationToken)
+                : null;
+
+            if (stored != null)
+            {
+                MergeInto(stored, package);
+            }
+            else if (await context.Packages.AnyAsync(p => p.Id == package.Id, cancellationToken))
+            {
+                context.Packages.Update(package);
+            }
+            else
+            {
+                context.Packages.Add(package);
+            }
+
+            try
+            {
+                await context.SaveChangesAsync(cancellationToken);
+                return;
+            }
+            catch (DbUpdateException) when (attempt == 0 && package.MergeWithStored && stored == null)
+            {
+            }
+        }
     }
+
+    /// <summary>
+    /// Folds a package found by a scan into the stored one: the scan's facts (licences, vulnerabilities,
+    /// dependencies, latest version, ...) replace the stored ones, repository references are combined by
+    /// (connection, repository, reference) with their scan ids joined, hashes are joined, and the stored
+    /// labels and creation time are kept.
+    /// </summary>
+    private static void MergeInto(Package stored, Package found)
+    {
+        stored.Uid = found.Uid ?? stored.Uid;
+        stored.Name = found.Name;
+        stored.Version = found.Version;
+        stored.Ecosystem = found.Ecosystem;
+        stored.Group = found.Group ?? stored.Group;
+        stored.PackageType = found.PackageType ?? stored.PackageType;
+        stored.SupplierName = found.SupplierName ?? stored.SupplierName;
+        stored.Url = found.Url ?? stored.Url;
+        stored.ReleaseDate = found.ReleaseDate ?? stored.ReleaseDate;
+        stored.Archive = found.Archive ?? stored.Archive;
+        stored.Executable = found.Executable ?? stored.Executable;
+        stored.Licenses = found.Licenses ?? stored.Licenses;
+        stored.Dependencies = found.Dependencies ?? stored.Dependencies;
+        stored.Latest = found.Latest ?? stored.Latest;
+        stored.Vulnerabilities = found.Vulnerabilities;
+        stored.LastUpdated = found.LastUpdated;
+
+        var hashes = stored.Hashes ?? [];
+        foreach (var hash in found.Hashes ?? [])
+        {
+            if (!hashes.Any(h => h.Sha256 == hash.Sha256 && h.FileName == hash.FileName))
+                hashes.Add(hash);
+        }
+        stored.Hashes = hashes;
+
+        var repositories = stored.Repositories.Select(Copy).ToList();
+        foreach (var reference in found.Repositories)
+        {
+            var match = repositories.FirstOrDefault(r => r.Connection == reference.Connection
+                                                         && r.Repository == reference.Repository
+                                                         && r.Reference == reference.Reference);
+            if (match == null)
+            {
+                repositories.Add(Copy(reference));
+                continue;
+            }
+
+            match.ScanIds = match.ScanIds.Concat(reference.ScanIds).Distinct().ToList();
+            match.StorageId = reference.StorageId ?? match.StorageId;
+            match.RepositoryId = reference.RepositoryId ?? match.RepositoryId;
+            if (reference.Scanned > match.Scanned || match.Scanned == null)
+                match.Scanned = reference.Scanned;
+        }
+        stored.Repositories = repositories;
+    }
+
+    private static RepositoryReference Copy(RepositoryReference reference) => new()
+    {
+        Connection = reference.Connection,
+        Repository = reference.Repository,
+        Reference = reference.Reference,
+        StorageId = reference.StorageId,
+        RepositoryId = reference.RepositoryId,
+        ScanIds = [.. reference.ScanIds],
+        Scanned = reference.Scanned
+    };
 
     public async Task<bool> DeletePackageById(string id, CancellationToken cancellationToken = default)
     {
@@ -54,12 +143,14 @@ public sealed class PackageRepository(IDbContextFactory<CommonDbContext> context
     {
         await using var context = await contextFactory.CreateDbContextAsync(cancellationToken);
         var packages = await context.Packages
-            .Where(p => p.Repositories.Any(r => r.ScanId == scanId))
+            .Where(p => p.Repositories.Any(r => r.ScanIds.Contains(scanId)))
             .ToListAsync(cancellationToken);
 
         foreach (var package in packages)
         {
-            package.Repositories.RemoveAll(r => r.ScanId == scanId);
+            foreach (var reference in package.Repositories)
+                reference.ScanIds.Remove(scanId);
+            package.Repositories.RemoveAll(r => r.ScanIds.Count == 0);
             if (package.Repositories.Count == 0)
                 context.Packages.Remove(package);
             else
