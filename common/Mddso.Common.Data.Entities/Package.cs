@@ -26,6 +26,8 @@ public class Package
 
     public string? PackageType { get; set; }
 
+    public string? Description { get; set; }
+
     public string? SupplierName { get; set; }
 
     public string? Url { get; set; }
@@ -41,6 +43,21 @@ public class Package
     /// Whether the package is an executable (container layers report it; null when unknown).
     /// </summary>
     public bool? Executable { get; set; }
+
+    /// <summary>
+    /// Whether the package holds structured data (container layers report it; null when unknown).
+    /// </summary>
+    public bool? Structured { get; set; }
+
+    /// <summary>
+    /// Whether the version is the newest published one (null when unknown).
+    /// </summary>
+    public bool? UpToDate { get; set; }
+
+    /// <summary>
+    /// How often new versions are published, as the engine words it (for example "monthly").
+    /// </summary>
+    public string? UpdateFrequency { get; set; }
 
     /// <summary>
     /// The package's licences, split by the workflow's licence policy.

@@ -82,6 +82,10 @@ public sealed class PackageRepository(IDbContextFactory<CommonDbContext> context
         stored.Ecosystem = found.Ecosystem;
         stored.Group = found.Group ?? stored.Group;
         stored.PackageType = found.PackageType ?? stored.PackageType;
+        stored.Description = found.Description ?? stored.Description;
+        stored.UpToDate = found.UpToDate ?? stored.UpToDate;
+        stored.UpdateFrequency = found.UpdateFrequency ?? stored.UpdateFrequency;
+        stored.Structured = found.Structured ?? stored.Structured;
         stored.SupplierName = found.SupplierName ?? stored.SupplierName;
         stored.Url = found.Url ?? stored.Url;
         stored.ReleaseDate = found.ReleaseDate ?? stored.ReleaseDate;

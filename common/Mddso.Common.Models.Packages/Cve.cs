@@ -15,7 +15,7 @@ public class Cve
 
     public List<string>? Aliases { get; set; }
 
-    public List<string>? Cwes { get; set; }
+    public IEnumerable<string>? Cwes { get; set; }
 
     public string? FixedVersion { get; set; }
 

@@ -20,15 +20,23 @@ public class ContainerPackage
 
     public string? PackageType { get; set; }
 
+    public string? Description { get; set; }
+
     public string? SupplierName { get; set; }
 
     public string? Url { get; set; }
 
     public DateTime? ReleaseDate { get; set; }
 
+    public bool? UpToDate { get; set; }
+
+    public string? UpdateFrequency { get; set; }
+
     public bool? Archive { get; set; }
 
     public bool? Executable { get; set; }
+
+    public bool? Structured { get; set; }
 
     public List<Hash>? Hashes { get; set; }
 

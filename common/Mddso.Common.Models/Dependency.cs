@@ -7,6 +7,11 @@ namespace Mddso.Common.Models;
 /// </summary>
 public class Dependency
 {
+    /// <summary>
+    /// Stable identifier of the dependency version (for example its purl).
+    /// </summary>
+    public string? Uid { get; set; }
+
     public string Ecosystem { get; set; } = string.Empty;
 
     public string Group { get; set; } = string.Empty;

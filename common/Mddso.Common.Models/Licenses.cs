@@ -5,7 +5,7 @@ namespace Mddso.Common.Models;
 /// </summary>
 public class Licenses
 {
-    public List<LicenseInfo>? Allowed { get; set; }
+    public IEnumerable<LicenseInfo>? Allowed { get; set; }
 
-    public List<LicenseInfo>? Blocked { get; set; }
+    public IEnumerable<LicenseInfo>? Blocked { get; set; }
 }

@@ -23,11 +23,17 @@ public class SourceCodePackage
 
     public string? PackageType { get; set; }
 
+    public string? Description { get; set; }
+
     public string? SupplierName { get; set; }
 
     public string? Url { get; set; }
 
     public DateTime? ReleaseDate { get; set; }
+
+    public bool? UpToDate { get; set; }
+
+    public string? UpdateFrequency { get; set; }
 
     public Licenses? Licenses { get; set; }
 

@@ -1,4 +1,4 @@
-namespace Mddso.Common.Models.Packages;
+namespace Mddso.Common.Models;
 
 /// <summary>
 /// SHA-256 of a file of a package, as the API returns it.
