@@ -41,12 +41,13 @@ public sealed class PackageRepository(IDbContextFactory<CommonDbContext> context
             await using var context = await contextFactory.CreateDbContextAsync(cancellationToken);
             package.LastUpdated = DateTime.UtcNow;
             var stored = package.MergeWithStored
-                ? await context.Packages.FirstOrDefaultAsync(p => p.Id == package.Id, cancellationToken)
+                ? await context.Packages.AsNoTracking().FirstOrDefaultAsync(p => p.Id == package.Id, cancellationToken)
                 : null;
 
             if (stored != null)
             {
                 MergeInto(stored, package);
+                context.Packages.Update(stored);
             }
             else if (await context.Packages.AnyAsync(p => p.Id == package.Id, cancellationToken))
             {
@@ -145,23 +146,31 @@ public sealed class PackageRepository(IDbContextFactory<CommonDbContext> context
 
     public async Task CleanupPackagesForDeletedScan(string scanId, CancellationToken cancellationToken = default)
     {
+        // Done in SQL on the jsonb column: EF's change tracking fails when a scan-id list inside the JSON
+        // repository collection gets shorter. A package is deleted when no repository keeps another scan.
         await using var context = await contextFactory.CreateDbContextAsync(cancellationToken);
-        var packages = await context.Packages
-            .Where(p => p.Repositories.Any(r => r.ScanIds.Contains(scanId)))
-            .ToListAsync(cancellationToken);
-
-        foreach (var package in packages)
-        {
-            foreach (var reference in package.Repositories)
-                reference.ScanIds.Remove(scanId);
-            package.Repositories.RemoveAll(r => r.ScanIds.Count == 0);
-            if (package.Repositories.Count == 0)
-                context.Packages.Remove(package);
-            else
-                package.LastUpdated = DateTime.UtcNow;
-        }
-
-        await context.SaveChangesAsync(cancellationToken);
+        await using var transaction = await context.Database.BeginTransactionAsync(cancellationToken);
+        var now = DateTime.UtcNow;
+        await context.Database.ExecuteSqlInterpolatedAsync($"""
+            DELETE FROM packages p
+            WHERE p."Repositories" @> jsonb_build_array(jsonb_build_object('ScanIds', jsonb_build_array({scanId}::text)))
+              AND NOT EXISTS (
+                  SELECT 1 FROM jsonb_array_elements(p."Repositories") r, jsonb_array_elements_text(r->'ScanIds') s
+                  WHERE s <> {scanId}::text)
+            """, cancellationToken);
+        await context.Database.ExecuteSqlInterpolatedAsync($"""
+            UPDATE packages p
+            SET "Repositories" = COALESCE((
+                    SELECT jsonb_agg(jsonb_set(r, ARRAY['ScanIds'], (
+                        SELECT jsonb_agg(s) FROM jsonb_array_elements(r->'ScanIds') s
+                        WHERE s <> to_jsonb({scanId}::text))) ORDER BY o)
+                    FROM jsonb_array_elements(p."Repositories") WITH ORDINALITY AS e(r, o)
+                    WHERE EXISTS (SELECT 1 FROM jsonb_array_elements_text(r->'ScanIds') s WHERE s <> {scanId}::text)),
+                '[]'::jsonb),
+                "LastUpdated" = {now}
+            WHERE p."Repositories" @> jsonb_build_array(jsonb_build_object('ScanIds', jsonb_build_array({scanId}::text)))
+            """, cancellationToken);
+        await transaction.CommitAsync(cancellationToken);
     }
 
     public async Task<List<PackageLabel>> GetPackageLabels(string packageId, CancellationToken cancellationToken = default)
