@@ -31,18 +31,112 @@ public sealed class PackageRepository(IDbContextFactory<CommonDbContext> context
 
     public async Task CreatePackage(Package package, CancellationToken cancellationToken = default)
     {
-        await using var context = await contextFactory.CreateDbContextAsync(cancellationToken);
         if (string.IsNullOrEmpty(package.Id))
             package.Id = Guid.NewGuid().ToString("N");
-        package.LastUpdated = DateTime.UtcNow;
 
-        var exists = await context.Packages.AnyAsync(p => p.Id == package.Id, cancellationToken);
-        if (exists)
-            context.Packages.Update(package);
-        else
-            context.Packages.Add(package);
-        await context.SaveChangesAsync(cancellationToken);
+        // Two scans (or two files of one scan) may save the same package at once: a lost insert race
+        // is retried once, which then finds the stored row and merges into it.
+        for (var attempt = 0; ; attempt++)
+        {
+            await using var context = await contextFactory.CreateDbContextAsync(cancellationToken);
+            package.LastUpdated = DateTime.UtcNow;
+            var stored = package.MergeWithStored
+                ? await context.Packages.AsNoTracking().FirstOrDefaultAsync(p => p.Id == package.Id, cancellationToken)
+                : null;
+
+            if (stored != null)
+            {
+                MergeInto(stored, package);
+                context.Packages.Update(stored);
+            }
+            else if (await context.Packages.AnyAsync(p => p.Id == package.Id, cancellationToken))
+            {
+                context.Packages.Update(package);
+            }
+            else
+            {
+                context.Packages.Add(package);
+            }
+
+            try
+            {
+                await context.SaveChangesAsync(cancellationToken);
+                return;
+            }
+            catch (DbUpdateException) when (attempt == 0 && package.MergeWithStored && stored == null)
+            {
+            }
+        }
     }
+
+    /// <summary>
+    /// Folds a package found by a scan into the stored one: the scan's facts (licences, vulnerabilities,
+    /// dependencies, latest version, ...) replace the stored ones, repository references are combined by
+    /// (connection, repository, reference) with their scan ids joined, hashes are joined, and the stored
+    /// labels and creation time are kept.
+    /// </summary>
+    private static void MergeInto(Package stored, Package found)
+    {
+        stored.Uid = found.Uid ?? stored.Uid;
+        stored.Name = found.Name;
+        stored.Version = found.Version;
+        stored.Ecosystem = found.Ecosystem;
+        stored.Group = found.Group ?? stored.Group;
+        stored.PackageType = found.PackageType ?? stored.PackageType;
+        stored.Description = found.Description ?? stored.Description;
+        stored.UpToDate = found.UpToDate ?? stored.UpToDate;
+        stored.UpdateFrequency = found.UpdateFrequency ?? stored.UpdateFrequency;
+        stored.Structured = found.Structured ?? stored.Structured;
+        stored.SupplierName = found.SupplierName ?? stored.SupplierName;
+        stored.Url = found.Url ?? stored.Url;
+        stored.ReleaseDate = found.ReleaseDate ?? stored.ReleaseDate;
+        stored.Archive = found.Archive ?? stored.Archive;
+        stored.Executable = found.Executable ?? stored.Executable;
+        stored.Licenses = found.Licenses ?? stored.Licenses;
+        stored.Dependencies = found.Dependencies ?? stored.Dependencies;
+        stored.Latest = found.Latest ?? stored.Latest;
+        stored.Vulnerabilities = found.Vulnerabilities;
+        stored.LastUpdated = found.LastUpdated;
+
+        var hashes = stored.Hashes ?? [];
+        foreach (var hash in found.Hashes ?? [])
+        {
+            if (!hashes.Any(h => h.Sha256 == hash.Sha256 && h.FileName == hash.FileName))
+                hashes.Add(hash);
+        }
+        stored.Hashes = hashes;
+
+        var repositories = stored.Repositories.Select(Copy).ToList();
+        foreach (var reference in found.Repositories)
+        {
+            var match = repositories.FirstOrDefault(r => r.Connection == reference.Connection
+                                                         && r.Repository == reference.Repository
+                                                         && r.Reference == reference.Reference);
+            if (match == null)
+            {
+                repositories.Add(Copy(reference));
+                continue;
+            }
+
+            match.ScanIds = match.ScanIds.Concat(reference.ScanIds).Distinct().ToList();
+            match.StorageId = reference.StorageId ?? match.StorageId;
+            match.RepositoryId = reference.RepositoryId ?? match.RepositoryId;
+            if (reference.Scanned > match.Scanned || match.Scanned == null)
+                match.Scanned = reference.Scanned;
+        }
+        stored.Repositories = repositories;
+    }
+
+    private static RepositoryReference Copy(RepositoryReference reference) => new()
+    {
+        Connection = reference.Connection,
+        Repository = reference.Repository,
+        Reference = reference.Reference,
+        StorageId = reference.StorageId,
+        RepositoryId = reference.RepositoryId,
+        ScanIds = [.. reference.ScanIds],
+        Scanned = reference.Scanned
+    };
 
     public async Task<bool> DeletePackageById(string id, CancellationToken cancellationToken = default)
     {
@@ -52,21 +146,31 @@ public sealed class PackageRepository(IDbContextFactory<CommonDbContext> context
 
     public async Task CleanupPackagesForDeletedScan(string scanId, CancellationToken cancellationToken = default)
     {
+        // Done in SQL on the jsonb column: EF's change tracking fails when a scan-id list inside the JSON
+        // repository collection gets shorter. A package is deleted when no repository keeps another scan.
         await using var context = await contextFactory.CreateDbContextAsync(cancellationToken);
-        var packages = await context.Packages
-            .Where(p => p.Repositories.Any(r => r.ScanId == scanId))
-            .ToListAsync(cancellationToken);
-
-        foreach (var package in packages)
-        {
-            package.Repositories.RemoveAll(r => r.ScanId == scanId);
-            if (package.Repositories.Count == 0)
-                context.Packages.Remove(package);
-            else
-                package.LastUpdated = DateTime.UtcNow;
-        }
-
-        await context.SaveChangesAsync(cancellationToken);
+        await using var transaction = await context.Database.BeginTransactionAsync(cancellationToken);
+        var now = DateTime.UtcNow;
+        await context.Database.ExecuteSqlInterpolatedAsync($"""
+            DELETE FROM packages p
+            WHERE p."Repositories" @> jsonb_build_array(jsonb_build_object('ScanIds', jsonb_build_array({scanId}::text)))
+              AND NOT EXISTS (
+                  SELECT 1 FROM jsonb_array_elements(p."Repositories") r, jsonb_array_elements_text(r->'ScanIds') s
+                  WHERE s <> {scanId}::text)
+            """, cancellationToken);
+        await context.Database.ExecuteSqlInterpolatedAsync($"""
+            UPDATE packages p
+            SET "Repositories" = COALESCE((
+                    SELECT jsonb_agg(jsonb_set(r, ARRAY['ScanIds'], (
+                        SELECT jsonb_agg(s) FROM jsonb_array_elements(r->'ScanIds') s
+                        WHERE s <> to_jsonb({scanId}::text))) ORDER BY o)
+                    FROM jsonb_array_elements(p."Repositories") WITH ORDINALITY AS e(r, o)
+                    WHERE EXISTS (SELECT 1 FROM jsonb_array_elements_text(r->'ScanIds') s WHERE s <> {scanId}::text)),
+                '[]'::jsonb),
+                "LastUpdated" = {now}
+            WHERE p."Repositories" @> jsonb_build_array(jsonb_build_object('ScanIds', jsonb_build_array({scanId}::text)))
+            """, cancellationToken);
+        await transaction.CommitAsync(cancellationToken);
     }
 
     public async Task<List<PackageLabel>> GetPackageLabels(string packageId, CancellationToken cancellationToken = default)
