@@ -13,8 +13,75 @@ namespace Jalridex.StandIn.Services.UserManagement;
 
 internal sealed partial class UserManagementStandIn
 {
-    // TODO: AddApiKeyRpcEvent and UpdateApiKeyRpcEvent are not in the gateway's build yet (AddApiKeyDto
-    // and UpdateApiKeyDto are missing); their routes get answered once they build.
+    /// <summary>
+    /// Stores a new key for an existing user; a value already stored is refused.
+    /// </summary>
+    private async Task<AddApiKeyRpcResponse> AddApiKey(AddApiKeyRpcEvent request, CancellationToken cancellationToken)
+    {
+        var dto = request.ApiKey;
+        if (string.IsNullOrEmpty(dto.Value) || string.IsNullOrEmpty(dto.UserId))
+        {
+            return Reply<AddApiKeyRpcResponse>(RpcResponse.ResultType.BadRequest, "REST_API_MSG_INVALID_CONFIG",
+                "An API key needs a value and a user.");
+        }
+
+        await using var context = await contextFactory.CreateDbContextAsync(cancellationToken);
+        if (!await context.Users.AnyAsync(u => u.Id == dto.UserId, cancellationToken))
+        {
+            return Reply<AddApiKeyRpcResponse>(RpcResponse.ResultType.NotFound, "REST_API_MSG_FAILED_USER_NOT_FOUND",
+                "The user could not be found.");
+        }
+
+        if (await context.UserApiKeys.AnyAsync(k => k.Value == dto.Value, cancellationToken))
+        {
+            return Reply<AddApiKeyRpcResponse>(RpcResponse.ResultType.BadRequest, "REST_API_MSG_FAILED_API_KEY_EXISTS",
+                "The API Key already exists.");
+        }
+
+        var key = new UserApiKey
+        {
+            Value = dto.Value,
+            UserId = dto.UserId,
+            Type = dto.Type.ToString(),
+            Scope = dto.Scope.ToString(),
+            CreatedAt = dto.CreatedAt == default ? DateTime.UtcNow : dto.CreatedAt.ToUniversalTime()
+        };
+        context.UserApiKeys.Add(key);
+        await context.SaveChangesAsync(cancellationToken);
+        logger.LogInformation("API key {ApiKeyId} added for user {UserId}.", key.Id, key.UserId);
+
+        var response = Success<AddApiKeyRpcResponse>("API Key was added successfully.");
+        response.AddedApiKey = ToDto(key);
+        return response;
+    }
+
+    /// <summary>
+    /// Replaces the value of a stored key; NotFound when there is no such key.
+    /// </summary>
+    private async Task<UpdateApiKeyRpcResponse> UpdateApiKey(UpdateApiKeyRpcEvent request, CancellationToken cancellationToken)
+    {
+        if (string.IsNullOrEmpty(request.ApiKey.Value))
+        {
+            return Reply<UpdateApiKeyRpcResponse>(RpcResponse.ResultType.BadRequest, "REST_API_MSG_INVALID_CONFIG",
+                "An API key needs a value.");
+        }
+
+        await using var context = await contextFactory.CreateDbContextAsync(cancellationToken);
+        var key = await context.UserApiKeys.FirstOrDefaultAsync(k => k.Id == request.ApiKeyId, cancellationToken);
+        if (key is null)
+        {
+            return Reply<UpdateApiKeyRpcResponse>(RpcResponse.ResultType.NotFound, "REST_API_MSG_FAILED_API_KEY_NOT_FOUND",
+                "The API Key could not be found.");
+        }
+
+        key.Value = request.ApiKey.Value;
+        await context.SaveChangesAsync(cancellationToken);
+        logger.LogInformation("API key {ApiKeyId} updated.", key.Id);
+
+        var response = Success<UpdateApiKeyRpcResponse>("API Key was updated successfully.");
+        response.UpdatedApiKey = ToDto(key);
+        return response;
+    }
 
     /// <summary>
     /// One key by id, by stored (encrypted) value, or the user's newest key; NotFound when none.

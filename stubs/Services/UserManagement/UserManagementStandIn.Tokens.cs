@@ -13,8 +13,60 @@ namespace Jalridex.StandIn.Services.UserManagement;
 
 internal sealed partial class UserManagementStandIn
 {
-    // TODO: AddResetTokenRpcEvent and GetResetTokenRpcResponse are not in the gateway's build yet
-    // (ResetTokenDto is missing); their routes get answered once they build.
+    /// <summary>
+    /// Stores a reset token of an existing user; the user's older reset tokens are replaced.
+    /// </summary>
+    private async Task<AddResetTokenRpcResponse> AddResetToken(AddResetTokenRpcEvent request,
+        CancellationToken cancellationToken)
+    {
+        var dto = request.ResetToken;
+        await using var context = await contextFactory.CreateDbContextAsync(cancellationToken);
+        if (!await context.Users.AnyAsync(u => u.Id == dto.UserId, cancellationToken))
+        {
+            return Reply<AddResetTokenRpcResponse>(RpcResponse.ResultType.NotFound, "REST_API_MSG_FAILED_USER_NOT_FOUND",
+                "The user could not be found.");
+        }
+
+        await context.PasswordResetTokens.Where(t => t.UserId == dto.UserId).ExecuteDeleteAsync(cancellationToken);
+        context.PasswordResetTokens.Add(new global::Mddso.Common.Data.Entities.PasswordResetToken
+        {
+            UserId = dto.UserId,
+            SecureToken = dto.SecureToken,
+            StartValidityTime = dto.StartValidityTime.ToUniversalTime(),
+            EndValidityTime = dto.EndValidityTime.ToUniversalTime()
+        });
+        await context.SaveChangesAsync(cancellationToken);
+        logger.LogInformation("Reset token stored for user {UserId}.", dto.UserId);
+        return Success<AddResetTokenRpcResponse>();
+    }
+
+    /// <summary>
+    /// Finds a reset token by its secure token; NotFound when there is none.
+    /// </summary>
+    private async Task<GetResetTokenRpcResponse> GetResetToken(GetResetTokenRpcEvent request,
+        CancellationToken cancellationToken)
+    {
+        await using var context = await contextFactory.CreateDbContextAsync(cancellationToken);
+        var token = request.QueryType == ResetTokensQueryType.BySecureToken
+            ? await context.PasswordResetTokens.AsNoTracking()
+                .FirstOrDefaultAsync(t => t.SecureToken == request.Input, cancellationToken)
+            : null;
+        if (token is null)
+        {
+            return Reply<GetResetTokenRpcResponse>(RpcResponse.ResultType.NotFound, "REST_API_MSG_FAILED_RESET_TOKEN_NOT_FOUND",
+                "The reset token could not be found.");
+        }
+
+        var response = Success<GetResetTokenRpcResponse>();
+        response.ResetToken = new ResetTokenDto
+        {
+            UserId = token.UserId,
+            SecureToken = token.SecureToken,
+            StartValidityTime = token.StartValidityTime,
+            EndValidityTime = token.EndValidityTime
+        };
+        return response;
+    }
 
     /// <summary>
     /// Removes every reset token of the user (the reset has been used or replaced).

@@ -55,7 +55,15 @@ internal sealed partial class UserManagementStandIn(
             Route(ApiToUserManagementEvents.GetApiKeys), GetApiKeys, cancellationToken);
         await bus.SubscribeRpc<DeleteApiKeyRpcEvent, DeleteApiKeyRpcResponse>(
             Route(ApiToUserManagementEvents.DeleteApiKey), DeleteApiKey, cancellationToken);
+        await bus.SubscribeRpc<AddApiKeyRpcEvent, AddApiKeyRpcResponse>(
+            Route(ApiToUserManagementEvents.AddApiKey), AddApiKey, cancellationToken);
+        await bus.SubscribeRpc<UpdateApiKeyRpcEvent, UpdateApiKeyRpcResponse>(
+            Route(ApiToUserManagementEvents.UpdateApiKey), UpdateApiKey, cancellationToken);
 
+        await bus.SubscribeRpc<AddResetTokenRpcEvent, AddResetTokenRpcResponse>(
+            Route(ApiToUserManagementEvents.AddResetToken), AddResetToken, cancellationToken);
+        await bus.SubscribeRpc<GetResetTokenRpcEvent, GetResetTokenRpcResponse>(
+            Route(ApiToUserManagementEvents.GetResetToken), GetResetToken, cancellationToken);
         await bus.SubscribeRpc<DeleteResetTokenRpcEvent, DeleteResetTokenRpcResponse>(
             Route(ApiToUserManagementEvents.DeleteResetToken), DeleteResetToken, cancellationToken);
         await bus.SubscribeRpc<DeleteRefreshTokenRpcEvent, DeleteRefreshTokenRpcResponse>(
