@@ -1,21 +1,33 @@
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using System.Text.Json.Nodes;
 using Jalridex.StandIn.Services;
+using Mddso.Common.Data.Contexts;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 
 namespace Jalridex.Mddso.Api.Tests;
 
 /// <summary>
 /// Starts the stand-in services and the gateway as Program.cs joins it, against the PostgreSQL, Redis and
-/// RabbitMQ that .ci/run starts (settings from .ci/env, with the same defaults here).
+/// RabbitMQ that .ci/run starts (settings from .ci/env, with the same defaults here). The identity tables are
+/// emptied first, and the first user (an administrator) is registered through the gateway.
 /// </summary>
 public sealed class GatewayFixture : IAsyncLifetime
 {
+    public const string AdminName = "admin";
+    public const string AdminPassword = "Admin-Pass-123!";
+
     private IHost? standIns;
 
     public WebApplicationFactory<Program> Factory { get; private set; } = null!;
 
     public HttpClient Client { get; private set; } = null!;
+
+    public string AdminId { get; private set; } = string.Empty;
 
     public async Task InitializeAsync()
     {
@@ -27,10 +39,22 @@ public sealed class GatewayFixture : IAsyncLifetime
 
         standIns = StandInHost.Build([]);
         await standIns.StartAsync();
+        await using (var context = await standIns.Services.GetRequiredService<IDbContextFactory<CommonDbContext>>()
+                         .CreateDbContextAsync())
+        {
+            await context.Database.ExecuteSqlRawAsync(
+                "TRUNCATE users, auth_tokens, user_api_keys, password_reset_tokens, smtp");
+        }
 
         // Production, as deployed: no development-only service validation or CORS.
         Factory = new WebApplicationFactory<Program>().WithWebHostBuilder(host => host.UseEnvironment("Production"));
         Client = Factory.CreateClient();
+
+        var registered = await PostJson("/api/v1/users", new
+        {
+            userName = AdminName, password = AdminPassword, email = "admin@example.com", fullName = "Ada Admin"
+        });
+        AdminId = registered["userDto"]!["userId"]!.GetValue<string>();
     }
 
     public async Task DisposeAsync()
@@ -42,6 +66,49 @@ public sealed class GatewayFixture : IAsyncLifetime
             await standIns.StopAsync();
             standIns.Dispose();
         }
+    }
+
+    /// <summary>Logs in and returns the JWT.</summary>
+    public async Task<string> Login(string userName = AdminName, string password = AdminPassword)
+    {
+        var response = await PostJson("/api/v1/user/login", new { userName, password });
+        return response["jwtToken"]!["token"]!.GetValue<string>();
+    }
+
+    public async Task<JsonNode> PostJson(string path, object body, string? jwt = null)
+    {
+        using var response = await Send(HttpMethod.Post, path, jwt, body);
+        Assert.True(response.IsSuccessStatusCode, $"{path}: {(int)response.StatusCode} {await response.Content.ReadAsStringAsync()}");
+        return JsonNode.Parse(await response.Content.ReadAsStringAsync())!;
+    }
+
+    public async Task<HttpResponseMessage> Send(HttpMethod method, string path, string? jwt = null, object? body = null,
+        string? apiKey = null)
+    {
+        var request = new HttpRequestMessage(method, path);
+        if (jwt != null)
+        {
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", jwt);
+        }
+
+        if (apiKey != null)
+        {
+            request.Headers.Add("ApiKey", apiKey);
+        }
+
+        if (body != null)
+        {
+            request.Content = JsonContent.Create(body);
+        }
+
+        return await Client.SendAsync(request);
+    }
+
+    /// <summary>Runs an action with a scope of the gateway's own service provider.</summary>
+    public async Task<T> InScope<T>(Func<IServiceProvider, Task<T>> action)
+    {
+        using var scope = Factory.Services.CreateScope();
+        return await action(scope.ServiceProvider);
     }
 
     private static void SetDefault(string name, string value)

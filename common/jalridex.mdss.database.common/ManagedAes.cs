@@ -6,7 +6,7 @@ using System.Text;
 namespace jalridex.mdss.database.common;
 
 /// <summary>
-/// AES-CBC with PKCS7 padding. A ciphertext is Base64 of a fresh random 16-byte IV followed by the
+/// AES-CBC with PKCS7 padding. A ciphertext is Base64 of a 16-byte IV (derived from key and text) followed by the
 /// encrypted UTF-8 bytes.
 /// </summary>
 public sealed class ManagedAes : IManagedAes
@@ -44,12 +44,17 @@ public sealed class ManagedAes : IManagedAes
         throw new InvalidOperationException("The stored database encryption key is not Base64 of 16, 24 or 32 bytes.");
     }
 
+    /// <summary>
+    /// Deterministic: the IV is derived from the key and the text, so the same text always encrypts to the
+    /// same value. Callers rely on that to look stored secrets up by their encrypted form (API keys, tokens).
+    /// </summary>
     public string EncryptUtf8ToBase64(string plainText)
     {
         using var aes = Aes.Create();
         aes.Key = key;
-        aes.GenerateIV();
-        var cipher = aes.EncryptCbc(Encoding.UTF8.GetBytes(plainText), aes.IV, PaddingMode.PKCS7);
+        var plainBytes = Encoding.UTF8.GetBytes(plainText);
+        aes.IV = HMACSHA256.HashData(key, plainBytes).AsSpan(0, IvLength).ToArray();
+        var cipher = aes.EncryptCbc(plainBytes, aes.IV, PaddingMode.PKCS7);
 
         var result = new byte[IvLength + cipher.Length];
         aes.IV.CopyTo(result, 0);

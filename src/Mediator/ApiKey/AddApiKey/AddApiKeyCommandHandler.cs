@@ -88,7 +88,7 @@ public class AddApiKeyCommandHandler : IRequestHandler<AddApiKeyCommandRequest, 
             Value = encodedApiKeyValue,
             CreatedAt = DateTime.UtcNow,
             Scope = ApiKeyScope.Tenant,
-            Type = ApiKeyType.Dpm,
+            Type = ApiKeyType.User,
             UserId = request.UserId,
         };
 
