@@ -26,5 +26,4 @@ namespace Mddso.Common.Enums { }
 namespace Mddso.Common.Exceptions { }
 namespace Mddso.Common.Models.MetaScan { }
 namespace Mddso.Common.Storage { }
-namespace Mddso.Common.Validators { }
 namespace Mddso.Grpc.MDCS { }

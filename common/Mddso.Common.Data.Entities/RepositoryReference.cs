@@ -30,5 +30,5 @@ public class RepositoryReference
     /// <summary>
     /// When the latest of those scans started.
     /// </summary>
-    public DateTime? Scanned { get; set; }
+    public DateTime Scanned { get; set; }
 }

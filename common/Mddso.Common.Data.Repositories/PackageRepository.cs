@@ -121,7 +121,7 @@ public sealed class PackageRepository(IDbContextFactory<CommonDbContext> context
             match.ScanIds = match.ScanIds.Concat(reference.ScanIds).Distinct().ToList();
             match.StorageId = reference.StorageId ?? match.StorageId;
             match.RepositoryId = reference.RepositoryId ?? match.RepositoryId;
-            if (reference.Scanned > match.Scanned || match.Scanned == null)
+            if (reference.Scanned > match.Scanned)
                 match.Scanned = reference.Scanned;
         }
         stored.Repositories = repositories;

@@ -7,6 +7,20 @@ namespace Mddso.Common.Models.Pagination;
 /// </summary>
 public sealed class Pagination
 {
+    /// <summary>No page size and no page number: the reader applies its own defaults.</summary>
+    public static Pagination DefaultPagination => new();
+
+    public Pagination()
+    {
+    }
+
+    /// <summary>Page-number paging.</summary>
+    public Pagination(int? pageSize, int? pageNumber)
+    {
+        PageSize = pageSize;
+        PageNumber = pageNumber;
+    }
+
     public int? PageSize { get; init; }
 
     public int? PageNumber { get; init; }

@@ -39,11 +39,11 @@ public sealed class ExternalLoggerController(IMediator mediator) : ControllerBas
     [EndpointSummary("Add an external logger")]
     public async Task<ActionResult> AddExternalLogger(AddExternalLoggerDto addExternalLoggerDto)
     {
-        // The logger type is fixed to Kafka and new loggers always start enabled; the body
-        // supplies only the connection settings.
+        // The logger type is fixed to SyslogUdp and new loggers always start enabled; the body
+        // supplies only the (syslog UDP) connection settings.
         var request = new ModifyExternalLoggerCommandRequest
         {
-            LoggerType = ExternalLoggerTypeDto.Kafka,
+            LoggerType = ExternalLoggerTypeDto.SyslogUdp,
             ConnectionSettings = addExternalLoggerDto.ConnectionSettings,
             OperationType = ExternalLoggerOperationType.Add,
             UserInfo = this.GetUserInfo(),
@@ -65,7 +65,7 @@ public sealed class ExternalLoggerController(IMediator mediator) : ControllerBas
         {
             Id = id,
             OperationType = ExternalLoggerOperationType.Update,
-            LoggerType = ExternalLoggerTypeDto.Kafka,
+            LoggerType = ExternalLoggerTypeDto.SyslogUdp,
             IsEnabled = true,
             UserInfo = this.GetUserInfo(),
             ConnectionSettings = updateExternalLoggerDto.ConnectionSettings
@@ -85,7 +85,7 @@ public sealed class ExternalLoggerController(IMediator mediator) : ControllerBas
         var request = new ModifyExternalLoggerCommandRequest
         {
             Id = id,
-            LoggerType = ExternalLoggerTypeDto.Kafka,
+            LoggerType = ExternalLoggerTypeDto.SyslogUdp,
             OperationType = ExternalLoggerOperationType.Delete,
             UserInfo = this.GetUserInfo()
         };

@@ -9,5 +9,5 @@ public sealed class ModifyExternalLoggerRpcEvent : EventBusInternalMessage
 {
     public required ExternalLoggerOperationType OperationType { get; init; }
 
-    public required ExternalLoggerConfigRpcMessage Config { get; init; }
+    public ExternalLoggerConfigRpcMessage Config { get; set; } = null!;
 }

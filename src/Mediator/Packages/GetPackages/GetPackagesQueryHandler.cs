@@ -109,7 +109,7 @@ namespace Jalridex.Mddso.Api.Mediator.Packages.GetPackages
         private static PagingResult ResolvePaging(GetPackagesQueryRequest request)
         {
             var pagination = request.Pagination;
-            var pageToUse = pagination.Page ?? 1;
+            var pageToUse = pagination.PageNumber ?? 1;
             var pageSizeToUse = pagination.PageSize ?? 10;
 
             // Only the upper bound on page size is checked; the limit is 200 and the default when

@@ -2,6 +2,7 @@ using Microsoft.AspNetCore.Http;
 using Mddso.Common.Data.Repositories;
 using MediatR;
 using Jalridex.Mddso.Api.Mediator.Smtp.Helpers;
+using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.database.common;
 using Jalridex.Mddso.Api.Dtos.Settings;
 using Jalridex.Mddso.Api.Models;
@@ -24,7 +25,7 @@ public class PatchSmtpServerCommandHandler(
     /// </summary>
     async public Task<PatchSmtpServerCommandResponse> Handle(PatchSmtpServerCommandRequest request, CancellationToken cancellationToken)
     {
-        PatchSmtpDto patchSmtp = request.PatchSmtpDto;
+        PatchSmtpDto patchSmtp = request.SmtpDto;
         // The config must already exist. This handler never creates one.
         global::Mddso.Common.Data.Entities.Smtp? smtpConfig = await smtpRepository.GetSmtp(cancellationToken);
         if(smtpConfig is null)
@@ -72,9 +73,9 @@ public class PatchSmtpServerCommandHandler(
         {
             smtpConfig.BaseUrl = patchSmtp.BaseUrl;
         }
-        if(patchSmtp.UserName is not null)
+        if(patchSmtp.Username is not null)
         {
-            smtpConfig.UserName = patchSmtp.UserName;
+            smtpConfig.UserName = patchSmtp.Username;
         }
         if(patchSmtp.Password is not null)
         {

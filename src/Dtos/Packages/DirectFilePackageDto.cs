@@ -1,4 +1,4 @@
-namespace Mddso.Common.Models.Packages;
+namespace Jalridex.Mddso.Api.Dtos.Packages;
 
 /// <summary>
 /// A directly uploaded file in which a package was found, and when it was scanned.
