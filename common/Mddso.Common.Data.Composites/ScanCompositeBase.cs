@@ -1,6 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using Mddso.Common.Data.Entities;
 using Mddso.Common.Data.Projections;
+using Mddso.Core.Common.Scans;
 using jalridex.mdss.core.infrastructure;
 
 namespace Mddso.Common.Data.Composites;
@@ -22,6 +23,12 @@ public static class ScanCompositeBase
         public ScanType ScanType { get; set; }
 
         public ScanningState ScanningState { get; set; }
+
+        /// <summary>
+        /// Known only for scans read from the workflow manager (ScanDto); the "scans" table does
+        /// not store it, so a composite built from a row says Unknown.
+        /// </summary>
+        public DiscoveryState DiscoveryState { get; set; }
 
         public string? StorageId { get; set; }
 
@@ -88,6 +95,28 @@ public static class ScanCompositeBase
         Fill(composite, projection);
         return composite;
     }
+
+    /// <summary>
+    /// Copies a scan returned by the workflow manager into a composite.
+    /// </summary>
+    public static ScanComposite ConvertScanDtoToScanComposite(ScanDto scan) => new()
+    {
+        Id = scan.Id,
+        Name = scan.Name,
+        ScanType = scan.ScanType,
+        ScanningState = scan.ScanningState,
+        DiscoveryState = scan.DiscoveryState,
+        StorageId = scan.StorageId,
+        WorkflowId = scan.WorkflowId ?? scan.AdditionalProperties?.WorkflowId,
+        ScanScheduleId = scan.ScanScheduleId,
+        ScanPartition = scan.ScanPartition,
+        Priority = scan.Priority,
+        RealTimeIsEnabled = scan.RealTimeIsEnabled,
+        StartTime = scan.StartTime,
+        StopTime = scan.StopTime,
+        Errors = scan.Errors,
+        ScanExtProps = scan.AdditionalProperties
+    };
 
     private static void Fill(ScanComposite composite, ScanCompositeProjectionSql projection)
     {

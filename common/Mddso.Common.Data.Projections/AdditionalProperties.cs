@@ -35,4 +35,10 @@ public class AdditionalProperties
     public string? FolderPath { get; set; }
 
     public string? Metadata { get; set; }
+
+    /// <summary>
+    /// The cross-domain transmission that carries this scan's content, when its workflow transfers
+    /// across domains.
+    /// </summary>
+    public string? TransmissionId { get; set; }
 }

@@ -48,4 +48,11 @@ public static class ProtocolTypeExtensions
     /// </summary>
     public static bool IsBinary(this ProtocolType protocolType) =>
         protocolType.GetCategory() is CategoryType.File or CategoryType.Gateway;
+
+    /// <summary>
+    /// True for container hosts and registries (Docker, Podman, ECR, ACR, Quay, OCI), whose
+    /// references are image tags.
+    /// </summary>
+    public static bool IsContainer(this ProtocolType protocolType) =>
+        protocolType.GetCategory() is CategoryType.Host;
 }

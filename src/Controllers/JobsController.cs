@@ -72,7 +72,8 @@ public class JobsController : ControllerBase
             ResponseMessage = r.ResponseMessage,
             JobIds = r.JobIds,
             TriggerType = r.TriggerType,
-            Priority = r.Priority
+            Priority = r.Priority,
+            EnabledRepositories = []
         });
     }
 

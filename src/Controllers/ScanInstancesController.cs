@@ -101,7 +101,7 @@ public class ScanInstancesController : ControllerBase
         
         // Default settings are added only after the add event, and without checking its response,
         // so they may be created even when the add reports failure.
-        if (configurationCheck.Result == IScanConfigurationHelper.ResultType.AddAtAdd)
+        if (configurationCheck.Result == IScanConfigurationHelper.ResultType.Add)
         {
             await _scanConfigurationHelper.AddDefaultScanConfiguration(scanPoolId, this.GetUserInfo(), cancellationToken);
         }

@@ -107,13 +107,18 @@ public partial class ScansController : ControllerBase
         var res = await mediator.Send(new StartScanCommandRequest
         {
             StorageId = startScanDto.StorageId,
+            StorageName = startScanDto.StorageName,
+            ScanType = startScanDto.ScanType,
             RepositoryId = startScanDto.RepositoryId,
-            EnableCancellationRequest = startScanDto.EnableCancellationRequest,
-            NewRepository = startScanDto.NewRepository,
-            Parameters = startScanDto.Parameters,
+            RepositoryName = startScanDto.RepositoryName,
+            ProtocolType = startScanDto.ProtocolType,
+            RepositoryReference = startScanDto.RepositoryReferences,
+            Organization = startScanDto.Organization,
+            Connection = startScanDto.Connection,
+            PackageType = startScanDto.PackageType,
+            RepositoryType = startScanDto.RepositoryType,
             WorkflowId = startScanDto.WorkflowId ?? WorkflowConstants.DefaultWorkflowId,
-            UserInfo = this.GetUserInfo(),
-            JobName = startScanDto.JobName
+            UserInfo = this.GetUserInfo()
         }, cancellationToken);
 
         return ObjectResultHelper.GetObjectResult(res, nameof(StartScanCommandRequest));
@@ -241,13 +246,13 @@ public partial class ScansController : ControllerBase
 
         // With nothing to reduce, the empty list is returned directly and the helper is never
         // called with an empty input.
-        if (rawScanResults.IsNullOrEmpty())
+        if (rawScanResults.Count == 0)
             return Ok(rawScanResults);
 
         // The helper picks the latest scans from the full listing, using the same scanProperties
         // that filtered it.
         var latestScanResults = scanResultHelper
-            .GetLatestScans(allScans: rawScanResults, scanProperties: scanProperties);
+            .GetLatestScans(scanStack: rawScanResults, scanProperties: scanProperties);
 
         return Ok(latestScanResults);
     }
@@ -370,8 +375,8 @@ public partial class ScansController : ControllerBase
             ReferenceUsedForScanning = scanComposite.ScanExtProps.RepositoryReference ?? "N/A",
             ScanId = id,
             StartTime = scanComposite.StartTime,
-            StopTime = scanComposite.StopTime,
-            Duration = (scanComposite.StopTime - scanComposite.StartTime).Duration(),
+            StopTime = scanComposite.StopTime ?? default,
+            Duration = (scanComposite.StopTime - scanComposite.StartTime)?.Duration() ?? TimeSpan.Zero,
             VulnerabilityIssues = new VulnerabilityIssues
             {
                 Critical = scanStats.Critical,

@@ -178,7 +178,7 @@ public static class FileExtensions
                 Blocked = licenses?.Blocked?.Select(LicenseInfoDto.FromModel) ?? []
             },
             Hash = file.Hash,
-            Size = file.Size,
+            Size = file.Size ?? 0,
             IsArchive = file.IsArchive ?? false,
             ArchiveFilesProcessed = archiveProgress.Processed,
             ArchiveFilesTotal = archiveProgress.Total,

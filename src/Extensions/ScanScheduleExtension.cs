@@ -54,7 +54,7 @@ public class ScanScheduleExtension(
                        QueryToCall = GetScheduledScanQueryToCall.GetById,
                        Filter = new GetScheduledScanEventFilter
                        {
-                           ScheduledScanId = new(id)
+                           ScheduledScanId = [id]
                        }
                    },
                    cancellationToken);

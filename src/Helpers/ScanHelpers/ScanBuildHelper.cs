@@ -85,12 +85,12 @@ internal static class ScanBuildHelper
                     TotalPackages = statistics.TotalPackages ?? 0,
                     VulnerablePackages = statistics.PackagesWithVulnerabilities ?? 0
                 },
-                RiskScore = statistics.RiskScore,
+                RiskScore = statistics.RiskScore ?? 0,
                 RiskBreakdown = statistics.RiskBreakdown is not null
                     ? RiskBreakdownDto.FromModel(statistics.RiskBreakdown)
                     : null,
                 ScannedOn = scan.StartTime,
-                StopTime = scan.StopTime,
+                StopTime = scan.StopTime ?? default,
                 TriggerEvent = ScanInformation.ScanTypeToTriggerEvent[scan.ScanType],
                 Errors = scan.Errors
             },

@@ -56,7 +56,7 @@ public class ScanPoolHelper : IScanPoolHelper
         {    
             ApiKey = new string('*', instance.ApiKey?.Length ?? 0)
         }));
-        sanitizedScanPool.ScanInstances = scanInstance.AsReadOnly();
+        sanitizedScanPool = sanitizedScanPool with { ScanInstances = scanInstance.AsReadOnly() };
 
         return sanitizedScanPool;
     }
@@ -89,7 +89,8 @@ public class ScanPoolHelper : IScanPoolHelper
                 Id = scanPool.Id,
                 Name = scanPool.Name,
                 ScanPoolType = scanPool.ScanPoolType,
-                IsDefault = scanPool.IsDefault
+                IsDefault = scanPool.IsDefault,
+                ScanInstances = []
             };
 
             var scanInstance = new List<ScanInstanceDto>();
@@ -102,7 +103,7 @@ public class ScanPoolHelper : IScanPoolHelper
                 Timeout = instance.Timeout
             }));
             
-            sanitizedScanPool.ScanInstances = scanInstance.AsReadOnly();
+            sanitizedScanPool = sanitizedScanPool with { ScanInstances = scanInstance.AsReadOnly() };
             return sanitizedScanPool;
         });
 

@@ -1,6 +1,7 @@
 using Mddso.Common.Data.Entities;
 using Mddso.Common.Data.Repositories;
 using Mddso.Common.Models;
+using jalridex.mdss.core.infrastructure;
 
 namespace Jalridex.Mddso.Api.Helpers.ScanHelpers;
 

@@ -7,5 +7,10 @@ namespace jalridex.mdss.core.infrastructure;
 public enum RealTimeHandlingTypeDto
 {
     Scan = 0,
-    Notify = 1
+    Notify = 1,
+
+    /// <summary>
+    /// Hand what was found to the default scan queue (artifact and package scans).
+    /// </summary>
+    SaveToDefaultQueue = 2
 }

@@ -144,7 +144,7 @@ internal sealed class DeleteJobsCommandHandler : IRequestHandler<DeleteJobsComma
         var failedJobIds = scheduleMissingIds.Concat(rtpDisableFailures).Distinct().ToList();
         var result = failedJobIds.Count == 0
             ? HandlerResponse.ResultType.Success
-            : HandlerResponse.ResultType.PartialSuccess;
+            : HandlerResponse.ResultType.MultiStatus;
 
         return new DeleteJobsCommandResponse
         {

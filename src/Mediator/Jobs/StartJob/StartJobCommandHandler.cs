@@ -106,11 +106,11 @@ internal sealed class StartJobCommandHandler(
             };
         }
 
-        // Any failed target downgrades the result to PartialSuccess even though some scans
+        // Any failed target downgrades the result to MultiStatus even though some scans
         // started.
         var resultType = failedRepositories.Count == 0
-            ? HandlerResponse.ResultType.Ok
-            : HandlerResponse.ResultType.PartialSuccess;
+            ? HandlerResponse.ResultType.Success
+            : HandlerResponse.ResultType.MultiStatus;
 
         return new StartJobCommandResponse
         {
@@ -236,9 +236,9 @@ internal sealed class StartJobCommandHandler(
                 RepositoryType = target.RepositoryType
             }, cancellationToken);
 
-            // Only Ok counts as success; other result types are logged with the StartScan message
+            // Only Success counts as success; other result types are logged with the StartScan message
             // and treated as failure.
-            if (response.Result == HandlerResponse.ResultType.Ok && response.ScanIds != null)
+            if (response.Result == HandlerResponse.ResultType.Success && response.ScanIds != null)
             {
                 return response.ScanIds;
             }

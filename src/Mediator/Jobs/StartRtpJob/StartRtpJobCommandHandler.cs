@@ -91,7 +91,7 @@ internal sealed class StartRtpJobCommandHandler(
         }
 
         // Error only when no target was enabled; one or more successes alongside failures gives
-        // PartiallySuccessful.
+        // MultiStatus.
         if (enabledRepositories.Count == 0)
         {
             return BuildResponse(
@@ -103,7 +103,7 @@ internal sealed class StartRtpJobCommandHandler(
 
         var result = failedRepositories.Count == 0
             ? HandlerResponse.ResultType.Success
-            : HandlerResponse.ResultType.PartiallySuccessful;
+            : HandlerResponse.ResultType.MultiStatus;
 
         var message = failedRepositories.Count == 0
             ? "Real-time job started"

@@ -92,7 +92,7 @@ public class EnableRealTimeScanningHandler : IRequestHandler<EnableRealTimeScann
 
         // The service is looked up only after validation passes, because its protocol type and
         // name go into the create event's additional properties.
-        var service = await _serviceHelper.GetService(storage, false, cancellationToken: cancellationToken);
+        var service = await _serviceHelper.GetService(storage, false, includeAllRepositories: false, cancellationToken: cancellationToken);
 
         if (service is null)
         {
@@ -146,7 +146,7 @@ public class EnableRealTimeScanningHandler : IRequestHandler<EnableRealTimeScann
                 RepositoryId = request.RepositoryId,
                 ScanId = createRtpScanResponse.ScanId,
                 ResponseMessage = createRtpScanResponse.ResponseMessage,
-                Result = createRtpScanResponse.Result
+                Result = createRtpScanResponse.Result.ToHandlerResultType()
             };
         }
 
@@ -208,7 +208,7 @@ public class EnableRealTimeScanningHandler : IRequestHandler<EnableRealTimeScann
             RepositoryId = request.RepositoryId,
             ScanId = createRtpScanResponse.ScanId,
             ResponseMessage = createRtpScanResponse.ResponseMessage,
-            Result = createRtpScanResponse.Result
+            Result = createRtpScanResponse.Result.ToHandlerResultType()
         };
     }
 

@@ -32,7 +32,7 @@ namespace Jalridex.Mddso.Api.Mediator.RTP.EnableBatched
 
             var errorResponse = responses.Any(r => r.Result.IsFailed());
             // Error only when every result is Error; any other mix that holds a failure is
-            // PartialSuccess. An empty repository list has no failures and gives Success.
+            // MultiStatus. An empty repository list has no failures and gives Success.
             var allFailure = errorResponse && responses.All(r => r.Result == HandlerResponse.ResultType.Error);
 
             return new EnableRealTimeScanningBatchedResponse
@@ -40,7 +40,7 @@ namespace Jalridex.Mddso.Api.Mediator.RTP.EnableBatched
                 Result = allFailure
                         ? HandlerResponse.ResultType.Error
                         : errorResponse
-                            ? HandlerResponse.ResultType.PartialSuccess
+                            ? HandlerResponse.ResultType.MultiStatus
                             : HandlerResponse.ResultType.Success,
                 Operations = [.. responses.Select(r => new RealTimeScanningBatchedOperation
                 {

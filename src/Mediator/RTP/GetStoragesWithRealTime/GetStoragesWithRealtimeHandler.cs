@@ -1,6 +1,7 @@
 using MediatR;
 using Mddso.Common.Data.Repositories;
 using Mddso.Common.Services.Classes;
+using jalridex.mdss.core.infrastructure;
 using Jalridex.Mddso.Api.Dtos.RTP;
 
 namespace Jalridex.Mddso.Api.Mediator.RTP.GetStoragesWithRealTime;

@@ -125,7 +125,7 @@ public class CleanupScansByTimeFrameCommandHandler(
         // Any single failure marks the whole response Failed, even if most scans were deleted.
         return new CleanupScansByTimeFrameCommandResponse
         {
-            Result = failedCount > 0 ? HandlerResponse.ResultType.Failed : HandlerResponse.ResultType.Success,
+            Result = failedCount > 0 ? HandlerResponse.ResultType.InternalError : HandlerResponse.ResultType.Success,
             ResponseMessage =
                 $"Cleanup completed: {deletedCount} scans deleted, {failedCount} failed out of {totalScansFound} total.",
             DeletedScansCount = deletedCount,

@@ -7,6 +7,7 @@ using Jalridex.Mddso.Api.Extensions;
 using Jalridex.Mddso.Api.Helpers.ScanHelpers;
 using Jalridex.Mddso.Api.Models;
 using jalridex.mdss.caching;
+using static Jalridex.Mddso.Api.Mediator.HandlerResponse;
 
 namespace Jalridex.Mddso.Api.Mediator.Scans.GetFiles;
 

@@ -246,7 +246,7 @@ public sealed class GetScansQueryHandler : IRequestHandler<GetScansQueryRequest,
                     scan: scan,
                     workflow: workflow,
                     statistics: scan.Statistics,
-                    retrievedBy: null);
+                    repositoryIdOverride: null);
 
                 // Missing package counts are reported as 0. Statistics are dereferenced without a
                 // null check here, so a null Statistics throws and is caught by Handle.

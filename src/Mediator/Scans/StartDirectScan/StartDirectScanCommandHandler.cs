@@ -59,9 +59,9 @@ public class StartDirectScanCommandHandler : IRequestHandler<StartDirectScanComm
             UserInfo = request.UserInfo
         }, cancellationToken);
 
-        // A missing storage ID counts as failure even when the query reports Ok, because the scan
+        // A missing storage ID counts as failure even when the query reports Success, because the scan
         // event needs it.
-        if (getDefaultServiceResponse.Result != GetDefaultServiceQueryResponse.ResultType.Ok ||
+        if (getDefaultServiceResponse.Result != GetDefaultServiceQueryResponse.ResultType.Success ||
             string.IsNullOrEmpty(getDefaultServiceResponse.StorageId))
         {
             return ErrorResponse("Failed to retrieve default service.");

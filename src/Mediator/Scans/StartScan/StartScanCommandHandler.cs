@@ -61,7 +61,7 @@ internal class StartScanCommandHandler(IWorkflowResolver workflowResolver, IScan
         // Success needs all four conditions: a response, a Success result, a non-null empty
         // failure list, and at least one scan ID. A null FailedOperations list or zero scan IDs
         // counts as an error even when Result is Success.
-        if (scanResponse != null && scanResponse.Result == ResponseResultType.Success && scanResponse.FailedOperations is { Count: 0 }  && !scanResponse.ScanIdList.IsNullOrEmpty())
+        if (scanResponse != null && scanResponse.Result == ResponseResultType.Success && scanResponse.FailedOperations is { Count: 0 }  && scanResponse.ScanIdList is { Count: > 0 })
         {
             return new StartScanCommandResponse
             {

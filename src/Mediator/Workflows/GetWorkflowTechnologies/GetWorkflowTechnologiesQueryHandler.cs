@@ -100,7 +100,7 @@ public class GetWorkflowTechnologiesQueryHandler : IRequestHandler<GetWorkflowTe
                     await _enginesStatusClient.Get(scanInstance.Url, scanInstance.ApiKey, cancellationToken);
         // An unreachable or failing engine status call still returns Success, with all three
         // technologies Unknown, so callers see no error.
-        if (engineStatusResult.Result != MdCoreStatusResult.Ok)
+        if (engineStatusResult.Result != MdCoreEnginesStatusResult.ResultType.Success)
         {
             _logger.LogWarning(
                 "Fetching MDCore modules call failed for workflow {WorkflowId} (scan instance {ScanInstanceUrl}): {Result} {Message}",

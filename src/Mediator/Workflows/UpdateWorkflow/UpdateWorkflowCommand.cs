@@ -143,7 +143,7 @@ internal static class UpdateWorkflowMappingConfig
 
         // Compiling up front makes a bad mapping fail on first use of Instance, not in the middle
         // of a request.
-        cfg.Compile(compileBlocks: true);
+        cfg.Compile(failFast: true);
         return cfg;
     }
 }
