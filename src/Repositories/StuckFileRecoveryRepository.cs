@@ -1,5 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using jalridex.mdss.database.common;
+using jalridex.mdss.core.infrastructure;
 using Npgsql;
 
 namespace Jalridex.Mddso.Api.Repositories;
