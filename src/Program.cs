@@ -31,6 +31,10 @@ using Jalridex.Mddso.Api.Telemetry;
 using Jalridex.Mddso.Api.Mediator.Settings.Telemetry;
 using Jalridex.Mddso.Api.Services.Export.Spdx;
 using Mddso.Common.Grpc.Client;
+using Mddso.Common.Helpers.Files;
+using Jalridex.Mddso.Api.Generation;
+using Jalridex.Mddso.Api.Generation.Helpers;
+using Jalridex.Mddso.Api.Helpers.Generation;
 using Mddso.Common;
 using Mddso.Common.Data.Caching;
 using Mddso.Common.EventBus;
@@ -139,6 +143,8 @@ services.AddScoped<IJiraApiHelper, JiraApiHelper>();
 services.AddScoped<ICsvExportHelper, CsvExportHelper>();
 services.AddScoped<IScanHelper, ScanHelper>();
 services.AddScoped<IScanConfigurationHelper, ScanConfigurationHelper>();
+services.AddScoped<IWorkflowScanHelper, WorkflowScanHelper>();
+services.AddScoped<IFileHelper, FileHelper>();
 services.AddScoped<IScanInstanceHelper, ScanInstanceHelper>();
 services.AddScoped<IScanInstanceRulesRetriever, ScanInstanceRulesRetriever>();
 services.AddScoped<IMdCoreEnginesStatusClient, MdCoreEnginesStatusClient>();
@@ -161,10 +167,15 @@ services.AddScoped<ITelemetryCollectorFactory, TelemetryCollectorFactory>();
 
 // Exports.
 services.AddScoped<ISpdxFormatterFactory, SpdxFormatterFactory>();
+services.AddScoped<ISpdxDocumentBuilderFactory, SpdxDocumentBuilderFactory>();
+services.AddScoped<IVexBuilderHelper, VexBuilderHelper>();
+services.AddScoped<IPdfBuilderHelper, PdfBuilderHelper>();
+services.AddScoped<IPdfBuilder, PdfBuilder>();
 
 // Start: event bus, database key check, then the bus subscribers.
 services.AddSingleton<IDbKeyVerifier, DbKeyVerifier>();
 services.AddScoped<IScanService, ScanService>();
+services.AddScoped<IPackageService, PackageService>();
 services.AddSingleton<IDirectFileService, DirectFileService>();
 services.AddHostedService<Jalridex.Mddso.Api.ApiServiceHostedService>();
 
