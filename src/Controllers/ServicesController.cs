@@ -34,6 +34,7 @@ using Jalridex.Mddso.Api.Repositories;
 using Mddso.Common.Events.Accounts.AccountDbQuery;
 using Mddso.Common.Events.Accounts.UpdateAccount;
 using jalridex.mdcs.common;
+using HandlerResponse = Jalridex.Mddso.Api.Mediator.HandlerResponse;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using jalridex.mdss.core.infrastructure;

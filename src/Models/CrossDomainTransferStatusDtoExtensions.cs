@@ -20,7 +20,7 @@ public static class CrossDomainTransferStatusDtoExtensions
         };
     }
 
-    internal static List<CrossDomainStepStatusDto> BuildSteps(CrossDomainLogStep currentStep, CrossDomainLogStatus currentStepStatus)
+    internal static List<CrossDomainStepStatusDto> BuildSteps(this CrossDomainLogStep currentStep, CrossDomainLogStatus currentStepStatus)
     {
         // If currentStep is not in the enum values, IndexOf returns -1 and every step is reported
         // as NotStarted.

@@ -43,7 +43,7 @@ public class MonitoredFileScanTrigger(
         var defaultService = await mediator.Send(new GetDefaultServiceQuery { UserInfo = userInfo }, cancellationToken);
         // A storage id is required to scope the scan, so a missing one aborts before anything is
         // staged.
-        if (defaultService.Result != ServiceCrudResult.Success || string.IsNullOrEmpty(defaultService.StorageId))
+        if (defaultService.Result != GetDefaultServiceQueryResponse.ResultType.Success || string.IsNullOrEmpty(defaultService.StorageId))
         {
             logger.LogError("Monitored re-scan {Anchor}: default service unavailable", anchor.Id);
             return null;
@@ -156,6 +156,6 @@ public class MonitoredFileScanTrigger(
         }
 
         var createResult = await mediator.Send(new CreateTemporaryWorkflowCommandRequest(), cancellationToken);
-        return createResult.Result == TemporaryWorkflowCrudResult.Success ? createResult.Workflow : null;
+        return createResult.Result == CreateTemporaryWorkflowCommandResponse.ResultType.Success ? createResult.Workflow : null;
     }
 }

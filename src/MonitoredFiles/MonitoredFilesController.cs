@@ -127,7 +127,7 @@ public sealed class MonitoredFilesController : ControllerBase
         {
             // Two runs are the minimum needed to diff the latest scan against its predecessor; the
             // count shown is for runs[0], the newest.
-            var runs = await _repository.GetLatestRuns(file.Id, limit: 2, cancellationToken);
+            var runs = await _repository.GetLatestRuns(file.Id, take: 2, cancellationToken);
             await PopulateDiffs(runs, cancellationToken);
             dtos.Add(ToDto(file, NewCveCount(runs.Count > 0 ? runs[0] : null)));
         }
@@ -149,7 +149,7 @@ public sealed class MonitoredFilesController : ControllerBase
             return Ok(Array.Empty<MonitoredFileRunDto>());
         }
 
-        var runs = await _repository.GetLatestRuns(id, limit: 50, cancellationToken);
+        var runs = await _repository.GetLatestRuns(id, take: 50, cancellationToken);
         await PopulateDiffs(runs, cancellationToken);
         return Ok(runs.Select(r => new MonitoredFileRunDto
         {

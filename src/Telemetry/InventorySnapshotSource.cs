@@ -103,7 +103,7 @@ public sealed class InventorySnapshotSource : IInventorySnapshotSource
             // A failure here, including cancellation, is logged as a warning and reported as zero,
             // so zero can mean either an empty or an unreachable connection.
             var content = await serviceContentHelper.Get(storage.ToStorageMessage(), "all repositories",
-                key: null, page: null, pageSize: null, timeout: null, cancellationToken);
+                cancellationToken: cancellationToken);
             return content.TotalRepositories;
         }
         catch (Exception ex)

@@ -310,7 +310,7 @@ public class ServiceHelper(
         var result = await mediator.Send(request, cancellationToken);
 
         // Step 3: Handle the result
-        if (result.Result != SuccessOrFailure.Status.Success)
+        if (result.Result != DeleteScansCommandResponse.ResultType.Success)
         {
             logger.LogError("Failed to delete scans for service {StorageId}: {ErrorMessage}", serviceId,result.ResponseMessage);
         }

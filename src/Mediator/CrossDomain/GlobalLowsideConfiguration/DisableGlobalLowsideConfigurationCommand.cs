@@ -1,6 +1,7 @@
 using MediatR;
 using Microsoft.Extensions.Logging;
 using Mddso.Common.Services.Interfaces;
+using static Jalridex.Mddso.Api.Mediator.HandlerResponse;
 
 namespace Jalridex.Mddso.Api.Mediator.CrossDomain.GlobalLowsideConfiguration;
 

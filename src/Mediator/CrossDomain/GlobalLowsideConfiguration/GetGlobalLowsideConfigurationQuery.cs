@@ -2,6 +2,7 @@ using MediatR;
 using Microsoft.Extensions.Logging;
 using Mddso.Common.Services.Interfaces;
 using Jalridex.Mddso.Api.Dtos.CrossDomain;
+using static Jalridex.Mddso.Api.Mediator.HandlerResponse;
 
 namespace Jalridex.Mddso.Api.Mediator.CrossDomain.GlobalLowsideConfiguration;
 

@@ -5,6 +5,7 @@ using Mddso.Common.Services.Interfaces;
 using Jalridex.Mddso.Api.Constants;
 using Jalridex.Mddso.Api.Dtos.CrossDomain;
 using Jalridex.Mddso.Api.Helpers;
+using static Jalridex.Mddso.Api.Mediator.HandlerResponse;
 
 namespace Jalridex.Mddso.Api.Mediator.CrossDomain.GlobalLowsideConfiguration;
 

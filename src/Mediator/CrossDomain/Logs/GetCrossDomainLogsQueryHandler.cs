@@ -113,7 +113,7 @@ public class GetCrossDomainLogsQueryHandler : IRequestHandler<GetCrossDomainLogs
         var dtos = await Task.WhenAll(
             storages
                 .OfType<NewStorage>()
-                .Select(s => _serviceHelper.GetService(s, includeAuthToken: false, cancellationToken: cancellationToken)));
+                .Select(s => _serviceHelper.GetService(s, withContent: false, includeAllRepositories: false, cancellationToken: cancellationToken)));
 
         // Keys come from the service DTO Id, so a log whose StorageId differs from that Id gets no
         // Storage. Two DTOs with the same Id make ToDictionary throw.

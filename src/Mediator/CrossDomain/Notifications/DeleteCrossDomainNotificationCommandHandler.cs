@@ -40,7 +40,7 @@ public class DeleteCrossDomainNotificationCommandHandler
 
 			return new DeleteCrossDomainNotificationCommandResponse
 			{
-				Result = Domain.Http.HandlerResponse.ResultType.NotFound,
+				Result = HandlerResponse.ResultType.NotFound,
 				ResponseMessage = CrossDomainMessages.Templates.NotificationNotFound(request.NotificationId)
 			};
 		}
@@ -54,14 +54,14 @@ public class DeleteCrossDomainNotificationCommandHandler
 
 			return new DeleteCrossDomainNotificationCommandResponse
 			{
-				Result = Domain.Http.HandlerResponse.ResultType.Error,
+				Result = HandlerResponse.ResultType.Error,
 				ResponseMessage = "The notification could not be deleted."
 			};
 		}
 
 		return new DeleteCrossDomainNotificationCommandResponse
 		{
-			Result = Domain.Http.HandlerResponse.ResultType.Success
+			Result = HandlerResponse.ResultType.Success
 		};
 	}
 }

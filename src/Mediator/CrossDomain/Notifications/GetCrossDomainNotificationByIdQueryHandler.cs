@@ -41,14 +41,14 @@ public class GetCrossDomainNotificationByIdQueryHandler
 
 			return new GetCrossDomainNotificationByIdQueryResponse
 			{
-				Result = Domain.Http.HandlerResponse.ResultType.NotFound,
+				Result = HandlerResponse.ResultType.NotFound,
 				ResponseMessage = CrossDomainMessages.Templates.NotificationNotFound(request.NotificationId)
 			};
 		}
 
 		return new GetCrossDomainNotificationByIdQueryResponse
 		{
-			Result = Domain.Http.HandlerResponse.ResultType.Success,
+			Result = HandlerResponse.ResultType.Success,
 			Notification = new Dtos.CrossDomain.CrossDomainNotificationDto
 			{
 				Id = notification.Id,

@@ -33,7 +33,7 @@ public class GetCrossDomainNotificationsQueryHandler
 
 		return new GetCrossDomainNotificationsQueryResponse
 		{
-			Result = Domain.Http.HandlerResponse.ResultType.Success,
+			Result = HandlerResponse.ResultType.Success,
 			Notifications = notifications.Select(n => new Dtos.CrossDomain.CrossDomainNotificationDto
 			{
 				Id = n.Id,

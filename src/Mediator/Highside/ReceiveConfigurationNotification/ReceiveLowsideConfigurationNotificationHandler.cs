@@ -26,7 +26,7 @@ public class ReceiveLowsideConfigurationNotificationHandler(
             request.ProtocolType,
             request.ChangeType);
 
-        // Modified, Deleted and Invalidated are handled the same way; any other change type throws
+        // Updated, Deleted and Moved are handled the same way; any other change type throws
         // rather than being ignored.
         switch (request.ChangeType)
         {
@@ -34,9 +34,9 @@ public class ReceiveLowsideConfigurationNotificationHandler(
                 await HandleAdded(request.StorageName, request.ProtocolType, cancellationToken);
                 break;
 
-            case LowsideConfigurationChangeType.Modified:
+            case LowsideConfigurationChangeType.Updated:
             case LowsideConfigurationChangeType.Deleted:
-            case LowsideConfigurationChangeType.Invalidated:
+            case LowsideConfigurationChangeType.Moved:
                 await HandleInvalidating(request.StorageName, cancellationToken);
                 break;
 

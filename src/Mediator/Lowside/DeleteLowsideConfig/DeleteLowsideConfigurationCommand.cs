@@ -3,6 +3,7 @@ using Mddso.Common.Data.Entities;
 using Mddso.Common.Services.Interfaces;
 using Jalridex.Mddso.Api.Constants;
 using Jalridex.Mddso.Api.Helpers;
+using static Jalridex.Mddso.Api.Mediator.HandlerResponse;
 
 namespace Jalridex.Mddso.Api.Mediator.Lowside.DeleteLowsideConfig;
 

@@ -4,6 +4,7 @@ using global::Mddso.Common.Services.Interfaces;
 using MediatR;
 using Microsoft.Extensions.Logging;
 using Jalridex.Mddso.Api.Dtos.Settings.Lowside;
+using static Jalridex.Mddso.Api.Mediator.HandlerResponse;
 
 /// <summary>
 /// Query to get all lowside storage configurations.

@@ -6,6 +6,7 @@ using Mddso.Common.Services.Interfaces;
 using Jalridex.Mddso.Api.Constants;
 using Jalridex.Mddso.Api.Helpers;
 using Jalridex.Mddso.Api.Helpers.Services;
+using static Jalridex.Mddso.Api.Mediator.HandlerResponse;
 
 namespace Jalridex.Mddso.Api.Mediator.Lowside.StartCrossDomainTransfer;
 

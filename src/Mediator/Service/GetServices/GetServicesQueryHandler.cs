@@ -81,8 +81,8 @@ public class GetServicesQueryHandler : IRequestHandler<GetServicesQuery, GetServ
             // returned.
             try
             {
-                var serviceDetails = await _serviceHelper.GetService(service, request.IncludeContent, includeLiveContent: true, directoryPath: null, 
-                    continuationToken: null, cancellationToken: cancellationToken) 
+                var serviceDetails = await _serviceHelper.GetService(service, request.IncludeContent, includeAllRepositories: false,
+                    cancellationToken: cancellationToken) 
                     ?? throw new ServiceContentLoaderException("Unexpected null service details received!"); 
 
                 await FillRtpStatus(storagesWithRealTime, service, serviceDetails);
