@@ -43,7 +43,7 @@ public interface IServiceHelper
     public Task<GetServiceDto> GetService(
         NewStorage service,
         bool? withContent,
-        bool includeAllRepositories = false,
+        bool includeAllRepositories,
         string? userId = null, 
         string? search = null,
         Pagination? pagination = null,
