@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.database.common;
 using Npgsql;
 
