@@ -31,6 +31,12 @@ using Jalridex.Mddso.Api.Telemetry;
 using Jalridex.Mddso.Api.Mediator.Settings.Telemetry;
 using Jalridex.Mddso.Api.Services.Export.Spdx;
 using Mddso.Common.Grpc.Client;
+using Jalridex.Mddso.Api.Extensions;
+using Jalridex.Mddso.Api.Helpers.Jobs;
+using Jalridex.Mddso.Api.MonitoredFiles;
+using jalridex.mdss.core.infrastructure;
+using Microsoft.EntityFrameworkCore;
+using Mddso.Common.Services.Interfaces.ServiceSpecific;
 using Mddso.Common.Helpers.Files;
 using Jalridex.Mddso.Api.Generation;
 using Jalridex.Mddso.Api.Generation.Helpers;
@@ -144,6 +150,18 @@ services.AddScoped<ICsvExportHelper, CsvExportHelper>();
 services.AddScoped<IScanHelper, ScanHelper>();
 services.AddScoped<IScanConfigurationHelper, ScanConfigurationHelper>();
 services.AddScoped<IWorkflowScanHelper, WorkflowScanHelper>();
+services.AddScoped<IScanResultHelper, ScanResultHelper>();
+services.AddScoped<IScanReferenceHelper, ScanReferenceHelper>();
+services.AddScoped<IScanPoolHelper, ScanPoolHelper>();
+services.AddScoped<IJobReferenceResolver, JobReferenceResolver>();
+services.AddScoped<IScanScheduleExtension, ScanScheduleExtension>();
+services.AddScoped<IWorkflowValidator, WorkflowValidator>();
+services.AddScoped<IWorkflowDtoBuilder, WorkflowDtoBuilder>();
+services.AddScoped<IServiceHelper, ServiceHelper>();
+services.AddScoped<IServiceContentHelper, ServiceContentHelper>();
+services.AddSingleton<ICrossDomainClient, CrossDomainClient>();
+services.AddScoped<IMdsscFileTransferService, MdsscFileTransferService>();
+services.AddSingleton<ICredentialsDeserializer, CredentialsDeserializer>();
 services.AddScoped<IFileHelper, FileHelper>();
 services.AddScoped<IScanInstanceHelper, ScanInstanceHelper>();
 services.AddScoped<IScanInstanceRulesRetriever, ScanInstanceRulesRetriever>();
@@ -162,6 +180,7 @@ services.AddSingleton<IServiceCapabilityResolver, ApiServiceCapabilityResolver>(
 services.AddSingleton<InventoryMetrics>();
 services.AddSingleton<ScanMetrics>();
 services.AddSingleton<ITelemetryBootstrapper, TelemetryBootstrapper>();
+services.AddSingleton<IInventorySnapshotSource, InventorySnapshotSource>();
 services.AddScoped<TelemetrySettingsStore>();
 services.AddScoped<ITelemetryCollectorFactory, TelemetryCollectorFactory>();
 
@@ -176,10 +195,17 @@ services.AddScoped<IPdfBuilder, PdfBuilder>();
 services.AddSingleton<IDbKeyVerifier, DbKeyVerifier>();
 services.AddScoped<IScanService, ScanService>();
 services.AddScoped<IPackageService, PackageService>();
+services.AddScoped<ICrossDomainService, CrossDomainHostedService>();
 services.AddSingleton<IDirectFileService, DirectFileService>();
 services.AddHostedService<Jalridex.Mddso.Api.ApiServiceHostedService>();
 
 services.Configure<StuckFileRecoveryOptions>(builder.Configuration.GetSection(StuckFileRecoveryOptions.SectionName));
+services.AddScoped<ICachedProvider<FileDto>, FileCachedProvider>();
+services.AddScoped<IStuckFileRecoveryRepository, StuckFileRecoveryRepository>();
+services.AddScoped<IStuckFileRecoveryService, StuckFileRecoveryService>();
+services.AddHostedService<StuckFileRecoveryHostedService>();
+
+services.AddMonitoredFilesFeature(builder.Configuration);
 
 // The cross-domain hub's live log feed.
 services.AddSingleton<CrossDomainLogsBroadcaster>();
@@ -187,6 +213,16 @@ services.AddSingleton<IPagedBroadcaster<CrossDomainTransferHub>>(sp => sp.GetReq
 services.AddHostedService(sp => sp.GetRequiredService<CrossDomainLogsBroadcaster>());
 
 var app = builder.Build();
+
+// The monitored-files feature keeps its own tables in the shared database; they are created when missing.
+await using (var monitoredFiles = await app.Services.GetRequiredService<IDbContextFactory<MonitoredFilesDbContext>>()
+                 .CreateDbContextAsync())
+{
+    var script = monitoredFiles.Database.GenerateCreateScript()
+        .Replace("CREATE TABLE ", "CREATE TABLE IF NOT EXISTS ")
+        .Replace("CREATE INDEX ", "CREATE INDEX IF NOT EXISTS ");
+    await monitoredFiles.Database.ExecuteSqlRawAsync(script.Replace("{", "{{").Replace("}", "}}"));
+}
 
 app.UseSerilogRequestLogging();
 if (CorsConfigBuilder.ShouldAllowCors(app.Environment))
