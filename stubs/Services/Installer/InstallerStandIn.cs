@@ -39,11 +39,12 @@ public sealed class InstallerStandIn(
             logger.LogInformation("Database encryption key seeded.");
         }
 
-        if (await cache.GetStringAsync(JwtSignKeyCacheKey, cancellationToken) == null)
+        var settings = new SettingsRepository(context, new CrossTenantCommonDbContext(
+            new DbContextOptionsBuilder<CrossTenantCommonDbContext>().UseNpgsql(context.Database.GetConnectionString()).Options));
+        var aes = new ManagedAesFactory(settings).CreateManagedAes();
+        if (!IsReadable(await cache.GetStringAsync(JwtSignKeyCacheKey, cancellationToken), aes))
         {
-            var settings = new SettingsRepository(context, new CrossTenantCommonDbContext(
-                new DbContextOptionsBuilder<CrossTenantCommonDbContext>().UseNpgsql(context.Database.GetConnectionString()).Options));
-            var aes = new ManagedAesFactory(settings).CreateManagedAes();
+            // Missing, or encrypted with another database's key: a new secret replaces it.
             var secret = Convert.ToBase64String(RandomNumberGenerator.GetBytes(32));
             await cache.SetStringAsync(JwtSignKeyCacheKey, aes.EncryptUtf8ToBase64(secret), cancellationToken);
             logger.LogInformation("JWT signing secret seeded.");
@@ -51,4 +52,22 @@ public sealed class InstallerStandIn(
     }
 
     public Task StopAsync(CancellationToken cancellationToken) => Task.CompletedTask;
+
+    private static bool IsReadable(string? encryptedSecret, ManagedAes aes)
+    {
+        if (encryptedSecret == null)
+        {
+            return false;
+        }
+
+        try
+        {
+            aes.DecryptUtf8FromBase64(encryptedSecret);
+            return true;
+        }
+        catch (Exception e) when (e is CryptographicException or FormatException)
+        {
+            return false;
+        }
+    }
 }
