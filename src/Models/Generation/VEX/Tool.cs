@@ -11,7 +11,7 @@ public sealed class Tool
     public string Vendor { get; init; } = "JALRIDEX";
 
     [JsonPropertyName("name")]
-    public string Name { get; init; } = "MetaDefender Software Supply Chain";
+    public string Name { get; init; } = "Software Supply Chain";
 
     [JsonPropertyName("version")]
     public string? Version { get; init; } = typeof(Tool).Assembly.GetName().Version?.ToString();
