@@ -218,10 +218,7 @@ var app = builder.Build();
 await using (var monitoredFiles = await app.Services.GetRequiredService<IDbContextFactory<MonitoredFilesDbContext>>()
                  .CreateDbContextAsync())
 {
-    var script = monitoredFiles.Database.GenerateCreateScript()
-        .Replace("CREATE TABLE ", "CREATE TABLE IF NOT EXISTS ")
-        .Replace("CREATE INDEX ", "CREATE INDEX IF NOT EXISTS ");
-    await monitoredFiles.Database.ExecuteSqlRawAsync(script.Replace("{", "{{").Replace("}", "}}"));
+    await CommonDatabase.CreateMissingTablesAsync(monitoredFiles.Database);
 }
 
 app.UseSerilogRequestLogging();

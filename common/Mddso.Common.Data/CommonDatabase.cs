@@ -44,11 +44,9 @@ public static partial class CommonDatabase
             await creator.CreateAsync(cancellationToken);
         }
 
-        var script = MakeIdempotent(context.Database.GenerateCreateScript());
-
         await using var transaction = await context.Database.BeginTransactionAsync(cancellationToken);
         await context.Database.ExecuteSqlRawAsync("SELECT pg_advisory_xact_lock({0})", [SchemaLockId], cancellationToken);
-        await context.Database.ExecuteSqlRawAsync(script, cancellationToken);
+        await CreateMissingTablesAsync(context.Database, cancellationToken);
 
         if (!await context.OcmInformation.AnyAsync(cancellationToken))
         {
@@ -58,6 +56,13 @@ public static partial class CommonDatabase
 
         await transaction.CommitAsync(cancellationToken);
     }
+
+    /// <summary>
+    /// Creates the tables, indexes and sequences of a context's model that do not exist yet; existing ones are
+    /// left as they are.
+    /// </summary>
+    public static Task CreateMissingTablesAsync(DatabaseFacade database, CancellationToken cancellationToken = default) =>
+        database.ExecuteSqlRawAsync(MakeIdempotent(database.GenerateCreateScript()), cancellationToken);
 
     private static string MakeIdempotent(string script)
     {

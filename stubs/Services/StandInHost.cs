@@ -1,5 +1,6 @@
 // Builds the stand-in services' host: each sibling service the gateway calls is a hosted service here.
 using jalridex.mdss.eventbus.common;
+using Jalridex.Mddso.Api.Configuration;
 using Jalridex.StandIn.Services.Installer;
 using Jalridex.StandIn.Services.Notifications;
 using Jalridex.StandIn.Services.UserManagement;
@@ -23,8 +24,7 @@ public static class StandInHost
             ?? throw new InvalidOperationException("POSTGRESQL_URL is not set.");
         var services = builder.Services;
         services.AddCommonData(connectionString);
-        services.AddStackExchangeRedisCache(options => options.Configuration =
-            $"{Environment.GetEnvironmentVariable("CACHE_SERVICE_URL")}:{Environment.GetEnvironmentVariable("CACHE_SERVICE_PORT")}");
+        services.AddDistributedCache();
 
         // The installer runs first: the schema and keys must exist before any other stand-in answers.
         services.AddHostedService<InstallerStandIn>();

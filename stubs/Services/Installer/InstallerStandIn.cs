@@ -7,6 +7,7 @@ using Mddso.Common.Data.Contexts;
 using Mddso.Common.Data.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Caching.Distributed;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
@@ -39,9 +40,8 @@ public sealed class InstallerStandIn(
             logger.LogInformation("Database encryption key seeded.");
         }
 
-        var settings = new SettingsRepository(context, new CrossTenantCommonDbContext(
-            new DbContextOptionsBuilder<CrossTenantCommonDbContext>().UseNpgsql(context.Database.GetConnectionString()).Options));
-        var aes = new ManagedAesFactory(settings).CreateManagedAes();
+        using var scope = services.CreateScope();
+        var aes = scope.ServiceProvider.GetRequiredService<IManagedAesFactory>().CreateManagedAes();
         if (!IsReadable(await cache.GetStringAsync(JwtSignKeyCacheKey, cancellationToken), aes))
         {
             // Missing, or encrypted with another database's key: a new secret replaces it.
@@ -53,7 +53,7 @@ public sealed class InstallerStandIn(
 
     public Task StopAsync(CancellationToken cancellationToken) => Task.CompletedTask;
 
-    private static bool IsReadable(string? encryptedSecret, ManagedAes aes)
+    private static bool IsReadable(string? encryptedSecret, IManagedAes aes)
     {
         if (encryptedSecret == null)
         {
