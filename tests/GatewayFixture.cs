@@ -31,7 +31,7 @@ public sealed class GatewayFixture : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        SetDefault("POSTGRESQL_URL", "Host=localhost;Port=5432;Database=mddso;Username=postgres;Password=postgres");
+        SetDefault("POSTGRESQL_URL", "Host=localhost;Port=5432;Database=mddso_tests;Username=postgres;Password=postgres");
         SetDefault("CACHE_SERVICE_URL", "localhost");
         SetDefault("CACHE_SERVICE_PORT", "6379");
         SetDefault("RABBITMQ_URL", "amqp://guest:guest@localhost:5672/");
