@@ -188,6 +188,7 @@ services.AddScoped<ISpdxDocumentBuilderFactory, SpdxDocumentBuilderFactory>();
 services.AddScoped<IVexBuilderHelper, VexBuilderHelper>();
 services.AddScoped<IPdfBuilderHelper, PdfBuilderHelper>();
 services.AddScoped<IPdfBuilder, PdfBuilder>();
+PdfSharp.Fonts.GlobalFontSettings.FontResolver ??= new EmbeddedFontResolver();
 
 // Start: event bus, database key check, then the bus subscribers.
 services.AddSingleton<IDbKeyVerifier, DbKeyVerifier>();
