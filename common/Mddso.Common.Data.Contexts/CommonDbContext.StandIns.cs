@@ -4,7 +4,8 @@ using Microsoft.EntityFrameworkCore;
 namespace Mddso.Common.Data.Contexts;
 
 /// <summary>
-/// Tables kept by the gateway's sibling services (user management's API keys and reset tokens),
+/// Tables kept by the gateway's sibling services (user management's API keys and reset tokens, the
+/// logging service's external loggers),
 /// shared here so the stand-in services can store them in the same database.
 /// </summary>
 public partial class CommonDbContext
@@ -12,4 +13,6 @@ public partial class CommonDbContext
     public DbSet<UserApiKey> UserApiKeys => Set<UserApiKey>();
 
     public DbSet<PasswordResetToken> PasswordResetTokens => Set<PasswordResetToken>();
+
+    public DbSet<ExternalLogger> ExternalLoggers => Set<ExternalLogger>();
 }

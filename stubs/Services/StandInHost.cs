@@ -1,8 +1,11 @@
 // Builds the stand-in services' host: each sibling service the gateway calls is a hosted service here.
 using jalridex.mdss.eventbus.common;
 using Jalridex.Mddso.Api.Configuration;
+using Jalridex.StandIn.Services.Audit;
+using Jalridex.StandIn.Services.ExternalLoggers;
 using Jalridex.StandIn.Services.Installer;
 using Jalridex.StandIn.Services.Notifications;
+using Jalridex.StandIn.Services.Ocm;
 using Jalridex.StandIn.Services.UserManagement;
 using Mddso.Common.Data;
 using Microsoft.Extensions.DependencyInjection;
@@ -32,6 +35,9 @@ public static class StandInHost
         services.AddEventBus();
         services.AddHostedService<UserManagementStandIn>();
         services.AddHostedService<NotificationsStandIn>();
+        services.AddHostedService<AuditStandIn>();
+        services.AddHostedService<ExternalLoggersStandIn>();
+        services.AddHostedService<OcmConsoleStandIn>();
         return builder.Build();
     }
 }

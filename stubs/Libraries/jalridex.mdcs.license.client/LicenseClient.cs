@@ -1,8 +1,10 @@
 // Stand-in for the maker's licence-client library (jalridex.mdcs.license.client), a gRPC client of the licence server.
 // The licence server cannot be had here. This client stands in for it and always refuses:
-// no licence is ever installed, activation and deactivation answer BadRequest with a message,
-// and the deployment id is unavailable. Nothing here makes a key or lets a setting or date pass.
-using Grpc.Core;
+// no licence is ever installed, and activation and deactivation answer BadRequest with a message.
+// The deployment id (what an offline activation file is made for) names this machine. Nothing here
+// makes a key or lets a setting or date pass.
+using System.Security.Cryptography;
+using System.Text;
 using Microsoft.Extensions.Logging;
 
 namespace jalridex.mdcs.license.client;
@@ -12,6 +14,8 @@ namespace jalridex.mdcs.license.client;
 /// </summary>
 public sealed class LicenseClient(ILicenseTenantIdProvider tenantIdProvider, ILogger<LicenseClient> logger) : ILicenseClient
 {
+    private const string MachineIdFile = "/etc/machine-id";
+
     /// <inheritdoc/>
     public async Task<LicenseResponse> GetLicense(GetLicenseRequest request, CancellationToken cancellationToken = default)
     {
@@ -71,10 +75,17 @@ public sealed class LicenseClient(ILicenseTenantIdProvider tenantIdProvider, ILo
     }
 
     /// <inheritdoc/>
-    public Task<DeploymentIdResponse> GetCurrentDeploymentId(CancellationToken cancellationToken = default)
+    /// <remarks>
+    /// The id of this installation, derived from the machine's id (/etc/machine-id, else the host
+    /// name), so it stays the same across restarts.
+    /// </remarks>
+    public async Task<DeploymentIdResponse> GetCurrentDeploymentId(CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
-        throw new RpcException(new Status(StatusCode.FailedPrecondition,
-            "No licence is activated, so the licence server has no deployment id for this installation."));
+        var machineId = File.Exists(MachineIdFile)
+            ? (await File.ReadAllTextAsync(MachineIdFile, cancellationToken)).Trim()
+            : Environment.MachineName;
+        var hash = SHA256.HashData(Encoding.UTF8.GetBytes("deployment:" + machineId));
+        return new DeploymentIdResponse { DeploymentId = new Guid(hash.AsSpan(0, 16)).ToString() };
     }
 }
