@@ -24,6 +24,11 @@ internal sealed class ExternalLoggersStandIn(
     IDbContextFactory<CommonDbContext> contextFactory,
     ILogger<ExternalLoggersStandIn> logger) : IHostedService
 {
+    /// <summary>
+    /// jsonb reorders keys, so the settings' "$type" may come back after the other properties.
+    /// </summary>
+    private static readonly JsonSerializerOptions StoredJson = new() { AllowOutOfOrderMetadataProperties = true };
+
     public async Task StartAsync(CancellationToken cancellationToken)
     {
         var bus = await eventBusFactory.CreateEventBus(new EventBusConfig(), cancellationToken);
@@ -141,7 +146,7 @@ internal sealed class ExternalLoggersStandIn(
         Id = row.Id,
         IsEnabled = row.IsEnabled,
         LoggerType = ExternalLoggerType.From((ExternalLoggerTypeDto)row.LoggerType),
-        ConnectionSettings = JsonSerializer.Deserialize<ExternalLoggerConnectionSettingsRpcMessage>(row.ConnectionSettings)
+        ConnectionSettings = JsonSerializer.Deserialize<ExternalLoggerConnectionSettingsRpcMessage>(row.ConnectionSettings, StoredJson)
     };
 
     private static ModifyExternalLoggerRpcResponse Reply(ModifyResult result, string message,
