@@ -73,10 +73,10 @@ public sealed class AdministrationJobTests(GatewayFixture gateway)
     public async Task Audit_lists_login_user_and_smtp_changes_paged_and_filtered()
     {
         var jwt = await gateway.Login();
-        var carol = await gateway.PostJson("/api/v1/users",
-            new { userName = "carol", password = "Carol-Pass-123!", email = "carol@example.com", fullName = "Carol C", role = 2 }, jwt);
+        var auditee = await gateway.PostJson("/api/v1/users",
+            new { userName = "auditee", password = "Audit-Pass-123!", email = "auditee@example.com", fullName = "Audi T", role = 2 }, jwt);
         using var update = await gateway.Send(HttpMethod.Put, "/api/v1/users", jwt,
-            new { userId = carol["userDto"]!["userId"]!.GetValue<string>(), fullName = "Carol Audited" });
+            new { userId = auditee["userDto"]!["userId"]!.GetValue<string>(), fullName = "Audi Audited" });
         Assert.Equal(HttpStatusCode.OK, update.StatusCode);
         using var smtp = await gateway.Send(HttpMethod.Post, "/api/v1/smtp", jwt, new
         {
@@ -91,7 +91,7 @@ public sealed class AdministrationJobTests(GatewayFixture gateway)
         Assert.True(page["totalCount"]!.GetValue<long>() >= 3);
         Assert.Contains("User updated", page["entries"]![1]!["renderedMessage"]!.GetValue<string>());
 
-        var users = await Json(await gateway.Send(HttpMethod.Get, "/api/v1/Audit?CategoryType=6&Search=carol", jwt));
+        var users = await Json(await gateway.Send(HttpMethod.Get, "/api/v1/Audit?CategoryType=6&Search=auditee", jwt));
         Assert.All(users["entries"]!.AsArray(), e => Assert.Equal(6, e!["properties"]!["category"]!.GetValue<int>()));
         Assert.Contains(users["entries"]!.AsArray(), e => e!["properties"]!["logType"]!.GetValue<int>() == 602);
 
