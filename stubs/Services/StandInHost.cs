@@ -1,9 +1,11 @@
 // Builds the stand-in services' host: each sibling service the gateway calls is a hosted service here.
 using jalridex.mdss.eventbus.common;
 using Jalridex.Mddso.Api.Configuration;
+using Jalridex.StandIn.Services.Core;
 using Jalridex.StandIn.Services.Installer;
 using Jalridex.StandIn.Services.Notifications;
 using Jalridex.StandIn.Services.UserManagement;
+using Jalridex.StandIn.Services.WorkflowManager;
 using Mddso.Common.Data;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
@@ -32,6 +34,8 @@ public static class StandInHost
         services.AddEventBus();
         services.AddHostedService<UserManagementStandIn>();
         services.AddHostedService<NotificationsStandIn>();
+        services.AddHostedService<WorkflowManagerStandIn>();
+        services.AddSingleton<CoreEngineState>().AddHostedService<CoreStandIn>();
         return builder.Build();
     }
 }
