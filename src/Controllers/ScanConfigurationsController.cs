@@ -230,11 +230,10 @@ namespace Jalridex.Mddso.Api.Controllers
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            // The helper builds the full ActionResult, so status mapping for deletes lives there
-            // and not in this controller.
+            // The helper gives the bus reply; its result is mapped to the status here.
             var response = await scanConfigurationHelper.DeleteSingleScanConfiguration(id, this.GetUserInfo(), cancellationToken);
 
-            return response;
+            return response.ToActionResult();
         }
 
         /// <summary>

@@ -136,13 +136,13 @@ internal sealed class WorkflowValidator : IWorkflowValidator
             return Fail($"BlockedFileDefinition.Mode has an invalid value '{definition.Mode}'.");
         }
 
-        if (mode == BlockedFileMode.None)
+        if (mode is BlockedFileMode.None or BlockedFileMode.Strict)
         {
-            // Explicit "no filtering" — nothing else to validate.
+            // Explicit "no filtering", or Strict (any finding blocks): neither carries settings.
             return new ValidationResult(true, "");
         }
 
-        // Every mode other than None reaches here and needs Configuration.
+        // Configurable reaches here and needs Configuration.
         var config = definition.Configuration;
         if (config is null)
         {
