@@ -4,12 +4,14 @@ using Microsoft.EntityFrameworkCore;
 namespace Mddso.Common.Data.Contexts;
 
 /// <summary>
-/// Tables kept by the gateway's sibling services (user management's API keys and reset tokens),
-/// shared here so the stand-in services can store them in the same database.
+/// Tables kept by the gateway's sibling services (user management's API keys and reset tokens, the
+/// storage service's storages), shared here so the stand-in services can store them in the same database.
 /// </summary>
 public partial class CommonDbContext
 {
     public DbSet<UserApiKey> UserApiKeys => Set<UserApiKey>();
 
     public DbSet<PasswordResetToken> PasswordResetTokens => Set<PasswordResetToken>();
+
+    public DbSet<Storage> Storages => Set<Storage>();
 }

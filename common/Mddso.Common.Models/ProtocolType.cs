@@ -31,5 +31,7 @@ public enum ProtocolType
     S3 = 23,
     Http = 24,
     InternalGateway = 25,
-    ExternalGateway = 26
+    ExternalGateway = 26,
+    /// <summary>A git repository (source code: branches and tags are its references).</summary>
+    Git = 27
 }

@@ -1,10 +1,13 @@
 // Builds the stand-in services' host: each sibling service the gateway calls is a hosted service here.
 using jalridex.mdss.eventbus.common;
 using Jalridex.Mddso.Api.Configuration;
+using Jalridex.StandIn.Services.Accounts;
 using Jalridex.StandIn.Services.Installer;
 using Jalridex.StandIn.Services.Notifications;
+using Jalridex.StandIn.Services.Storages;
 using Jalridex.StandIn.Services.UserManagement;
 using Mddso.Common.Data;
+using Mddso.Common.Data.Caching;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
@@ -32,6 +35,9 @@ public static class StandInHost
         services.AddEventBus();
         services.AddHostedService<UserManagementStandIn>();
         services.AddHostedService<NotificationsStandIn>();
+        services.AddHostedService<StoragesStandIn>();
+        services.AddHostedService<StorageInfoStandIn>();
+        services.AddAccountCachedProvider().AddHostedService<AccountsStandIn>();
         return builder.Build();
     }
 }
