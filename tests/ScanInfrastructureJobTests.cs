@@ -14,6 +14,7 @@ using Jalridex.Mddso.Api.EventBus.Events.ScanInstance.RpcResponses;
 using Jalridex.Mddso.Api.EventBus.Events.ScanPool.RpcResponses;
 using Jalridex.Mddso.Api.Mediator;
 using Jalridex.Mddso.Api.Mediator.Projects;
+using Jalridex.Mddso.Api.Mediator.Service.AddService;
 using Jalridex.Mddso.Api.Mediator.Workflows.CreateWorkflow;
 using Jalridex.Mddso.Api.Mediator.Workflows.UpdateWorkflow;
 using Mddso.Common.Models;
@@ -157,8 +158,35 @@ public sealed class ScanInfrastructureJobTests(GatewayFixture gateway)
         await gateway.PostJson($"/api/v1/Projects/{id}/workflows/attach", new { ids = new[] { workflow } }, jwt);
         Assert.Equal(new[] { workflow }, (await Get($"/api/v1/Projects/{id}", jwt))["workflowIds"]!.AsArray().Select(w => (string)w!));
 
+        var connection = await AddConnection("project");
+        await gateway.PostJson($"/api/v1/Projects/{id}/storages/attach", new { ids = new[] { connection } }, jwt);
+        Assert.Equal(new[] { connection }, (await Get($"/api/v1/Projects/{id}", jwt))["storageIds"]!.AsArray().Select(w => (string)w!));
+        Assert.Equal(HttpStatusCode.BadRequest,
+            (await gateway.Send(HttpMethod.Post, $"/api/v1/Projects/{id}/storages/attach", jwt, new { ids = new[] { "unknown" } })).StatusCode);
+        await gateway.PostJson($"/api/v1/Projects/{id}/storages/detach", new { ids = new[] { connection } }, jwt);
+        Assert.Empty((await Get($"/api/v1/Projects/{id}", jwt))["storageIds"]!.AsArray());
+
         Assert.Equal(HttpStatusCode.OK, (await gateway.Send(HttpMethod.Delete, $"/api/v1/Projects/{id}", jwt)).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await gateway.Send(HttpMethod.Get, $"/api/v1/Projects/{id}", jwt)).StatusCode);
+    }
+
+    [Fact]
+    public async Task Onboarding_reads_the_state_accepts_the_eula_and_completes()
+    {
+        var jwt = await gateway.Login();
+        var first = await Get("/api/v1/Onboarding", jwt);
+        Assert.True((bool)first["hasUserConfigured"]!);
+        Assert.False((bool)first["hasLicenseConfigured"]!);
+        Assert.False((bool)first["isEulaAgreed"]! || (bool)first["isOnboardingDone"]!);
+
+        await gateway.PostJson("/api/v1/Onboarding/accept-eula", new { }, jwt);
+        await gateway.PostJson("/api/v1/Onboarding/complete", new { }, jwt);
+        await AddInstance(await AddPool("Onboarding"), CoreKey);
+        await AddConnection("onboarding");
+        var state = await Get("/api/v1/Onboarding", jwt);
+        Assert.All(new[] { "isEulaAgreed", "isOnboardingDone", "hasScanInstanceConfigured", "hasConnectionConfigured" },
+            flag => Assert.True((bool)state[flag]!, flag));
+        Assert.False((bool)state["hasLicenseConfigured"]!);
     }
 
     internal UserInfo Admin => new() { UserId = gateway.AdminId, UserName = GatewayFixture.AdminName };
@@ -204,6 +232,19 @@ public sealed class ScanInfrastructureJobTests(GatewayFixture gateway)
         var pool = await AddPool(poolName);
         await AddInstance(pool, CoreKey);
         return Id((await Get($"/api/v1/scan-configurations/scan-pools/{pool}", jwt)).AsArray().Single());
+    }
+
+    /// <summary>A local-folder connection, added through the licence-gated add request.</summary>
+    private async Task<string> AddConnection(string name)
+    {
+        var folder = Directory.CreateTempSubdirectory("scan-infrastructure-").FullName;
+        var added = await Mediate(new AddServiceCommandRequest
+        {
+            Name = $"{name}-{Guid.NewGuid():N}", Source = new JsonObject { ["Url"] = folder }, ProtocolType = ProtocolType.DirectFile,
+            VendorType = VendorType.Generic, Credentials = "{}", UserInfo = Admin
+        });
+        Assert.True(added.Result == HandlerResponse.ResultType.Success, added.ResponseMessage);
+        return added.ServiceInformation!.Id;
     }
 
     private async Task<string> CreateWorkflow(string name, string scanConfigurationId)
