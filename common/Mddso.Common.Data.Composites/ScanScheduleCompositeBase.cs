@@ -43,5 +43,10 @@ public static class ScanScheduleCompositeBase
         public string? VendorType { get; set; }
 
         public string? Metadata { get; set; }
+
+        /// <summary>
+        /// How the schedule repeats; the workflow manager works out each next run from it.
+        /// </summary>
+        public Mddso.Common.Models.RecurrencePatternNullable? RecurrencePattern { get; set; }
     }
 }
