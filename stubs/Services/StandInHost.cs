@@ -2,10 +2,12 @@
 using jalridex.mdss.eventbus.common;
 using Jalridex.Mddso.Api.Configuration;
 using Jalridex.StandIn.Services.Accounts;
+using Jalridex.StandIn.Services.Core;
 using Jalridex.StandIn.Services.Installer;
 using Jalridex.StandIn.Services.Notifications;
 using Jalridex.StandIn.Services.Storages;
 using Jalridex.StandIn.Services.UserManagement;
+using Jalridex.StandIn.Services.WorkflowManager;
 using Mddso.Common.Data;
 using Mddso.Common.Data.Caching;
 using Microsoft.Extensions.DependencyInjection;
@@ -38,6 +40,8 @@ public static class StandInHost
         services.AddHostedService<StoragesStandIn>();
         services.AddHostedService<StorageInfoStandIn>();
         services.AddAccountCachedProvider().AddHostedService<AccountsStandIn>();
+        services.AddHostedService<WorkflowManagerStandIn>();
+        services.AddSingleton<CoreEngineState>().AddHostedService<CoreStandIn>();
         return builder.Build();
     }
 }
