@@ -5,6 +5,7 @@ using Jalridex.StandIn.Services.Accounts;
 using Jalridex.StandIn.Services.Core;
 using Jalridex.StandIn.Services.Installer;
 using Jalridex.StandIn.Services.Notifications;
+using Jalridex.StandIn.Services.Scanning;
 using Jalridex.StandIn.Services.Storages;
 using Jalridex.StandIn.Services.UserManagement;
 using Jalridex.StandIn.Services.WorkflowManager;
@@ -42,6 +43,7 @@ public static class StandInHost
         services.AddAccountCachedProvider().AddHostedService<AccountsStandIn>();
         services.AddHostedService<WorkflowManagerStandIn>();
         services.AddSingleton<CoreEngineState>().AddHostedService<CoreStandIn>();
+        services.AddHostedService<ScanWorkerStandIn>();
         return builder.Build();
     }
 }

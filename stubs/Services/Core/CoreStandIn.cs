@@ -40,6 +40,9 @@ internal sealed class CoreStandIn(CoreEngineState state, ILogger<CoreStandIn> lo
 
         listener.MapGet("/file/rules", (HttpRequest request) => KeyRefused(request, false)
             ?? Results.Json(state.RulesFor(request.Headers[UserAgentHeader].FirstOrDefault()).Select(rule => new { name = rule.Name })));
+
+        // The file routes the scan workers and the gateway's detailed-scan answer use (POST file, GET file/{dataId}).
+        Scanning.CoreFileResults.Map(listener);
     }
 
     /// <summary>
