@@ -209,18 +209,20 @@ internal sealed partial class ScanWorkerStandIn(
     {
         foreach (var item in request.Scans ?? [])
         {
+            await using var db = await contextFactory.CreateDbContextAsync(cancellationToken);
+            var state = await db.Scans.Where(s => s.Id == item.ScanId).Select(s => (ScanningState?)s.ScanningState)
+                .FirstOrDefaultAsync(cancellationToken);
+            if (state is ScanningState.Pending or ScanningState.Running && item.DeleteHandling?.ForceDelete != true)
+            {
+                logger.LogWarning("Scan {ScanId} is {State}; not deleted without force.", item.ScanId, state);
+                continue;
+            }
+
             if (running.TryGetValue(item.ScanId, out var stop))
             {
-                if (item.DeleteHandling?.ForceDelete != true)
-                {
-                    logger.LogWarning("Scan {ScanId} is running; not deleted without force.", item.ScanId);
-                    continue;
-                }
-
                 await stop.CancelAsync();
             }
 
-            await using var db = await contextFactory.CreateDbContextAsync(cancellationToken);
             var results = await db.FileScanResults.Where(r => r.ScanId == item.ScanId).ExecuteDeleteAsync(cancellationToken);
             var files = await db.Files.Where(f => f.ScanId == item.ScanId).ExecuteDeleteAsync(cancellationToken);
             await db.ScanStatistics.Where(s => s.Id == item.ScanId).ExecuteDeleteAsync(cancellationToken);
