@@ -8,11 +8,12 @@ using Jalridex.StandIn.Services.ExternalLoggers;
 using Jalridex.StandIn.Services.Installer;
 using Jalridex.StandIn.Services.Notifications;
 using Jalridex.StandIn.Services.Ocm;
+using Jalridex.StandIn.Services.Scanning;
 using Jalridex.StandIn.Services.Storages;
 using Jalridex.StandIn.Services.UserManagement;
 using Jalridex.StandIn.Services.WorkflowManager;
-using Mddso.Common.Data;
 using Mddso.Common.Data.Caching;
+using Mddso.Common.Data;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
@@ -48,6 +49,7 @@ public static class StandInHost
         services.AddHostedService<StoragesStandIn>();
         services.AddHostedService<StorageInfoStandIn>();
         services.AddAccountCachedProvider().AddHostedService<AccountsStandIn>();
+        services.AddHostedService<ScanWorkerStandIn>();
         return builder.Build();
     }
 }
