@@ -2,6 +2,7 @@
 using jalridex.mdss.eventbus.common;
 using Jalridex.Mddso.Api.Configuration;
 using Jalridex.StandIn.Services.Installer;
+using Jalridex.StandIn.Services.Jira;
 using Jalridex.StandIn.Services.Notifications;
 using Jalridex.StandIn.Services.UserManagement;
 using Mddso.Common.Data;
@@ -32,6 +33,7 @@ public static class StandInHost
         services.AddEventBus();
         services.AddHostedService<UserManagementStandIn>();
         services.AddHostedService<NotificationsStandIn>();
+        services.AddHostedService<JiraStandIn>();
         return builder.Build();
     }
 }

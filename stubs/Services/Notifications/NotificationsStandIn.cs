@@ -1,21 +1,27 @@
-// Stand-in for the platform's notification service, reset-password part: instead of mailing, it logs
-// the mail it would send (with the reset token) at Information level. Not the real service.
+// Stand-in for the platform's notification service: the reset-password mails are logged (with the reset
+// token) at Information level instead of mailed; the SMTP and Teams connection tests are real (see
+// NotificationsStandIn.ConnectionTests.cs). Not the real service.
 using jalridex.mdss.eventbus.common;
 using Jalridex.Mddso.Api.EventBus.Events;
 using Mddso.Common.Data.Repositories;
+using Mddso.Common.Events;
+using Mddso.Common.Events.Teams;
 using Mddso.Common.Events.ResetPassword;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
 namespace Jalridex.StandIn.Services.Notifications;
 
 /// <summary>
-/// Consumes the gateway's fire-and-forget reset-password notifications and logs each mail.
+/// Consumes the gateway's fire-and-forget reset-password notifications and logs each mail; answers
+/// the SMTP and Teams connection tests.
 /// </summary>
-internal sealed class NotificationsStandIn(
+internal sealed partial class NotificationsStandIn(
     IEventBusFactory eventBusFactory,
     IUserRepository userRepository,
     ISmtpRepository smtpRepository,
+    IServiceScopeFactory scopeFactory,
     ILogger<NotificationsStandIn> logger) : IHostedService
 {
     public async Task StartAsync(CancellationToken cancellationToken)
@@ -25,7 +31,11 @@ internal sealed class NotificationsStandIn(
             OnResetPasswordRequested, cancellationToken);
         await bus.Subscribe<ResetPasswordCompletedEvent>(NotificationEvents.GetOptions(NotificationEvents.ResetPasswordCompleted),
             OnResetPasswordCompleted, cancellationToken);
-        logger.LogInformation("Notification stand-in is listening for reset-password mails.");
+        await bus.SubscribeRpc<TestSmtpRpcEvent, RpcResponse>(NotificationEvents.GetOptions(NotificationEvents.TestSmtpConnection),
+            TestSmtpConnection, cancellationToken);
+        await bus.SubscribeRpc<TestTeamsConnectionEvent, TestTeamsConnectionRpcResponse>(
+            NotificationEvents.GetOptions(NotificationEvents.TestTeamsConnection), TestTeamsConnection, cancellationToken);
+        logger.LogInformation("Notification stand-in is listening for reset-password mails and connection tests.");
     }
 
     public Task StopAsync(CancellationToken cancellationToken) => Task.CompletedTask;
