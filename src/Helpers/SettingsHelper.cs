@@ -6,13 +6,12 @@ internal static class SettingsHelper
     private const int LastApiKeyCharacters = 12;
 
     /// <summary>
-    /// Keeps only the last 12 characters; a key shorter than 12 gives a negative start, and the
-    /// slice throws.
+    /// Keeps only the last 12 characters; a key of 12 characters or fewer keeps none.
     /// </summary>
     public static string MaskApiKey(string apiKey)
     {
         ReadOnlySpan<char> uuid = apiKey.AsSpan();
-        int tailStart = uuid.Length - LastApiKeyCharacters;
+        int tailStart = uuid.Length > LastApiKeyCharacters ? uuid.Length - LastApiKeyCharacters : uuid.Length;
 
         return string.Concat(
             ApiKeyMaskPattern,

@@ -1,7 +1,8 @@
 // Stand-in for the platform's notification service, connection-test part: a real test mail through the
 // SMTP server the gateway names (MailKit), and a real test card POSTed to the Teams webhook it names.
 // Not the real service.
-using System.Net.Http.Json;
+using System.Text;
+using System.Text.Json;
 using jalridex.mdss.database.common;
 using jalridex.mdss.eventbus.common;
 using MailKit.Net.Smtp;
@@ -84,7 +85,8 @@ internal sealed partial class NotificationsStandIn
                 ["title"] = $"Teams connection \"{message.Name}\" {action}",
                 ["text"] = $"Notifications of {message.ProductAddress} will be posted to this channel."
             };
-            using var response = await TeamsClient.PostAsJsonAsync(Decrypt(message.WebhookUrl), card, cancellationToken);
+            using var content = new StringContent(JsonSerializer.Serialize(card), Encoding.UTF8, "application/json");
+            using var response = await TeamsClient.PostAsync(Decrypt(message.WebhookUrl), content, cancellationToken);
             var valid = response.IsSuccessStatusCode;
             logger.LogInformation("Teams test card for {Name}: webhook answered {Status}.", message.Name, (int)response.StatusCode);
             return new TestTeamsConnectionRpcResponse

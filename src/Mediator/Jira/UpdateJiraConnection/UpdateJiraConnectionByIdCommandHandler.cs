@@ -36,11 +36,23 @@ public class UpdateJiraConnectionByIdCommandHandler : IRequestHandler<UpdateJira
 
         // Validation runs only after the connection is known to exist, so an unknown id is
         // reported as NotFound.
-        var jiraDto = SettingsHelper.ValidateJiraDto(request.JiraDto);
+        ValidatedJiraDto jiraDto;
+        try
+        {
+            jiraDto = SettingsHelper.ValidateJiraDto(request.JiraDto);
 
-        // Contacts the remote service before anything is written; its failures surface to the
-        // caller rather than as a response.
-        await SettingsHelper.ValidateJiraConnectionAsync(_jiraApiHelper, jiraDto, cancellationToken);
+            // Contacts the remote service before anything is written; invalid settings and refused
+            // credentials are answered as an error.
+            await SettingsHelper.ValidateJiraConnectionAsync(_jiraApiHelper, jiraDto, cancellationToken);
+        }
+        catch (Exception ex) when (ex is ArgumentException or InvalidOperationException)
+        {
+            return new UpdateJiraByIdCommandResponse
+            {
+                Result = HandlerResponse.ResultType.Error,
+                ResponseMessage = ex.Message
+            };
+        }
 
         // The connection's own id is passed so it does not count as its own duplicate.
         var duplicate = await _jiraRepository.GetDuplicate(request.JiraId, jiraDto.Name, jiraDto.BaseAddress, jiraDto.ProductAddress, cancellationToken);

@@ -87,7 +87,8 @@ public class UpdateTeamsConnectionCommandHandler : IRequestHandler<UpdateTeamsCo
             Name = request.Name ?? existingTeams.Name,
             ApiKey = request.ApiKey ?? existingTeams.ApiKey,
             WebhookUrl = encryptedWebhookUrl,
-            ProductAddress = request.ProductAddress ?? existingTeams.ProductAddress
+            ProductAddress = request.ProductAddress ?? existingTeams.ProductAddress,
+            CreatedAt = existingTeams.CreatedAt
         };
 
         // Test Teams connection via RPC
