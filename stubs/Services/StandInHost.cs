@@ -6,6 +6,7 @@ using Jalridex.StandIn.Services.Audit;
 using Jalridex.StandIn.Services.Core;
 using Jalridex.StandIn.Services.ExternalLoggers;
 using Jalridex.StandIn.Services.Installer;
+using Jalridex.StandIn.Services.Jira;
 using Jalridex.StandIn.Services.Notifications;
 using Jalridex.StandIn.Services.Ocm;
 using Jalridex.StandIn.Services.Scanning;
@@ -50,6 +51,7 @@ public static class StandInHost
         services.AddHostedService<StorageInfoStandIn>();
         services.AddAccountCachedProvider().AddHostedService<AccountsStandIn>();
         services.AddHostedService<ScanWorkerStandIn>();
+        services.AddHostedService<JiraStandIn>();
         return builder.Build();
     }
 }
