@@ -43,7 +43,7 @@ public sealed class GatewayFixture : IAsyncLifetime
                          .CreateDbContextAsync())
         {
             await context.Database.ExecuteSqlRawAsync(
-                "TRUNCATE users, auth_tokens, user_api_keys, password_reset_tokens, smtp, external_loggers, scan_pools, scan_instances, scan_configurations, workflows, projects, project_workflows, project_storages, onboarding");
+                "TRUNCATE users, auth_tokens, user_api_keys, password_reset_tokens, smtp, external_loggers, scan_pools, scan_instances, scan_configurations, workflows, projects, project_workflows, project_storages, onboarding, scans, scan_statistics");
         }
 
         // Production, as deployed: no development-only service validation or CORS.

@@ -138,7 +138,7 @@ public sealed class ScanningJobTests(GatewayFixture gateway)
         Assert.Contains(scheduled!, (await Finished(scheduled!, jwt)).ToJsonString());
     }
 
-    [Fact(Skip = "Unfinished: disabling answers 'not activated' for the enabled repository")]
+    [Fact]
     public async Task Real_time_protection_is_enabled_listed_disabled_and_deleted()
     {
         var jwt = await gateway.Login();
@@ -194,7 +194,7 @@ public sealed class ScanningJobTests(GatewayFixture gateway)
         await Until(() => gateway.Send(HttpMethod.Get, $"/api/v1/Jobs/{job.JobIds[1]}", jwt), r => r.StatusCode == HttpStatusCode.NotFound);
     }
 
-    [Fact(Skip = "Unfinished: the overview answers 404 and the per-repository list needs the temporary workflow")]
+    [Fact(Skip = "Unfinished: the overview answers 204")]
     public async Task Results_are_browsed_by_list_connection_repository_id_files_core_result_and_archive()
     {
         var jwt = await gateway.Login();
@@ -248,6 +248,8 @@ public sealed class ScanningJobTests(GatewayFixture gateway)
         {
             Assert.Equal(HttpStatusCode.OK, delete.StatusCode);
         }
+
+        await Until(() => gateway.Send(HttpMethod.Get, $"/api/v1/Scans/{ids[0]}", jwt), r => r.StatusCode == HttpStatusCode.NotFound);
 
         using (var cleanup = await gateway.Send(HttpMethod.Post, "/api/v1/Scans/cleanup", jwt, new { timeFrame = TimeFrame.Hour1 }))
         {
