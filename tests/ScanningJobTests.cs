@@ -194,7 +194,7 @@ public sealed class ScanningJobTests(GatewayFixture gateway)
         await Until(() => gateway.Send(HttpMethod.Get, $"/api/v1/Jobs/{job.JobIds[1]}", jwt), r => r.StatusCode == HttpStatusCode.NotFound);
     }
 
-    [Fact(Skip = "Unfinished: the overview answers 204")]
+    [Fact]
     public async Task Results_are_browsed_by_list_connection_repository_id_files_core_result_and_archive()
     {
         var jwt = await gateway.Login();
@@ -208,11 +208,9 @@ public sealed class ScanningJobTests(GatewayFixture gateway)
 
         Assert.Contains(scanId, (await Get("/api/v1/Scans", jwt)).ToJsonString());
         Assert.Contains(scanId, (await Get("/api/v1/Scans/latest", jwt)).ToJsonString());
-        await Get($"/api/v1/Scans/{storageId}/latest", jwt);
-        using (var overview = await gateway.Send(HttpMethod.Get, $"/api/v1/Scans/{scanId}/overview", jwt))
-        {
-            Assert.Equal(HttpStatusCode.OK, overview.StatusCode);
-        }
+        Assert.Contains(scanId, (await Get($"/api/v1/Scans/{storageId}/latest", jwt)).ToJsonString());
+        Assert.Contains(scanId, (await Get($"/api/v1/Scans/{storageId}/web", jwt)).ToJsonString());
+        Assert.Contains(scanId, (await Get($"/api/v1/Scans/{scanId}/overview", jwt)).ToJsonString());
 
         var page = (await Get($"/api/v1/Scans/{scanId}/files?page=0&pageSize=2&search=bundle", jwt)).ToJsonString();
         Assert.Contains("bundle.zip", page);

@@ -160,8 +160,11 @@ public class ScanResultHelper : IScanResultHelper
 
             // A single missing workflow fails the whole response with NotFound, and any results
             // built so far are discarded.
+            // The built-in default workflow has no stored row; its scans get the synthesized one.
             Workflow? workflow = await _workflowRepository.GetById(scanReport.ScanExtProps.WorkflowId,
-                cancellationToken);
+                cancellationToken) ?? (scanReport.ScanExtProps.WorkflowId == global::Mddso.Common.Constants.WorkflowConstants.DefaultWorkflowId
+                    ? Workflow.CreateDefaultWorkflow()
+                    : null);
 
             if (workflow == null)
             {
