@@ -196,7 +196,7 @@ public sealed class ScanningRuleTests(GatewayFixture gateway)
         RealTimeIsEnabled = realTime, StartTime = DateTime.UtcNow - age, StopTime = stopped ? DateTime.UtcNow - age : null,
         AdditionalProperties = new AdditionalProperties
         {
-            RepositoryId = repositoryId, RepositoryName = repositoryId,
+            RepositoryId = repositoryId, RepositoryName = repositoryId, ProtocolType = nameof(ProtocolType.Git),
             WorkflowId = global::Mddso.Common.Constants.WorkflowConstants.DefaultWorkflowId
         }
     };
