@@ -5,7 +5,7 @@ namespace Mddso.Common.Data.Contexts;
 
 /// <summary>
 /// Tables kept by the gateway's sibling services (user management's API keys and reset tokens, the
-/// logging service's external loggers),
+/// logging service's external loggers, the storage service's storages),
 /// shared here so the stand-in services can store them in the same database.
 /// </summary>
 public partial class CommonDbContext
@@ -15,4 +15,6 @@ public partial class CommonDbContext
     public DbSet<PasswordResetToken> PasswordResetTokens => Set<PasswordResetToken>();
 
     public DbSet<ExternalLogger> ExternalLoggers => Set<ExternalLogger>();
+
+    public DbSet<Storage> Storages => Set<Storage>();
 }
