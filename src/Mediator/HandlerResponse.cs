@@ -100,18 +100,19 @@ public static class HandlerResponseExtensions
     {
         // With no extractor the whole response becomes the body; with one, only its result is sent
         // on Success and MultiStatus.
-        var field = extractField is not null ? extractField.Invoke(handlerResponse) : handlerResponse;
+        // The extractor runs only for those two results, so it may build a body that a failure lacks.
+        object? Field() => extractField is not null ? extractField.Invoke(handlerResponse) : handlerResponse;
 
         // Failure results always send the full handler response as the body so ResponseKey and
         // ResponseMessage reach the client, whatever extractField returns.
         return handlerResponse.Result switch
         {
-            HandlerResponse.ResultType.Success => field as ActionResult ?? controller.Ok(field),
+            HandlerResponse.ResultType.Success => Field() is var field && field is ActionResult result ? result : controller.Ok(field),
             HandlerResponse.ResultType.Error => controller.BadRequest(handlerResponse),
             HandlerResponse.ResultType.InternalError => controller.StatusCode(StatusCodes.Status500InternalServerError,
                 handlerResponse),
             HandlerResponse.ResultType.NotFound => controller.NotFound(handlerResponse),
-            HandlerResponse.ResultType.MultiStatus => controller.StatusCode(StatusCodes.Status207MultiStatus, field),
+            HandlerResponse.ResultType.MultiStatus => controller.StatusCode(StatusCodes.Status207MultiStatus, Field()),
             _ => controller.StatusCode(StatusCodes.Status500InternalServerError, handlerResponse)
         };
     }

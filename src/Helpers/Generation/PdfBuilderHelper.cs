@@ -195,6 +195,7 @@ namespace Jalridex.Mddso.Api.Helpers.Generation
                     ProtocolType.AWS_S3or_File or
                         ProtocolType.AWS_DefaultCredentials or
                         ProtocolType.Direct_File or
+                        ProtocolType.DirectFile or
                         ProtocolType.Azure_Blob_Storage or
                         ProtocolType.M2_Artifactory or
                         ProtocolType.Nexus_Container_Registry or
@@ -249,7 +250,7 @@ namespace Jalridex.Mddso.Api.Helpers.Generation
 
         internal static string GetDisplayRepositoryName(string repositoryName, ProtocolType protocolType)
         {
-            if (protocolType != ProtocolType.Direct_File || string.IsNullOrEmpty(repositoryName) || repositoryName.Length <= DirectFileTitleMaxLength)
+            if (protocolType is not (ProtocolType.Direct_File or ProtocolType.DirectFile) || string.IsNullOrEmpty(repositoryName) || repositoryName.Length <= DirectFileTitleMaxLength)
             {
                 return repositoryName;
             }
@@ -318,6 +319,7 @@ namespace Jalridex.Mddso.Api.Helpers.Generation
                 ProtocolType.AWS_S3or_File or
                 ProtocolType.AWS_DefaultCredentials or
                 ProtocolType.Direct_File or
+                ProtocolType.DirectFile or
                 ProtocolType.Azure_Blob_Storage => StorageContentType.File,
                 _ => StorageContentType.None
             };

@@ -162,6 +162,9 @@ public class ScanResultHelper : IScanResultHelper
             // built so far are discarded.
             Workflow? workflow = await _workflowRepository.GetById(scanReport.ScanExtProps.WorkflowId,
                 cancellationToken);
+            // The default workflow is never stored (scans name it when they have none), as in GetScans.
+            if (workflow == null && scanReport.ScanExtProps.WorkflowId == global::Mddso.Common.Constants.WorkflowConstants.DefaultWorkflowId)
+                workflow = Workflow.CreateDefaultWorkflow();
 
             if (workflow == null)
             {
