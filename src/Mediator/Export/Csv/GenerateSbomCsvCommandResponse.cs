@@ -7,5 +7,9 @@ public class GenerateSbomCsvCommandResponse : HandlerResponse
 {
     public required string FileName { get; init; }
 
+    /// <summary>
+    /// The file's body; left out of a failure's JSON body (a stream has no JSON form).
+    /// </summary>
+    [System.Text.Json.Serialization.JsonIgnore]
     public required Stream CsvContent { get; init; }
 }

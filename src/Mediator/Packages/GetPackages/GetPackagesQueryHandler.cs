@@ -314,7 +314,7 @@ namespace Jalridex.Mddso.Api.Mediator.Packages.GetPackages
                     // surrounding percent signs give a case-insensitive substring match. Example:
                     // "a_b" becomes "%a\_b%".
                     var pattern = "%" + EscapeLike(request.Name) + "%";
-                    filters.Add(p => EF.Functions.ILike(p.Name, pattern));
+                    filters.Add(p => EF.Functions.ILike(p.Name, pattern, "\\"));
                 }
             }
 
