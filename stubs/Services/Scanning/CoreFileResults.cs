@@ -85,7 +85,7 @@ public static partial class CoreFileResults
             SbomInfo = packages.Count == 0 ? null : new SbomInfo
             {
                 OverviewReport = new OverviewReport { Timestamp = DateTime.UtcNow.ToString("O"), Packages = packages },
-                FinalVerdict = new SbomFinalVerdict { Blocked = false }
+                FinalVerdict = new SbomFinalVerdict { Blocked = false, VulnerabilityCounts = KnownCves.Count(packages) }
             }
         };
     }

@@ -2,6 +2,7 @@
 // versions (public advisories, CVSS v3.1 as NVD scores them), attached to the packages a manifest names.
 // Not the real engine's data.
 using jalridex.mdss.core.infrastructure;
+using Mddso.Common.Models;
 using Mddso.Common.Models.Packages;
 
 namespace Jalridex.StandIn.Services.Scanning;
@@ -45,6 +46,20 @@ public static class KnownCves
         ByPackage.TryGetValue((ecosystem.ToLowerInvariant(), name.ToLowerInvariant(), version), out var known)
             ? known.Select(Cve).ToList()
             : [];
+
+    /// <summary>
+    /// The CVEs of the packages, by severity (the engine's verdict counts for a file).
+    /// </summary>
+    public static VulnerabilityIssues Count(IEnumerable<SourceCodePackage> packages)
+    {
+        var severities = packages.SelectMany(p => p.Vulnerabilities ?? []).Select(v => v.Severity).ToList();
+        return new VulnerabilityIssues
+        {
+            Critical = severities.Count(s => s == Severity.Critical), High = severities.Count(s => s == Severity.High),
+            Medium = severities.Count(s => s == Severity.Medium), Low = severities.Count(s => s == Severity.Low),
+            Unknown = severities.Count(s => s == Severity.Unknown)
+        };
+    }
 
     /// <summary>One advisory: the CVE, its severity, CVSS v3.1 score and vector, weakness and first fixed version.</summary>
     private sealed record Advisory(string Id, Severity Severity, double Score, string Vector, string Cwe, string FixedIn);

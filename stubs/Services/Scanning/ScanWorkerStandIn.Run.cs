@@ -240,8 +240,7 @@ internal sealed partial class ScanWorkerStandIn
         await using var db = await contextFactory.CreateDbContextAsync();
         await db.ScanStatistics.Where(s => s.Id == scanId).ExecuteDeleteAsync();
         // The CVEs of the packages the manifests name, by severity (the reports' vulnerability counts).
-        var cves = scanned.SelectMany(f => f.Result.SbomInfo?.OverviewReport?.Packages ?? [])
-            .SelectMany(p => p.Vulnerabilities ?? []).Select(v => v.Severity).ToList();
+        var cves = KnownCves.Count(scanned.SelectMany(f => f.Result.SbomInfo?.OverviewReport?.Packages ?? []));
         db.ScanStatistics.Add(new ScanStatistics
         {
             Id = scanId,
@@ -249,12 +248,12 @@ internal sealed partial class ScanWorkerStandIn
             Duration = DateTime.UtcNow - started,
             TotalFiles = scanned.Count,
             InfectedFiles = scanned.Count(f => f.Result.ScanResults?.ScanAllResultI == 1),
-            TotalVulnerabilities = cves.Count,
-            Critical = cves.Count(v => v == Severity.Critical),
-            High = cves.Count(v => v == Severity.High),
-            Medium = cves.Count(v => v == Severity.Medium),
-            Low = cves.Count(v => v == Severity.Low),
-            Unknown = cves.Count(v => v == Severity.Unknown),
+            TotalVulnerabilities = cves.Total,
+            Critical = cves.Critical,
+            High = cves.High,
+            Medium = cves.Medium,
+            Low = cves.Low,
+            Unknown = cves.Unknown,
             RiskScore = 0
         });
         await db.SaveChangesAsync();
