@@ -67,7 +67,7 @@ public sealed class PackageJobTests(GatewayFixture gateway)
         using (var refused = await gateway.Send(HttpMethod.Post, $"/api/v1/packages/{flask}/labels", jwt,
                    new { key = $"reviewed-{suffix}", value = "yesterday" }))
         {
-            Assert.False(refused.IsSuccessStatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
             Assert.Contains("not a valid date", await refused.Content.ReadAsStringAsync());
         }
 

@@ -306,7 +306,7 @@ public class PackagesController : ControllerBase
         {
             HandlerResponse.ResultType.NotFound => NotFound(response),
             HandlerResponse.ResultType.Success => Ok(response),
-            _ => Problem(response.ResponseMessage),
+            _ => Problem(response.ResponseMessage, statusCode: response.Result.MapToHttpStatusCode()),
         };
     }
 
@@ -335,7 +335,7 @@ public class PackagesController : ControllerBase
                 nameof(GetPackageLabels),
                 new { id },
                 response),
-            _ => Problem(response.ResponseMessage),
+            _ => Problem(response.ResponseMessage, statusCode: response.Result.MapToHttpStatusCode()),
         };
     }
 
@@ -366,7 +366,7 @@ public class PackagesController : ControllerBase
         {
             HandlerResponse.ResultType.NotFound => NotFound(response),
             HandlerResponse.ResultType.Success => Ok(response),
-            _ => Problem(response.ResponseMessage),
+            _ => Problem(response.ResponseMessage, statusCode: response.Result.MapToHttpStatusCode()),
         };
     }
 
@@ -390,7 +390,7 @@ public class PackagesController : ControllerBase
         {
             HandlerResponse.ResultType.NotFound => NotFound(response),
             HandlerResponse.ResultType.Success => Ok(response),
-            _ => Problem(response.ResponseMessage),
+            _ => Problem(response.ResponseMessage, statusCode: response.Result.MapToHttpStatusCode()),
         };
     }
 
