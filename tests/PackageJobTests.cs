@@ -137,6 +137,10 @@ public sealed class PackageJobTests(GatewayFixture gateway)
         var sbom = await Download($"/api/v1/Export/csv/sbom/{scanId}", jwt);
         Assert.Contains("express", sbom);
         Assert.Contains("left-pad", await Download($"/api/v1/Export/csv/sbom/file/{await FileOf(scanId, "package.json")}", jwt));
+        using (var unknown = await gateway.Send(HttpMethod.Get, "/api/v1/Export/csv/sbom/file/no-such-file", jwt))
+        {
+            Assert.Equal(HttpStatusCode.NotFound, unknown.StatusCode);
+        }
 
         var cves = await scanning.Send(new GenerateAllCvesCsvCommandRequest { Severities = [Severity.Low] });
         var cveRows = await new StreamReader(cves.CsvContent).ReadToEndAsync();

@@ -8,8 +8,9 @@ public class GenerateSbomCsvCommandResponse : HandlerResponse
     public required string FileName { get; init; }
 
     /// <summary>
-    /// The file's body; left out of a failure's JSON body (a stream has no JSON form).
+    /// The file's body; left out of a failure's JSON body (a stream has no JSON form, and a required
+    /// member cannot be left out).
     /// </summary>
     [System.Text.Json.Serialization.JsonIgnore]
-    public required Stream CsvContent { get; init; }
+    public Stream CsvContent { get; init; } = Stream.Null;
 }
