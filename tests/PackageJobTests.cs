@@ -122,7 +122,7 @@ public sealed class PackageJobTests(GatewayFixture gateway)
         const string product = "?ProductAddress=http://product.test";
         foreach (var path in new[]
                  {
-                     $"pdf/all-scans{product}", $"pdf/overview/{scanId}{product}", $"pdf/sbom/{scanId}{product}",
+                     $"pdf/all-scans{product}&Type=DirectFile", $"pdf/overview/{scanId}{product}", $"pdf/sbom/{scanId}{product}",
                      $"pdf/sbom/file/{await FileOf(scanId, "package.json")}{product}"
                  })
         {
