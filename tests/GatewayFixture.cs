@@ -43,7 +43,7 @@ public sealed class GatewayFixture : IAsyncLifetime
                          .CreateDbContextAsync())
         {
             await context.Database.ExecuteSqlRawAsync(
-                "TRUNCATE users, auth_tokens, user_api_keys, password_reset_tokens, smtp");
+                "TRUNCATE users, auth_tokens, user_api_keys, password_reset_tokens, smtp, accounts, storages");
         }
 
         // Production, as deployed: no development-only service validation or CORS.
