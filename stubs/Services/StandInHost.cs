@@ -1,13 +1,19 @@
 // Builds the stand-in services' host: each sibling service the gateway calls is a hosted service here.
 using jalridex.mdss.eventbus.common;
 using Jalridex.Mddso.Api.Configuration;
+using Jalridex.StandIn.Services.Accounts;
 using Jalridex.StandIn.Services.Audit;
+using Jalridex.StandIn.Services.Core;
 using Jalridex.StandIn.Services.ExternalLoggers;
 using Jalridex.StandIn.Services.Installer;
 using Jalridex.StandIn.Services.Notifications;
 using Jalridex.StandIn.Services.Ocm;
+using Jalridex.StandIn.Services.Scanning;
+using Jalridex.StandIn.Services.Storages;
 using Jalridex.StandIn.Services.UserManagement;
+using Jalridex.StandIn.Services.WorkflowManager;
 using Mddso.Common.Data;
+using Mddso.Common.Data.Caching;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
@@ -38,6 +44,12 @@ public static class StandInHost
         services.AddHostedService<AuditStandIn>();
         services.AddHostedService<ExternalLoggersStandIn>();
         services.AddHostedService<OcmConsoleStandIn>();
+        services.AddHostedService<StoragesStandIn>();
+        services.AddHostedService<StorageInfoStandIn>();
+        services.AddAccountCachedProvider().AddHostedService<AccountsStandIn>();
+        services.AddHostedService<WorkflowManagerStandIn>();
+        services.AddSingleton<CoreEngineState>().AddHostedService<CoreStandIn>();
+        services.AddHostedService<ScanWorkerStandIn>();
         return builder.Build();
     }
 }
