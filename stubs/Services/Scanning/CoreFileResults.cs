@@ -172,7 +172,7 @@ public static partial class CoreFileResults
                 PackageVersion = p.Version,
                 Target = fileName,
                 PackageType = "library",
-                Vulnerabilities = []
+                Vulnerabilities = AdvisoryFeed.For(p.Ecosystem, p.Name, p.Version)
             }).ToList();
     }
 
