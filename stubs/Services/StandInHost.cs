@@ -11,6 +11,7 @@ using Jalridex.StandIn.Services.Ocm;
 using Jalridex.StandIn.Services.Scanning;
 using Jalridex.StandIn.Services.Storages;
 using Jalridex.StandIn.Services.UserManagement;
+using Jalridex.StandIn.Services.Webhooks;
 using Jalridex.StandIn.Services.WorkflowManager;
 using Mddso.Common.Data;
 using Mddso.Common.Data.Caching;
@@ -50,6 +51,7 @@ public static class StandInHost
         services.AddHostedService<WorkflowManagerStandIn>();
         services.AddSingleton<CoreEngineState>().AddHostedService<CoreStandIn>();
         services.AddHostedService<ScanWorkerStandIn>();
+        services.AddHostedService<WebhookMetadataStandIn>();
         return builder.Build();
     }
 }
