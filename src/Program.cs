@@ -172,6 +172,7 @@ services.AddScoped<IScanSourceValidator, ScanSourceValidator>();
 services.AddScoped<ILowsideFileDownloadService, LowsideFileDownloadService>();
 services.AddSingleton<IIncomingFileStreamRegistry, IncomingFileStreamRegistry>();
 services.AddScoped<IFileTransferStrategy, BundleFileTransferStrategy>();
+services.AddHostedService<Mddso.Common.Grpc.Server.InternalFileTransferServerHost>();
 services.AddSingleton<IServiceCapabilityResolver, ApiServiceCapabilityResolver>();
 
 // Telemetry.
@@ -229,6 +230,8 @@ app.UseAuthentication();
 app.UseAuthorization();
 
 app.MapControllers();
+// The base address a lowside peer probes before it sends (CrossDomainClient.IsHighsideReachableAsync).
+app.MapGet("/", () => Results.Ok()).AllowAnonymous();
 app.MapHub<CrossDomainTransferHub>(HubConstants.Paths.CrossDomainTransfer);
 app.MapOpenApi();
 app.MapScalarApiReference();

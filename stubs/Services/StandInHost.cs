@@ -4,6 +4,7 @@ using Jalridex.Mddso.Api.Configuration;
 using Jalridex.StandIn.Services.Accounts;
 using Jalridex.StandIn.Services.Audit;
 using Jalridex.StandIn.Services.Core;
+using Jalridex.StandIn.Services.CrossDomain;
 using Jalridex.StandIn.Services.ExternalLoggers;
 using Jalridex.StandIn.Services.Installer;
 using Jalridex.StandIn.Services.Notifications;
@@ -15,6 +16,7 @@ using Jalridex.StandIn.Services.Webhooks;
 using Jalridex.StandIn.Services.WorkflowManager;
 using Mddso.Common.Data;
 using Mddso.Common.Data.Caching;
+using Mddso.Common.Grpc.Client;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
@@ -52,6 +54,9 @@ public static class StandInHost
         services.AddSingleton<CoreEngineState>().AddHostedService<CoreStandIn>();
         services.AddHostedService<ScanWorkerStandIn>();
         services.AddHostedService<WebhookMetadataStandIn>();
+        services.AddHostedService<LowsideBundleStandIn>().AddHostedService<LowsideSyncStandIn>();
+        services.AddSingleton<IInternalFileTransferClient, InternalFileTransferClient>()
+            .AddHostedService<HighsideBundleStandIn>();
         return builder.Build();
     }
 }

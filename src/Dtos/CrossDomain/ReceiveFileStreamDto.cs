@@ -40,7 +40,7 @@ namespace Jalridex.Mddso.Api.Dtos.CrossDomain
         /// X-Organization is the only header that may be absent, and then Organization is null.
         /// </summary>
         [FromHeader(Name = "X-Organization")]
-        public string Organization { get; init; }
+        public string? Organization { get; init; }
 
     }
 }
