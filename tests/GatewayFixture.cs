@@ -43,7 +43,7 @@ public sealed class GatewayFixture : IAsyncLifetime
                          .CreateDbContextAsync())
         {
             await context.Database.ExecuteSqlRawAsync(
-                "TRUNCATE users, auth_tokens, user_api_keys, password_reset_tokens, smtp, external_loggers");
+                "TRUNCATE users, auth_tokens, user_api_keys, password_reset_tokens, smtp, external_loggers, cross_domain_logs, cross_domain_notifications, cross_domain_transfer_statuses, global_highside_configuration, global_lowside_configuration, highside_configurations, lowside_configurations");
         }
 
         // Production, as deployed: no development-only service validation or CORS.
