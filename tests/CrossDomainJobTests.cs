@@ -261,14 +261,14 @@ public sealed class CrossDomainJobTests(GatewayFixture gateway)
         return response.StatusCode;
     }
 
-    private async Task<string> Route(string workflow, string service) =>
+    internal async Task<string> Route(string workflow, string service) =>
         Convert.ToBase64String(Encoding.UTF8.GetBytes($"{workflow}/{service}/{await User()}"));
 
     /// <summary>
     /// A new API key of this class's own user (the identity tests own the administrator's key), made behind the
     /// licence policy through MediatR.
     /// </summary>
-    private async Task<string> ApiKey()
+    internal async Task<string> ApiKey()
     {
         var userId = await User();
         var key = (await scanning.Send(new GenerateApiKeyCommandRequest())).ApiKey!;

@@ -115,7 +115,7 @@ public sealed class MonitoredFilesJobTests(GatewayFixture gateway)
             .Any(f => File.ReadAllText(f).Contains(team)) ? null : "removed"));
     }
 
-    private async Task<JsonNode> Upload(string jwt, string name, string content, Dictionary<string, string> fields)
+    internal async Task<JsonNode> Upload(string jwt, string name, string content, Dictionary<string, string> fields)
     {
         using var form = new MultipartFormDataContent();
         form.Add(new ByteArrayContent(System.Text.Encoding.UTF8.GetBytes(content)), "file", name);
