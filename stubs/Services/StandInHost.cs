@@ -5,6 +5,7 @@ using Jalridex.StandIn.Services.Accounts;
 using Jalridex.StandIn.Services.Audit;
 using Jalridex.StandIn.Services.Core;
 using Jalridex.StandIn.Services.CrossDomain;
+using Jalridex.StandIn.Services.Discovery;
 using Jalridex.StandIn.Services.ExternalLoggers;
 using Jalridex.StandIn.Services.Installer;
 using Jalridex.StandIn.Services.Notifications;
@@ -53,7 +54,7 @@ public static class StandInHost
         services.AddHostedService<WorkflowManagerStandIn>();
         services.AddSingleton<CoreEngineState>().AddHostedService<CoreStandIn>();
         services.AddHostedService<ScanWorkerStandIn>();
-        services.AddHostedService<WebhookMetadataStandIn>();
+        services.AddHostedService<WebhookMetadataStandIn>().AddHostedService<WebhookDiscoveryStandIn>();
         services.AddHostedService<LowsideBundleStandIn>().AddHostedService<LowsideSyncStandIn>();
         services.AddSingleton<IInternalFileTransferClient, InternalFileTransferClient>()
             .AddHostedService<HighsideBundleStandIn>();
