@@ -15,5 +15,6 @@ public partial class CommonDbContext
     public DbSet<PasswordResetToken> PasswordResetTokens => Set<PasswordResetToken>();
 
     public DbSet<ExternalLogger> ExternalLoggers => Set<ExternalLogger>();
+
     public DbSet<Storage> Storages => Set<Storage>();
 }

@@ -1,6 +1,6 @@
 // Builds the stand-in services' host: each sibling service the gateway calls is a hosted service here.
-using jalridex.mdss.eventbus.common;
 using Jalridex.Mddso.Api.Configuration;
+using jalridex.mdss.eventbus.common;
 using Jalridex.StandIn.Services.Accounts;
 using Jalridex.StandIn.Services.Audit;
 using Jalridex.StandIn.Services.Core;
@@ -15,8 +15,8 @@ using Jalridex.StandIn.Services.Storages;
 using Jalridex.StandIn.Services.UserManagement;
 using Jalridex.StandIn.Services.Webhooks;
 using Jalridex.StandIn.Services.WorkflowManager;
-using Mddso.Common.Data;
 using Mddso.Common.Data.Caching;
+using Mddso.Common.Data;
 using Mddso.Common.Grpc.Client;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
@@ -48,11 +48,11 @@ public static class StandInHost
         services.AddHostedService<AuditStandIn>();
         services.AddHostedService<ExternalLoggersStandIn>();
         services.AddHostedService<OcmConsoleStandIn>();
+        services.AddHostedService<WorkflowManagerStandIn>();
+        services.AddSingleton<CoreEngineState>().AddHostedService<CoreStandIn>();
         services.AddHostedService<StoragesStandIn>();
         services.AddHostedService<StorageInfoStandIn>();
         services.AddAccountCachedProvider().AddHostedService<AccountsStandIn>();
-        services.AddHostedService<WorkflowManagerStandIn>();
-        services.AddSingleton<CoreEngineState>().AddHostedService<CoreStandIn>();
         services.AddHostedService<ScanWorkerStandIn>();
         services.AddHostedService<WebhookMetadataStandIn>().AddHostedService<WebhookDiscoveryStandIn>();
         services.AddHostedService<LowsideBundleStandIn>().AddHostedService<LowsideSyncStandIn>();
