@@ -4,6 +4,8 @@ using jalridex.mdss.eventbus.common;
 using Jalridex.StandIn.Services.Accounts;
 using Jalridex.StandIn.Services.Audit;
 using Jalridex.StandIn.Services.Core;
+using Jalridex.StandIn.Services.CrossDomain;
+using Jalridex.StandIn.Services.Discovery;
 using Jalridex.StandIn.Services.ExternalLoggers;
 using Jalridex.StandIn.Services.Installer;
 using Jalridex.StandIn.Services.Jira;
@@ -12,9 +14,11 @@ using Jalridex.StandIn.Services.Ocm;
 using Jalridex.StandIn.Services.Scanning;
 using Jalridex.StandIn.Services.Storages;
 using Jalridex.StandIn.Services.UserManagement;
+using Jalridex.StandIn.Services.Webhooks;
 using Jalridex.StandIn.Services.WorkflowManager;
 using Mddso.Common.Data.Caching;
 using Mddso.Common.Data;
+using Mddso.Common.Grpc.Client;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
@@ -52,6 +56,10 @@ public static class StandInHost
         services.AddAccountCachedProvider().AddHostedService<AccountsStandIn>();
         services.AddHostedService<ScanWorkerStandIn>();
         services.AddHostedService<JiraStandIn>();
+        services.AddHostedService<WebhookMetadataStandIn>().AddHostedService<WebhookDiscoveryStandIn>();
+        services.AddHostedService<LowsideBundleStandIn>().AddHostedService<LowsideSyncStandIn>();
+        services.AddSingleton<IInternalFileTransferClient, InternalFileTransferClient>()
+            .AddHostedService<HighsideBundleStandIn>();
         return builder.Build();
     }
 }
