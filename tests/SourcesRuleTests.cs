@@ -5,6 +5,8 @@ using MediatR;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using Jalridex.Mddso.Api.Dtos.Jobs;
+using Jalridex.Mddso.Api.Mediator.Jobs.StartJob;
 
 namespace Jalridex.Mddso.Api.Tests;
 
@@ -47,5 +49,23 @@ public sealed class SourcesRuleTests(GatewayFixture gateway) : IDisposable
         Assert.Equal(StatusCodes.Status400BadRequest, refused.StatusCode);
         Assert.Equal("rule-new-name", (await gateway.InScope(sp => sp.GetRequiredService<IStorageClient>().GetStorageInfo(id)))!.Name);
         Assert.Equal("{}", await gateway.InScope(sp => sp.GetRequiredService<IStorageClient>().GetStorageCredentials(id)));
+    }
+
+    [Fact]
+    public async Task A_rename_carries_the_new_name_into_the_connections_scans()
+    {
+        var scanning = new ScanningJobTests(gateway);
+        var jwt = await gateway.Login();
+        var id = await scanning.AddConnection();
+        var scanId = (await scanning.Send(new StartJobCommandRequest
+        {
+            Dto = new StartJobDto { Targets = [new JobTargetDto { StorageId = id, RepositoryId = "web", RepositoryName = "web" }] },
+            UserInfo = new jalridex.mdss.eventbus.common.UserInfo { UserId = "admin", UserName = GatewayFixture.AdminName }
+        })).JobIds.Single();
+        await scanning.Finished(scanId, jwt);
+
+        Assert.Equal(StatusCodes.Status200OK, (await SourcesJobTests.Update(gateway, id, "rule-scanned-renamed")).StatusCode);
+        var scan = (await scanning.Get("/api/v1/Scans", jwt)).AsArray().Single(s => s!["scanId"]!.GetValue<string>() == scanId);
+        Assert.Equal("rule-scanned-renamed", scan!["repository"]!["connectionName"]!.GetValue<string>());
     }
 }
