@@ -34,7 +34,7 @@ namespace Jalridex.Mddso.Api.Tests;
 [Collection(GatewayCollection.Name)]
 public sealed class CrossDomainJobTests(GatewayFixture gateway)
 {
-    private static readonly UserInfo Admin = new() { UserId = "admin", UserName = GatewayFixture.AdminName };
+    private static readonly UserInfo Admin = GatewayFixture.AdminInfo;
 
     private readonly ScanningJobTests scanning = new(gateway);
 

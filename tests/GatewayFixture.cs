@@ -1,9 +1,13 @@
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
+using System.Security.Claims;
 using System.Text.Json.Nodes;
+using jalridex.mdss.eventbus.common;
 using Jalridex.StandIn.Services;
 using Mddso.Common.Data.Contexts;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -20,6 +24,9 @@ public sealed class GatewayFixture : IAsyncLifetime
 {
     public const string AdminName = "admin";
     public const string AdminPassword = "Admin-Pass-123!";
+
+    /// <summary>The administrator as bus messages and MediatR requests name their caller.</summary>
+    public static readonly UserInfo AdminInfo = new() { UserId = "admin", UserName = AdminName };
 
     private IHost? standIns;
 
@@ -109,6 +116,19 @@ public sealed class GatewayFixture : IAsyncLifetime
     {
         using var scope = Factory.Services.CreateScope();
         return await action(scope.ServiceProvider);
+    }
+
+    /// <summary>
+    /// A controller of the program, built from a scope's services and acting as the signed-in administrator, so a
+    /// licence-gated action runs from behind its policy.
+    /// </summary>
+    public T Controller<T>(IServiceProvider services) where T : ControllerBase
+    {
+        var controller = ActivatorUtilities.CreateInstance<T>(services);
+        var user = new ClaimsPrincipal(new ClaimsIdentity(
+            [new Claim(ClaimTypes.NameIdentifier, AdminId), new Claim(ClaimTypes.Name, AdminName)], "test"));
+        controller.ControllerContext = new ControllerContext { HttpContext = new DefaultHttpContext { RequestServices = services, User = user } };
+        return controller;
     }
 
     private static void SetDefault(string name, string value)

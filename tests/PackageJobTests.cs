@@ -229,7 +229,7 @@ public sealed class PackageJobTests(GatewayFixture gateway)
             StorageId = storageId, StorageName = "local", Connection = "local", ScanType = Dtos.Scan.Type.ScanTypeDto.Instant,
             RepositoryId = "web", RepositoryName = "web", ProtocolType = global::Mddso.Common.Models.ProtocolType.DirectFile,
             RepositoryReference = ["main"], WorkflowId = global::Mddso.Common.Constants.WorkflowConstants.DefaultWorkflowId,
-            UserInfo = new UserInfo { UserId = "admin", UserName = GatewayFixture.AdminName }
+            UserInfo = GatewayFixture.AdminInfo
         });
         Assert.True(started.Result == HandlerResponse.ResultType.Success, started.ResponseMessage);
         var scanId = started.ScanIds!.Single()!;

@@ -1,8 +1,8 @@
 using System.Net;
-using System.Security.Claims;
 using System.Text.Json.Nodes;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.eventbus.common;
+using Jalridex.StandIn.Services.Core;
 using Jalridex.Mddso.Api.Controllers;
 using Jalridex.Mddso.Api.Dtos.Project;
 using Jalridex.Mddso.Api.Dtos.Remediation;
@@ -19,7 +19,6 @@ using Jalridex.Mddso.Api.Mediator.Workflows.CreateWorkflow;
 using Jalridex.Mddso.Api.Mediator.Workflows.UpdateWorkflow;
 using Mddso.Common.Models;
 using MediatR;
-using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -33,8 +32,6 @@ namespace Jalridex.Mddso.Api.Tests;
 [Collection(GatewayCollection.Name)]
 public sealed class ScanInfrastructureJobTests(GatewayFixture gateway)
 {
-    private static string CoreUrl => Environment.GetEnvironmentVariable("CORE_STANDIN_URL") is { Length: > 0 } url ? url : "http://127.0.0.1:5182";
-
     internal const string CoreKey = "core-standin-key";
 
     [Fact]
@@ -81,7 +78,7 @@ public sealed class ScanInfrastructureJobTests(GatewayFixture gateway)
         Assert.Equal(200, Status(await Instances(c => c.UpdateScanInstance(id, new UpdateScanInstanceDto { Timeout = TimeSpan.FromMinutes(2) }))));
         var read = await Get($"/api/v1/scan-instances/{id}", jwt);
         Assert.Equal("00:02:00", (string)read["timeout"]!);
-        Assert.Equal(CoreUrl.TrimEnd('/').ToLowerInvariant() + "/", (string)read["url"]!);
+        Assert.Equal(CoreStandIn.ConfiguredUrl.TrimEnd('/').ToLowerInvariant() + "/", (string)read["url"]!);
         Assert.Equal(400, Status(await Instances(c => c.AddScanInstance(Instance(pool, null, "")))));
 
         Assert.Equal(HttpStatusCode.OK, (await gateway.Send(HttpMethod.Delete, $"/api/v1/scan-instances/{id}", jwt)).StatusCode);
@@ -197,7 +194,7 @@ public sealed class ScanInfrastructureJobTests(GatewayFixture gateway)
 
     internal async Task<string> AddInstance(string pool, string? apiKey, string? url = null)
     {
-        var added = await Instances(c => c.AddScanInstance(Instance(pool, apiKey, url ?? CoreUrl)));
+        var added = await Instances(c => c.AddScanInstance(Instance(pool, apiKey, url ?? CoreStandIn.ConfiguredUrl)));
         Assert.Equal(200, Status(added));
         return ((AddScanInstanceRpcResponse)Value(added)).ScanInstanceId!;
     }
@@ -265,12 +262,5 @@ public sealed class ScanInfrastructureJobTests(GatewayFixture gateway)
 
     /// <summary>Runs a controller action as the signed-in administrator, in a scope of the program's provider.</summary>
     private Task<TResult> Act<TController, TResult>(Func<TController, Task<TResult>> action) where TController : ControllerBase =>
-        gateway.InScope(async services =>
-        {
-            var controller = ActivatorUtilities.CreateInstance<TController>(services);
-            var user = new ClaimsPrincipal(new ClaimsIdentity(
-                [new Claim(ClaimTypes.NameIdentifier, gateway.AdminId), new Claim(ClaimTypes.Name, GatewayFixture.AdminName)], "test"));
-            controller.ControllerContext = new ControllerContext { HttpContext = new DefaultHttpContext { RequestServices = services, User = user } };
-            return await action(controller);
-        });
+        gateway.InScope(services => action(gateway.Controller<TController>(services)));
 }

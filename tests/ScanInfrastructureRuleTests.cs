@@ -1,5 +1,6 @@
 using System.Net;
 using System.Text.Json.Nodes;
+using Jalridex.StandIn.Services.Core;
 
 namespace Jalridex.Mddso.Api.Tests;
 
@@ -61,7 +62,7 @@ public sealed class ScanInfrastructureRuleTests(GatewayFixture gateway)
         var withKey = await jobs.AddInstance(pool, ScanInfrastructureJobTests.CoreKey);
         // Once the pool has the default configuration, an instance without its rule is refused.
         Assert.Equal(400, ScanInfrastructureJobTests.Status(await jobs.Instances(c =>
-            c.AddScanInstance(ScanInfrastructureJobTests.Instance(pool, "wrong-key", Environment.GetEnvironmentVariable("CORE_STANDIN_URL") ?? "http://127.0.0.1:5182")))));
+            c.AddScanInstance(ScanInfrastructureJobTests.Instance(pool, "wrong-key", CoreStandIn.ConfiguredUrl)))));
         await jobs.AddInstance(pool, null);
         await Add(jwt, "Partner", pool, "partner", "Partner Upload");
         await Add(jwt, "Build", pool, "mdss", "Secure Build");

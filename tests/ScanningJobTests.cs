@@ -1,8 +1,8 @@
 using System.IO.Compression;
-using System.Security.Claims;
 using System.Net;
 using System.Text.Json.Nodes;
 using jalridex.mdss.eventbus.common;
+using Jalridex.StandIn.Services.Core;
 using Jalridex.Mddso.Api.Controllers;
 using Jalridex.Mddso.Api.Dtos.Jobs;
 using Jalridex.Mddso.Api.Dtos.ScanInstance;
@@ -10,7 +10,6 @@ using Jalridex.Mddso.Api.Dtos.ScanPool;
 using Jalridex.Mddso.Api.Dtos.ScanPool.Type;
 using Jalridex.Mddso.Api.EventBus.Events.ScanPool.RpcResponses;
 using jalridex.mdss.core.infrastructure;
-using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Jalridex.Mddso.Api.Mediator;
 using Jalridex.Mddso.Api.Mediator.Jobs.CreateScheduledJob;
@@ -44,7 +43,7 @@ namespace Jalridex.Mddso.Api.Tests;
 [Collection(GatewayCollection.Name)]
 public sealed class ScanningJobTests(GatewayFixture gateway)
 {
-    private static readonly UserInfo Admin = new() { UserId = "admin", UserName = GatewayFixture.AdminName };
+    private static readonly UserInfo Admin = GatewayFixture.AdminInfo;
 
     [Fact]
     public async Task Scan_now_scans_two_repositories_and_lists_their_results()
@@ -343,14 +342,14 @@ public sealed class ScanningJobTests(GatewayFixture gateway)
         {
             engine ??= gateway.InScope(async services =>
             {
-                var pools = Controller<ScanPoolsController>(services);
+                var pools = gateway.Controller<ScanPoolsController>(services);
                 var pool = (await pools.AddScanPool(new AddScanPoolDto { Name = $"pool-{Guid.NewGuid():N}", ScanPoolType = ScanPoolTypeDto.MdCore }))
                     .Result as ObjectResult;
                 var poolId = ((AddScanPoolRpcResponse)pool!.Value!).ScanPoolId!;
-                var instances = Controller<ScanInstancesController>(services);
+                var instances = gateway.Controller<ScanInstancesController>(services);
                 var added = await instances.AddScanInstance(new AddScanInstanceDto
                 {
-                    ScanPoolId = poolId, Url = (Environment.GetEnvironmentVariable("CORE_STANDIN_URL") ?? "http://127.0.0.1:5182") + "/",
+                    ScanPoolId = poolId, Url = CoreStandIn.ConfiguredUrl + "/",
                     ApiKey = Environment.GetEnvironmentVariable("CORE_STANDIN_APIKEY") ?? "core-standin-key", Timeout = TimeSpan.FromSeconds(30),
                     ScanInstanceType = ScanInstanceTypeDto.MdCore
                 });
@@ -364,21 +363,6 @@ public sealed class ScanningJobTests(GatewayFixture gateway)
 
     private static readonly object EngineLock = new();
     private static Task<string>? engine;
-
-    internal static T Controller<T>(IServiceProvider services) where T : ControllerBase
-    {
-        var controller = ActivatorUtilities.CreateInstance<T>(services);
-        controller.ControllerContext = new ControllerContext
-        {
-            HttpContext = new DefaultHttpContext
-            {
-                RequestServices = services,
-                User = new ClaimsPrincipal(new ClaimsIdentity(
-                    [new Claim(ClaimTypes.NameIdentifier, Admin.UserId), new Claim(ClaimTypes.Name, Admin.UserName)], "test"))
-            }
-        };
-        return controller;
-    }
 
     internal async Task<TResponse> Send<TResponse>(IRequest<TResponse> request) =>
         await gateway.InScope(services => services.GetRequiredService<IMediator>().Send(request));

@@ -26,7 +26,7 @@ namespace Jalridex.Mddso.Api.Tests;
 [Collection(GatewayCollection.Name)]
 public sealed class ScanningRuleTests(GatewayFixture gateway)
 {
-    private static readonly UserInfo Admin = new() { UserId = "admin", UserName = GatewayFixture.AdminName };
+    private static readonly UserInfo Admin = GatewayFixture.AdminInfo;
 
     [Fact]
     public async Task Real_time_enable_refuses_a_started_scan_and_resumes_a_stopped_one_under_its_id()

@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using System.Net;
-using System.Security.Claims;
 using System.Text.Json.Nodes;
 using Jalridex.Mddso.Api.Controllers;
 using Jalridex.Mddso.Api.Dtos.Service;
@@ -91,17 +90,7 @@ public sealed class SourcesJobTests(GatewayFixture gateway) : IDisposable
     internal static Task<ObjectResult> Update(GatewayFixture gateway, string id, string name, string? credentials = null) =>
         gateway.InScope(async sp =>
         {
-            var controller = ActivatorUtilities.CreateInstance<ServicesController>(sp);
-            controller.ControllerContext = new ControllerContext
-            {
-                HttpContext = new DefaultHttpContext
-                {
-                    RequestServices = sp,
-                    User = new ClaimsPrincipal(new ClaimsIdentity(
-                        [new Claim(ClaimTypes.NameIdentifier, gateway.AdminId), new Claim(ClaimTypes.Name, GatewayFixture.AdminName)], "test"))
-                }
-            };
-            var result = await controller.UpdateService(id,
+            var result = await gateway.Controller<ServicesController>(sp).UpdateService(id,
                 new UpdateServiceDto { Name = name, Credentials = credentials, HasNewCredentials = credentials != null });
             return (ObjectResult)(result.Result ?? new OkObjectResult(result.Value));
         });

@@ -60,7 +60,7 @@ public sealed class SourcesRuleTests(GatewayFixture gateway) : IDisposable
         var scanId = (await scanning.Send(new StartJobCommandRequest
         {
             Dto = new StartJobDto { Targets = [new JobTargetDto { StorageId = id, RepositoryId = "web", RepositoryName = "web" }] },
-            UserInfo = new jalridex.mdss.eventbus.common.UserInfo { UserId = "admin", UserName = GatewayFixture.AdminName }
+            UserInfo = GatewayFixture.AdminInfo
         })).JobIds.Single();
         await scanning.Finished(scanId, jwt);
 

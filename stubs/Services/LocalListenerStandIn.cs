@@ -19,7 +19,11 @@ public abstract class LocalListenerStandIn(string urlVariable, string defaultUrl
     private WebApplication? app;
 
     /// <summary>The listener's address.</summary>
-    public string Url { get; } = Environment.GetEnvironmentVariable(urlVariable) is { Length: > 0 } url ? url : defaultUrl;
+    public string Url { get; } = UrlOf(urlVariable, defaultUrl);
+
+    /// <summary>The URL a listener's setting names, or its default when the setting is not set.</summary>
+    public static string UrlOf(string urlVariable, string defaultUrl) =>
+        Environment.GetEnvironmentVariable(urlVariable) is { Length: > 0 } url ? url : defaultUrl;
 
     /// <summary>HTTP/2 only for a plain-text gRPC server; HTTP/1.1 otherwise.</summary>
     protected virtual HttpProtocols Protocols => HttpProtocols.Http1;

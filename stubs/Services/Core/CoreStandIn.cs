@@ -11,8 +11,14 @@ namespace Jalridex.StandIn.Services.Core;
 /// The scanning engine's REST listener. A scan instance is given its URL (with a trailing slash).
 /// </summary>
 internal sealed class CoreStandIn(CoreEngineState state, ILogger<CoreStandIn> logger)
-    : LocalListenerStandIn("CORE_STANDIN_URL", "http://127.0.0.1:5182", logger)
+    : LocalListenerStandIn(UrlVariable, DefaultUrl, logger)
 {
+    private const string UrlVariable = "CORE_STANDIN_URL";
+    private const string DefaultUrl = "http://127.0.0.1:5182";
+
+    /// <summary>The engine stand-in's address, as it listens on it.</summary>
+    public static string ConfiguredUrl => UrlOf(UrlVariable, DefaultUrl);
+
     private const string ApiKeyHeader = "apikey";
     private const string UserAgentHeader = "user_agent";
 

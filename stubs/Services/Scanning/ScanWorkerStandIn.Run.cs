@@ -7,6 +7,7 @@ using System.Text.Json.Nodes;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.database.common;
 using jalridex.mdss.eventbus.common;
+using Jalridex.StandIn.Services.Core;
 using Jalridex.StandIn.Services.Storages;
 using Mddso.Common.Data.Composites;
 using Mddso.Common.Data.Contexts;
@@ -152,7 +153,7 @@ internal sealed partial class ScanWorkerStandIn
         var instance = await db.ScanInstances.AsNoTracking().OrderBy(i => i.CreatedAt).FirstOrDefaultAsync(cancellationToken);
         return instance != null
             ? (instance.Url, instance.ApiKey)
-            : (Environment.GetEnvironmentVariable("CORE_STANDIN_URL") is { Length: > 0 } url ? url : "http://127.0.0.1:5182", null);
+            : (CoreStandIn.ConfiguredUrl, null);
     }
 
     /// <summary>
