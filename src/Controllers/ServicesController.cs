@@ -769,11 +769,16 @@ public class ServicesController(
         CancellationToken cancellationToken)
     {
         // Fetches run with at most 10 in flight at a time. The process callback runs right after
-        // each fetch finishes, so results arrive in completion order, not in the order of the ids.
+        // each fetch finishes, so results arrive in completion order, not in the order of the ids;
+        // the callbacks run one at a time, as they add to lists that are not thread-safe.
+        var processLock = new object();
         await ids.WhenAllThrottled(async id =>
         {
             var data = await fetchDataFunc(id);
-            processDataAction(data);
+            lock (processLock)
+            {
+                processDataAction(data);
+            }
         }, 10, cancellationToken);
     }
 }
