@@ -50,7 +50,7 @@ public sealed class GatewayFixture : IAsyncLifetime
                          .CreateDbContextAsync())
         {
             await context.Database.ExecuteSqlRawAsync(
-                "TRUNCATE users, auth_tokens, user_api_keys, password_reset_tokens, smtp, jira, teams, external_loggers, scan_pools, scan_instances, scan_configurations, workflows, projects, project_workflows, project_storages, onboarding, scans, scan_statistics, scan_schedules, accounts, storages, cross_domain_logs, cross_domain_notifications, cross_domain_transfer_statuses, global_highside_configuration, global_lowside_configuration, highside_configurations, lowside_configurations");
+                "TRUNCATE audit_logs, users, auth_tokens, user_api_keys, password_reset_tokens, smtp, jira, teams, external_loggers, scan_pools, scan_instances, scan_configurations, workflows, projects, project_workflows, project_storages, onboarding, scans, scan_statistics, scan_schedules, accounts, storages, cross_domain_logs, cross_domain_notifications, cross_domain_transfer_statuses, global_highside_configuration, global_lowside_configuration, highside_configurations, lowside_configurations");
         }
 
         // Production, as deployed: no development-only service validation or CORS.

@@ -5,6 +5,7 @@ using jalridex.mdss.eventbus.common;
 using Jalridex.StandIn.Services.Core;
 using Jalridex.Mddso.Api.Controllers;
 using Jalridex.Mddso.Api.Dtos.Jobs;
+using Jalridex.Mddso.Api.Enums.Audit;
 using Jalridex.Mddso.Api.Dtos.ScanInstance;
 using Jalridex.Mddso.Api.Dtos.ScanPool;
 using Jalridex.Mddso.Api.Dtos.ScanPool.Type;
@@ -141,24 +142,30 @@ public sealed class ScanningJobTests(GatewayFixture gateway)
     public async Task Real_time_protection_is_enabled_listed_disabled_and_deleted()
     {
         var jwt = await gateway.Login();
-        var storageId = await AddConnection(vendor: VendorType.GitHub);
+        var storageId = await AddConnection(vendor: VendorType.GitHub, singleFileRepository: "one");
         var enabled = await Send(new EnableRealTimeScanningRequest
         {
-            StorageId = storageId, RepositoryId = "web", RepositoryName = "web", UserInfo = Admin,
+            StorageId = storageId, RepositoryId = "one", RepositoryName = "one", UserInfo = Admin,
             WorkflowId = global::Mddso.Common.Constants.WorkflowConstants.DefaultWorkflowId
         });
         Assert.True(enabled.Result == HandlerResponse.ResultType.Success, enabled.ResponseMessage);
-        await Finished(enabled.ScanId!, jwt);
+        Assert.Contains((await Finished(enabled.ScanId!, jwt))["scanStatus"]!.ToString(), new[] { "Idle", "8" });
+        var statistics = await gateway.InScope(async services =>
+        {
+            await using var db = await services.GetRequiredService<IDbContextFactory<CommonDbContext>>().CreateDbContextAsync();
+            return await db.ScanStatistics.SingleAsync(s => s.Id == enabled.ScanId);
+        });
+        Assert.Equal(1, statistics.TotalFiles);
         var listed = await Send(new GetStoragesWithRealtimeQuery());
         Assert.NotEmpty(listed.Storages);
 
-        var disabled = await Send(new DisableRealTimeScanningRequest { StorageId = storageId, RepositoryId = "web", UserInfo = Admin });
+        var disabled = await Send(new DisableRealTimeScanningRequest { StorageId = storageId, RepositoryId = "one", UserInfo = Admin });
         Assert.True(disabled.Result == HandlerResponse.ResultType.Success, disabled.ResponseMessage);
         await Until(() => Finished(enabled.ScanId!, jwt), scan => scan["scanStatus"]!.ToString() is "Aborted" or "11");
-        var again = await Send(new DisableRealTimeScanningRequest { StorageId = storageId, RepositoryId = "web", UserInfo = Admin });
+        var again = await Send(new DisableRealTimeScanningRequest { StorageId = storageId, RepositoryId = "one", UserInfo = Admin });
         Assert.Equal(HandlerResponse.ResultType.Error, again.Result);
 
-        var deleted = await Send(new DeleteRealTimeScanRequest { StorageId = storageId, RepositoryId = "web", ForceDelete = true, UserInfo = Admin });
+        var deleted = await Send(new DeleteRealTimeScanRequest { StorageId = storageId, RepositoryId = "one", ForceDelete = true, UserInfo = Admin });
         Assert.True(deleted.Result == HandlerResponse.ResultType.Success, deleted.ResponseMessage);
         await Until(() => gateway.Send(HttpMethod.Get, $"/api/v1/Scans/{enabled.ScanId}", jwt), r => r.StatusCode == HttpStatusCode.NotFound);
     }
@@ -180,6 +187,10 @@ public sealed class ScanningJobTests(GatewayFixture gateway)
         }
 
         Assert.Contains((await Finished(job.JobIds[0], jwt))["scanStatus"]!.ToString(), new[] { "Aborted", "11" });
+        // The stop left the last file unscanned: the gateway audits it as a file scan that was aborted.
+        var audited = await Until(() => Get($"/api/v1/Audit?LogType={(int)AuditLogType.FileScanned}&Search=page99.html", jwt),
+            page => page["entries"]!.AsArray().Count > 0);
+        Assert.Contains("Scan for page99.html Aborted", audited["entries"]![0]!["renderedMessage"]!.ToString());
         await Finished(job.JobIds[1], jwt);
         Assert.Contains(job.JobIds[1], (await Get("/api/v1/Jobs", jwt)).ToJsonString());
         Assert.Contains(job.JobIds[1], (await Get($"/api/v1/Jobs/{job.JobIds[1]}", jwt)).ToJsonString());
@@ -394,9 +405,9 @@ public sealed class ScanningJobTests(GatewayFixture gateway)
 
     /// <summary>
     /// A connection to a local folder with two repositories: "web" (package.json, a zip holding a
-    /// requirements.txt) and "api" (a .csproj and a requirements.txt).
+    /// requirements.txt) and "api" (a .csproj and a requirements.txt), and a repository of one file if named.
     /// </summary>
-    internal async Task<string> AddConnection(int extraFiles = 0, VendorType vendor = VendorType.Generic)
+    internal async Task<string> AddConnection(int extraFiles = 0, VendorType vendor = VendorType.Generic, string? singleFileRepository = null)
     {
         await EnsureEngine();
         var root = Directory.CreateTempSubdirectory("scanning-source-").FullName;
@@ -414,6 +425,11 @@ public sealed class ScanningJobTests(GatewayFixture gateway)
         await File.WriteAllTextAsync(Path.Combine(api, "Api.csproj"),
             """<Project><ItemGroup><PackageReference Include="Serilog" Version="4.0.0" /></ItemGroup></Project>""");
         await File.WriteAllTextAsync(Path.Combine(api, "requirements.txt"), "django==5.0.1\n");
+        if (singleFileRepository != null)
+        {
+            await File.WriteAllTextAsync(Path.Combine(Directory.CreateDirectory(Path.Combine(root, singleFileRepository)).FullName, "main.py"), "print('hi')\n");
+        }
+
         for (var i = 0; i < extraFiles; i++)
         {
             await File.WriteAllTextAsync(Path.Combine(web, $"page{i}.html"), $"<p>{i}</p>");

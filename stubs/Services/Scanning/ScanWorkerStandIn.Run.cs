@@ -52,6 +52,7 @@ internal sealed partial class ScanWorkerStandIn
 
         var started = DateTime.UtcNow;
         var scanned = new List<(File File, CoreScanResultRest Result)>();
+        var topLevelDone = 0;
         try
         {
             foreach (var (path, read) in source)
@@ -60,6 +61,7 @@ internal sealed partial class ScanWorkerStandIn
                 var content = read();
                 var file = await ScanFile(scan, null, path, content, coreUrl, apiKey, stop);
                 scanned.Add(file);
+                topLevelDone++;
                 if (file.File.IsArchive == true)
                 {
                     foreach (var (entryPath, entryContent) in ArchiveEntries(content))
@@ -73,10 +75,17 @@ internal sealed partial class ScanWorkerStandIn
         {
             logger.LogInformation("Scan {ScanId} stopped after {Count} file(s).", scanId, scanned.Count);
             await SetState(scanId, ScanningState.Aborted);
+            // The files the stop left unscanned (the one being scanned included) are reported Cancelled.
+            foreach (var (path, _) in source.Skip(topLevelDone))
+            {
+                await ReportFile(scan, new File { ScanId = scanId, Name = Path.GetFileName(path), Path = path, StartTime = DateTime.MaxValue },
+                    ProcessingState.Cancelled, null);
+            }
+
             return;
         }
 
-        await SaveStatistics(scanId, started, scanned);
+        await SaveStatistics(scan, started, scanned);
         var composite = ScanCompositeBase.ConvertScanProjectionToScanComposite(scan);
         if (scanned.Any(f => f.Result.SbomInfo != null))
         {
@@ -158,7 +167,8 @@ internal sealed partial class ScanWorkerStandIn
 
     /// <summary>
     /// Records the file (InProgress), submits it to the engine and stores the engine's result; the file
-    /// ends Available, or Blocked when the engine blocks it. The gateway is told of the scanned file.
+    /// ends Available, or Blocked when the engine blocks it. A file the engine gives no result for ends
+    /// Failed, the gateway is told (Failure) and the scan fails with it.
     /// </summary>
     private async Task<(File File, CoreScanResultRest Result)> ScanFile(ScanCompositeProjectionSql scan, string? parentId,
         string path, byte[] content, string coreUrl, string? apiKey, CancellationToken cancellationToken)
@@ -179,7 +189,20 @@ internal sealed partial class ScanWorkerStandIn
         db.Files.Add(file);
         await db.SaveChangesAsync(cancellationToken);
 
-        var result = await SubmitToEngine(file.Name!, content, coreUrl, apiKey, cancellationToken);
+        CoreScanResultRest result;
+        try
+        {
+            result = await SubmitToEngine(file.Name!, content, coreUrl, apiKey, cancellationToken);
+        }
+        catch (Exception) when (!cancellationToken.IsCancellationRequested)
+        {
+            file.ProcessingState = FileProcessingState.Failed;
+            file.LastUpdated = DateTime.UtcNow;
+            await db.SaveChangesAsync(cancellationToken);
+            await ReportFile(scan, file, ProcessingState.Failure, null);
+            throw;
+        }
+
         db.FileScanResults.Add(new FileScanResult
         {
             Id = result.DataId!, FileId = file.Id, ScanId = scan.Id, Result = JsonSerializer.Serialize(result)
@@ -190,20 +213,23 @@ internal sealed partial class ScanWorkerStandIn
         file.ProcessingState = result.ProcessInfo?.Result == "Blocked" ? FileProcessingState.Blocked : FileProcessingState.Available;
         file.ScanCompletedTime = file.LastUpdated = DateTime.UtcNow;
         await db.SaveChangesAsync(cancellationToken);
+        return (file, result);
+    }
 
-        await Report(new ProcessScannedFileEvent
+    /// <summary>
+    /// Tells the gateway of a file in one of the states it takes per file (Cancelled, Failure).
+    /// </summary>
+    private Task ReportFile(ScanCompositeProjectionSql scan, File file, ProcessingState state, CoreScanResultRest? result) =>
+        Report(new ProcessScannedFileEvent
         {
             Scan = ScanCompositeBase.ConvertScanProjectionToScanComposite(scan),
             File = new FileWithScanResult
             {
                 Id = file.Id, ScanId = file.ScanId, ParentId = file.ParentId, Name = file.Name, Path = file.Path,
                 Hash = file.Hash, Size = file.Size, IsArchive = file.IsArchive, StartTime = file.StartTime,
-                ProcessingState = FileAdvancedRepository.ToProcessingState(file.ProcessingState),
-                ScanResultId = file.ScanResultId, CoreResult = result
+                ProcessingState = state, ScanResultId = file.ScanResultId, CoreResult = result
             }
         }, DetailedScanEvents.GetOptions(DetailedScanEvents.ProcessScannedFile));
-        return (file, result);
-    }
 
     /// <summary>
     /// The engine's REST API: POST file gives the data id, GET file/{dataId} the result.
@@ -236,27 +262,53 @@ internal sealed partial class ScanWorkerStandIn
                ?? throw new InvalidOperationException($"The engine at {coreUrl} gave no result for {dataId}.");
     }
 
-    private async Task SaveStatistics(string scanId, DateTime started, List<(File File, CoreScanResultRest Result)> scanned)
+    /// <summary>
+    /// Writes the scan's statistics. The gateway makes a real-time scan's row itself once the scan is
+    /// configured: that row is waited for and filled in, never made here.
+    /// </summary>
+    private async Task SaveStatistics(ScanCompositeProjectionSql scan, DateTime started,
+        List<(File File, CoreScanResultRest Result)> scanned)
     {
         await using var db = await contextFactory.CreateDbContextAsync();
-        await db.ScanStatistics.Where(s => s.Id == scanId).ExecuteDeleteAsync();
+        ScanStatistics? statistics = null;
+        if (scan.ScanType == ScanType.RealTime)
+        {
+            for (var attempt = 0; attempt < 150; attempt++)
+            {
+                statistics = await db.ScanStatistics.FirstOrDefaultAsync(s => s.Id == scan.Id);
+                if (statistics != null)
+                {
+                    break;
+                }
+
+                await Task.Delay(200);
+            }
+
+            if (statistics == null)
+            {
+                logger.LogWarning("Real-time scan {ScanId} has no statistics row from the gateway; none written.", scan.Id);
+                return;
+            }
+        }
+        else
+        {
+            await db.ScanStatistics.Where(s => s.Id == scan.Id).ExecuteDeleteAsync();
+            statistics = new ScanStatistics { Id = scan.Id, StartTime = started };
+            db.ScanStatistics.Add(statistics);
+        }
+
         // The CVEs of the packages the manifests name, by severity (the reports' vulnerability counts).
         var cves = KnownCves.Count(scanned.SelectMany(f => f.Result.SbomInfo?.OverviewReport?.Packages ?? []));
-        db.ScanStatistics.Add(new ScanStatistics
-        {
-            Id = scanId,
-            StartTime = started,
-            Duration = DateTime.UtcNow - started,
-            TotalFiles = scanned.Count,
-            InfectedFiles = scanned.Count(f => f.Result.ScanResults?.ScanAllResultI == 1),
-            TotalVulnerabilities = cves.Total,
-            Critical = cves.Critical,
-            High = cves.High,
-            Medium = cves.Medium,
-            Low = cves.Low,
-            Unknown = cves.Unknown,
-            RiskScore = 0
-        });
+        statistics.Duration = DateTime.UtcNow - started;
+        statistics.TotalFiles = scanned.Count;
+        statistics.InfectedFiles = scanned.Count(f => f.Result.ScanResults?.ScanAllResultI == 1);
+        statistics.TotalVulnerabilities = cves.Total;
+        statistics.Critical = cves.Critical;
+        statistics.High = cves.High;
+        statistics.Medium = cves.Medium;
+        statistics.Low = cves.Low;
+        statistics.Unknown = cves.Unknown;
+        statistics.RiskScore = 0;
         await db.SaveChangesAsync();
     }
 

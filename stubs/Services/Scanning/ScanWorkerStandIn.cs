@@ -2,7 +2,7 @@
 // (start, stop, get, delete, real-time protection) on the shared database, scans the files a scan's source
 // holds (a repository/reference of a storage, or the staged direct upload) through the scanning engine's REST
 // API, records the scan, its files and their results, and reports back on the routes the gateway subscribes
-// to (ProcessScannedFile, ProcessPackages, ProcessScan). Not the real services.
+// to (ProcessScannedFile for cancelled and failed files, ProcessPackages, ProcessScan). Not the real services.
 using System.Collections.Concurrent;
 using System.Text.Json;
 using jalridex.mdss.core.infrastructure;
