@@ -14,7 +14,6 @@ using Mddso.Common.Data.Contexts;
 using Mddso.Common.Data.Entities;
 using Mddso.Common.Data.Entities.ExtendedEntities;
 using Mddso.Common.Data.Projections;
-using Mddso.Common.Data.Repositories;
 using Mddso.Common.Events;
 using Mddso.Common.Events.Packages;
 using Mddso.Common.Events.Scans;
@@ -52,7 +51,6 @@ internal sealed partial class ScanWorkerStandIn
 
         var started = DateTime.UtcNow;
         var scanned = new List<(File File, CoreScanResultRest Result)>();
-        var topLevelDone = 0;
         try
         {
             foreach (var (path, read) in source)
@@ -61,7 +59,6 @@ internal sealed partial class ScanWorkerStandIn
                 var content = read();
                 var file = await ScanFile(scan, null, path, content, coreUrl, apiKey, stop);
                 scanned.Add(file);
-                topLevelDone++;
                 if (file.File.IsArchive == true)
                 {
                     foreach (var (entryPath, entryContent) in ArchiveEntries(content))
@@ -76,10 +73,10 @@ internal sealed partial class ScanWorkerStandIn
             logger.LogInformation("Scan {ScanId} stopped after {Count} file(s).", scanId, scanned.Count);
             await SetState(scanId, ScanningState.Aborted);
             // The files the stop left unscanned (the one being scanned included) are reported Cancelled.
-            foreach (var (path, _) in source.Skip(topLevelDone))
+            foreach (var (path, _) in source.Skip(scanned.Count(f => f.File.ParentId == null)))
             {
                 await ReportFile(scan, new File { ScanId = scanId, Name = Path.GetFileName(path), Path = path, StartTime = DateTime.MaxValue },
-                    ProcessingState.Cancelled, null);
+                    ProcessingState.Cancelled);
             }
 
             return;
@@ -199,7 +196,7 @@ internal sealed partial class ScanWorkerStandIn
             file.ProcessingState = FileProcessingState.Failed;
             file.LastUpdated = DateTime.UtcNow;
             await db.SaveChangesAsync(cancellationToken);
-            await ReportFile(scan, file, ProcessingState.Failure, null);
+            await ReportFile(scan, file, ProcessingState.Failure);
             throw;
         }
 
@@ -219,7 +216,7 @@ internal sealed partial class ScanWorkerStandIn
     /// <summary>
     /// Tells the gateway of a file in one of the states it takes per file (Cancelled, Failure).
     /// </summary>
-    private Task ReportFile(ScanCompositeProjectionSql scan, File file, ProcessingState state, CoreScanResultRest? result) =>
+    private Task ReportFile(ScanCompositeProjectionSql scan, File file, ProcessingState state) =>
         Report(new ProcessScannedFileEvent
         {
             Scan = ScanCompositeBase.ConvertScanProjectionToScanComposite(scan),
@@ -227,7 +224,7 @@ internal sealed partial class ScanWorkerStandIn
             {
                 Id = file.Id, ScanId = file.ScanId, ParentId = file.ParentId, Name = file.Name, Path = file.Path,
                 Hash = file.Hash, Size = file.Size, IsArchive = file.IsArchive, StartTime = file.StartTime,
-                ProcessingState = state, ScanResultId = file.ScanResultId, CoreResult = result
+                ProcessingState = state, ScanResultId = file.ScanResultId
             }
         }, DetailedScanEvents.GetOptions(DetailedScanEvents.ProcessScannedFile));
 
