@@ -20,7 +20,7 @@ public static class AuthorizationConfigBuilder
                 p.AddAuthenticationSchemes("API Key").RequireAuthenticatedUser());
 
             options.AddPolicy("HmacOnly", p =>
-                p.AddAuthenticationSchemes("HmacAuth").RequireAssertion(_ => true));
+                p.AddAuthenticationSchemes("HmacAuth").RequireAuthenticatedUser());
 
             // now below policy is redundant, because a single scheme is used for user authentication - AuthenticationScheme
             options.AddPolicy("HasAdministrativePrivileges", policy =>
