@@ -107,11 +107,11 @@ public class PackagesController : ControllerBase
                 cancellationToken);
 
             // Replace packages with enriched versions
-            packagesPage = packagesPage with { Packages = enrichmentResponse.EnrichedPackages ?? [] };
+            packagesPage = packagesPage with { Packages = enrichmentResponse.EnrichedPackages ?? packagesPage.Packages };
 
             // The page is replaced before this check so that a partial enrichment still returns
-            // whatever packages came back. A null result becomes an empty list rather than a null
-            // Packages field.
+            // whatever packages came back. A null result keeps the unenriched packages rather than
+            // a null Packages field.
             if (enrichmentResponse.Result != HandlerResponse.ResultType.Success)
             {
                 // A failed enrichment is reported as 207 Multi-Status with the page as body, not
@@ -215,9 +215,17 @@ public class PackagesController : ControllerBase
     {
         // The route segment is URL-decoded, then Base64-decoded, then read as UTF-8, in that
         // order, because the UID is sent Base64-encoded and may arrive percent-escaped. Input that
-        // is not valid Base64 after decoding makes Convert.FromBase64String throw, so no request
-        // reaches the mediator.
-        string uid = Encoding.UTF8.GetString(Convert.FromBase64String(System.Web.HttpUtility.UrlDecode(uidInB64)));
+        // is not valid Base64 after decoding is answered with 400, so no request reaches the
+        // mediator.
+        string uid;
+        try
+        {
+            uid = Encoding.UTF8.GetString(Convert.FromBase64String(Uri.UnescapeDataString(uidInB64)));
+        }
+        catch (FormatException)
+        {
+            return BadRequest();
+        }
 
         GetPackageByUidQueryRequest request = new()
         {
