@@ -143,11 +143,11 @@ public class ServicesController(
             if (oldAccount == null || string.IsNullOrEmpty(oldAccount.Credentials))
             {
                 logger.LogError("{ErrorMessage}", "Unable to create a connection if the credentials field does not contain any information");
-                return new UpdateServiceResponseDto
+                return BadRequest(new UpdateServiceResponseDto
                 {
                     Result = RpcResponse.ResultType.Error,
                     ResponseMessage = "Cannot create a service connection without valid credentials. Please provide authentication information."
-                };
+                });
             }
             // New credentials are merged with the stored ones by the helper. This lets a partial
             // update be tested against a complete credential set. A null Credentials value is
@@ -187,12 +187,12 @@ public class ServicesController(
                 {
                     Name = oldAccount.Name,
                     Description = oldAccount.Description,
-                    Credentials = updateServiceDto.Credentials,
+                    Credentials = builtCreds,
                     ContentOfCredentialsFile = string.Empty,
                     VendorType = oldAccount.VendorType == null ? null : (VendorType)oldAccount.VendorType,
                     ProtocolType = oldAccount.ProtocolType,
                     AutoDiscovery = oldAccount.AutoDiscovery,
-                    GroupId = "01975e40-1d6a-724e-8ae0-fc7152b443d4"
+                    GroupId = oldAccount.GroupId
                 },
                 UserInfo = this.GetUserInfo()
             }, cancellationToken);
