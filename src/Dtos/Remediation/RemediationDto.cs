@@ -162,6 +162,12 @@ public static class AutoMapperLazy
                     ["ProjectId"] = jira.ProjectId,
                 }
             },
+            CrossDomainTransferRemediation crossDomainTransfer => new RemediationDto
+            {
+                IsEnabled = crossDomainTransfer.IsEnabled,
+                Type = "CrossDomainTransferRemediation",
+                Config = null
+            },
             _ => throw new RemediationException($"Remediation type {remediation.GetType().Name} is not supported")
         };
     }
