@@ -160,6 +160,15 @@ public class PdfBuilder : IPdfBuilder
             DrawFooter(gfx, pdfPage);
         }
 
+        if (document.PageCount == 0)
+        {
+            var emptyPage = document.AddPage();
+            var emptyGfx = XGraphics.FromPdfPage(emptyPage);
+            DrawJalridexBranding(emptyGfx);
+            DrawReportDate(emptyGfx);
+            DrawFooter(emptyGfx, emptyPage);
+        }
+
         document.Save(stream, closeStream: false);
 
         return stream;
