@@ -40,6 +40,8 @@ public sealed class ScanInstanceRulesRetriever : IScanInstanceRulesRetriever
             return new ScanInstanceRulesResult { Result = ScanInstanceRulesResult.ResultType.ErrorScanInstanceHasNoUrl, Message = "Scan instance has no URL provided" };
         }
 
+        scanInstanceUrl = scanInstanceUrl.TrimEnd('/') + "/";
+
         try
         {
             // An API key enables the single admin call that already returns each rule with its
