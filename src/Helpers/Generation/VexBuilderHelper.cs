@@ -33,8 +33,8 @@ namespace Jalridex.Mddso.Api.Helpers.Generation
                 var filteredPackages = FilterPackagesByRepoIdAndReference(packages, repoId, reference);
 
                 // Metadata comes only from the first matching package. The entry chosen is the
-                // first one with the repository ID, and the reference is not checked.
-                var repositoryReference = GetRepositoryReference(filteredPackages?.FirstOrDefault(), repoId);
+                // first one with the repository ID and the requested reference.
+                var repositoryReference = GetRepositoryReference(filteredPackages?.FirstOrDefault(), repoId, reference);
 
                 Metadata? metaData = repositoryReference != null ? CreateMetadataObject(repositoryReference) : null;
 
@@ -140,7 +140,7 @@ namespace Jalridex.Mddso.Api.Helpers.Generation
             var packages = await _packagesRepository.GetFilteredPackages(p => p.Repositories != null && p.Repositories.Count > 0);
             var filteredPackages = FilterPackagesByRepoIdAndReference(packages, repoId, reference);
             var package = filteredPackages.FirstOrDefault();
-            var repositoryReference = GetRepositoryReference(package, repoId);
+            var repositoryReference = GetRepositoryReference(package, repoId, reference);
 
             var connection = ReplaceWhiteSpaces(repositoryReference?.Connection);
             var repository = ReplaceWhiteSpaces(repositoryReference?.Repository);
@@ -200,7 +200,7 @@ namespace Jalridex.Mddso.Api.Helpers.Generation
                 ? null : reference;
         }
 
-        private static RepositoryReference? GetRepositoryReference(Package? package, string repoId)
+        private static RepositoryReference? GetRepositoryReference(Package? package, string repoId, string reference)
         {
             if (package == null)
             {
@@ -214,7 +214,8 @@ namespace Jalridex.Mddso.Api.Helpers.Generation
                 return null;
             }
 
-            return repositories.Where(repo => repo.RepositoryId == repoId).FirstOrDefault();
+            var convertedReference = ConvertReference(reference);
+            return repositories.Where(repo => repo.RepositoryId == repoId && (convertedReference == null || repo.Reference == convertedReference)).FirstOrDefault();
         }
 
         private static string ReplaceWhiteSpaces(string? name)
