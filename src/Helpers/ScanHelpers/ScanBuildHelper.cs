@@ -73,7 +73,7 @@ internal static class ScanBuildHelper
                 },
                 Workflow = new WorkflowInformation
                 {
-                    WorkflowId = workflow.Id ??
+                    WorkflowId = workflow?.Id ??
                                 throw new ScanControllerException(
                                     $"Could not find valid workflow ID for scan with id: {scan.Id}"),
                     WorkflowName = workflow.Name,
