@@ -88,7 +88,7 @@ internal static partial class ScanFilterBuilder
                     // exclusion applied when no trigger is given.
                     scanTypes.AddRange(mappedTypes);
                 }
-                else if (Enum.TryParse<ScanType>(te, out var parsed))
+                else if (Enum.TryParse<ScanType>(te, true, out var parsed))
                 {
                     scanTypes.Add(parsed);
                 }
