@@ -123,9 +123,11 @@ public class ScanScheduleDispersionHelper
         int nextWeeks = 7 * (recurrencePattern.WeeklyRecurrence?.EveryNumberOfWeeks ?? 1);
 
         // Determine the next scheduled time based on todays date
-        int daysToNextScheduledTime = daysOfWeek.Any(day => (int)day <= currentDayOfWeek)
-            ? nextWeeks
-            : 1;
+        int daysToNextScheduledTime = daysOfWeek.Any(day => (int)day > currentDayOfWeek)
+            ? daysOfWeek.Where(day => (int)day > currentDayOfWeek).Min(day => (int)day) - currentDayOfWeek
+            : daysOfWeek.Any()
+                ? nextWeeks - currentDayOfWeek + daysOfWeek.Min(day => (int)day)
+                : 1;
 
         DateTime nextRun = startOfWeek.AddDays(daysToNextScheduledTime);
         return nextRun;
