@@ -70,7 +70,7 @@ public class WebhookHelper : IWebhookHelper
                 WorkflowId = routeParameterDecoded.WorkflowId,
                 ServiceId = routeParameterDecoded.ServiceId,
                 HttpPostBody = postBody,
-                HttpPostHeader = headers?.ToString() ?? "",
+                HttpPostHeader = headers is null ? "" : string.Join("\r\n", headers.Select(h => $"{h.Key}: {h.Value}")),
                 UserInfo = new UserInfo
                 {
                     UserId = user.Id,
