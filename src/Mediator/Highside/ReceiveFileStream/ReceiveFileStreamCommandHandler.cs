@@ -59,6 +59,7 @@ public class ReceiveFileStreamCommandHandler(
                 ResponseMessage = "Highside is not configured. The file stream cannot be received."
             };
         }
+        highsideConfig = await highsideConfigService.GetHighsideConfigByLowsideStorageName(request.StorageName, false, cancellationToken);
         if (highsideConfig is null)
         {
             logger.LogError("No highside configuration found for lowside storage '{StorageName}'. File stream cannot be received.", request.StorageName);
@@ -157,7 +158,7 @@ public class ReceiveFileStreamCommandHandler(
 
         // The request's cancellation token is passed only to the forward, so tracker writes around
         // it still run after cancellation.
-        var forwardResponse = await mediator.Send(new ForwardFileStream.ForwardFileStreamCommand
+        var forwardTask = mediator.Send(new ForwardFileStream.ForwardFileStreamCommand
         {
             TransmissionId = request.TransmissionId,
             StorageName = request.StorageName,
@@ -166,6 +167,21 @@ public class ReceiveFileStreamCommandHandler(
             FileInfo = fileInfo,
             BundleEvent = bundleEvent
         }, cancellationToken);
+        try
+        {
+            await forwardTask;
+        }
+        catch
+        {
+            await transferTracker.LogFailure(
+                logContext,
+                CrossDomainLogStep.ReceiveFileStream,
+                "File transfer failed",
+                cancellationToken: CancellationToken.None
+            );
+            throw;
+        }
+        var forwardResponse = await forwardTask;
 
         if (forwardResponse.Result == HandlerResponse.ResultType.Success)
         {
