@@ -86,7 +86,19 @@ internal sealed class StartRtpJobCommandHandler(
             // when a later one is cancelled.
             cancellationToken.ThrowIfCancellationRequested();
 
-            var outcome = await EnableTargetAsync(target, context, storageCache, cancellationToken);
+            EnableTargetOutcome outcome;
+            try
+            {
+                outcome = await EnableTargetAsync(target, context, storageCache, cancellationToken);
+            }
+            catch (Exception ex) when (ex is not OperationCanceledException || !cancellationToken.IsCancellationRequested)
+            {
+                _logger.LogError(
+                    ex,
+                    "StartRtpJobCommandHandler: enabling real-time scanning threw for repository {RepositoryId}.",
+                    target.RepositoryId);
+                outcome = EnableTargetOutcome.Failed;
+            }
             ApplyOutcome(outcome, target.RepositoryId, jobIds, enabledRepositories, failedRepositories);
         }
 
