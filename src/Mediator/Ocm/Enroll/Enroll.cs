@@ -76,14 +76,14 @@ public class EnrollCommandHandler : IRequestHandler<EnrollCommandRequest, Enroll
                             ResponseKey = "REST_API_MSG_UNAUTHORIZED",
                             ResponseMessage = "Request is unauthorized"
                         };
-                    // A 403 is mapped to the same Success result as a 2xx response, so the
-                    // pipeline goes on to mark the deployment as enrolled.
+                    // A 403 is reported as an unauthorized error, so the pipeline does not
+                    // mark the deployment as enrolled.
                     case HttpStatusCode.Forbidden:
                         return new EnrollCommandResponse
                         {
-                            Result = HandlerResponse.ResultType.Success,
-                            ResponseKey = "REST_API_MSG_SUCCESS",
-                            ResponseMessage = "Successful request"
+                            Result = HandlerResponse.ResultType.Error,
+                            ResponseKey = "REST_API_MSG_UNAUTHORIZED",
+                            ResponseMessage = "Request is unauthorized"
                         };
                     case HttpStatusCode.BadRequest:
                         Log.Error(content);
