@@ -77,7 +77,7 @@ public sealed class AdministrationRuleTests(GatewayFixture gateway)
     }
 
     [Fact]
-    public async Task Unenrol_resets_the_stored_enrolment_even_when_the_console_refuses_the_key()
+    public async Task Unenrol_keeps_the_stored_enrolment_when_the_console_refuses_the_key()
     {
         var jwt = await gateway.Login();
         var deploymentId = Guid.NewGuid().ToString();
@@ -98,7 +98,10 @@ public sealed class AdministrationRuleTests(GatewayFixture gateway)
         using var unenrol = await gateway.Send(HttpMethod.Delete, "/api/v1/Ocm", jwt);
         Assert.Equal(HttpStatusCode.BadRequest, unenrol.StatusCode);
         Assert.Equal("REST_API_MSG_ENROLLED_TO_ANOTHER_ACCOUNT", (await Json(unenrol))["responseKey"]!.GetValue<string>());
-        Assert.Null((await Json(await gateway.Send(HttpMethod.Get, "/api/v1/Ocm")))["ocmInformation"]!["serverApi"]);
+        // The record stays, so a retry still has the values the console needs to detach.
+        Assert.Equal(AdministrationJobTests.OcmUrl,
+            (await Json(await gateway.Send(HttpMethod.Get, "/api/v1/Ocm")))["ocmInformation"]!["serverApi"]!.GetValue<string>());
+        await gateway.InScope(sp => sp.GetRequiredService<IOcmInformationRepository>().Update(new OcmInformation { Id = stored["id"]!.GetValue<string>() }));
     }
 
     private static AuditLogRpcMessage Entry(AuditLogType type) => new()

@@ -8,8 +8,8 @@ using Jalridex.Mddso.Api.Mediator.Ocm.UnEnroll;
 namespace Jalridex.Mddso.Api.Mediator.Ocm.UnEnrollmentPipeline
 {
     /// <summary>
-    /// Resets the stored enrolment record, then asks the console for an access key and sends a
-    /// detach request with it.
+    /// Asks the console for an access key and sends a detach request with it, then resets the
+    /// stored enrolment record.
     /// </summary>
     public class UnEnrollmentPipelineCommandHandler : IUnEnrollmentPipeline, IRequestHandler<UnEnrollmentPipelineCommandRequest, UnEnrollmentPipelineCommandResponse>
     {
@@ -41,16 +41,6 @@ namespace Jalridex.Mddso.Api.Mediator.Ocm.UnEnrollmentPipeline
                 // values, which the later console calls still need.
                 var defaultInformation = ocmInformation.GetDefault();
 
-                // Reset Ocm information to default
-                var isUpdated = await ocmProvider.Update(defaultInformation!, cancellationToken);
-                // The local record is reset before the console is contacted, so a later key or
-                // detach failure leaves this service detached while the console may still list it.
-                if (!isUpdated)
-                {
-                    Log.Error("An error has occurred updating ocm db entry");
-                    return new UnEnrollmentPipelineCommandResponse { Result = HandlerResponse.ResultType.InternalError, ResponseKey = "REST_API_MSG_AN_ERROR_OCCURRED", ResponseMessage = "An error occurred" };
-                }
-
                 // Get $apiKey
                 var getApikeyResponse = await mediator.Send(new GetOcmApikeyQueryRequest { DeploymentId = ocmInformation.DeploymentId!, RegCode = ocmInformation.RegistrationCode!, ServerApi = ocmInformation.ServerApi }, cancellationToken).ConfigureAwait(false);
 
@@ -70,9 +60,22 @@ namespace Jalridex.Mddso.Api.Mediator.Ocm.UnEnrollmentPipeline
                 };
 
                 var unEnrollResponse = await mediator.Send(unEnrollRequest, cancellationToken).ConfigureAwait(false);
+
+                // The local record is reset only once the console has detached, so a key or
+                // detach failure keeps the stored values needed for a retry.
+                if (unEnrollResponse.Result is HandlerResponse.ResultType.Success or HandlerResponse.ResultType.NotFound)
+                {
+                    // Reset Ocm information to default
+                    var isUpdated = await ocmProvider.Update(defaultInformation!, cancellationToken);
+                    if (!isUpdated)
+                    {
+                        Log.Error("An error has occurred updating ocm db entry");
+                        return new UnEnrollmentPipelineCommandResponse { Result = HandlerResponse.ResultType.InternalError, ResponseKey = "REST_API_MSG_AN_ERROR_OCCURRED", ResponseMessage = "An error occurred" };
+                    }
+                }
                 
                 // A 404 from the console counts as success, since the deployment is already
-                // unknown there and the local reset has already happened.
+                // unknown there and the local reset has happened.
                 return unEnrollResponse.Result switch
                 {
                     HandlerResponse.ResultType.Success or HandlerResponse.ResultType.NotFound => new UnEnrollmentPipelineCommandResponse
