@@ -50,14 +50,13 @@ namespace Jalridex.Mddso.Api.Mediator.Onboarding.AgreeEula
                 if (isAddedRecord)
                 {
                     logger.LogInformation("Onboarding configuration created successfully with EULA agreed. Id: {OnboardingId}", onboardingConfig.Id);
-                    // This path reports onboarding completion keys even though IsOnboardingDone
-                    // stays false; callers see different keys depending on whether a record
-                    // already existed.
+                    // This path reports the same EULA agreement keys as the update path, since
+                    // IsOnboardingDone stays false.
                     return new AgreeEulaCommandResponse
                     {
                         Result = HandlerResponse.ResultType.Success,
-                        ResponseKey = "REST_API_MSG_SUCCESS_ONBOARDING_COMPLETION",
-                        ResponseMessage = "Onboarding has been completed."
+                        ResponseKey = "REST_API_MSG_SUCCESS_EULA_AGREEMENT",
+                        ResponseMessage = "EULA agreement accepted successfully."
                     };
                 }
 
@@ -65,8 +64,8 @@ namespace Jalridex.Mddso.Api.Mediator.Onboarding.AgreeEula
                 return new AgreeEulaCommandResponse
                 {
                     Result = HandlerResponse.ResultType.Error,
-                    ResponseKey = "REST_API_MSG_FAILED_ONBOARDING_COMPLETION",
-                    ResponseMessage = "Failed to complete onboarding."
+                    ResponseKey = "REST_API_MSG_FAILED_EULA_AGREEMENT",
+                    ResponseMessage = "Failed to agree to EULA."
                 };
             }
 
