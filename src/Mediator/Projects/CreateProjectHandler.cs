@@ -161,16 +161,31 @@ public sealed class CreateProjectHandler : IRequestHandler<CreateProjectCommand,
             };
         }
 
-        // Attach results are not checked, so a failure here can leave a created project with no
-        // links while the response still reports them.
+        // A failed attach leaves the created project in place and returns an error response.
         if (dto.WorkflowIds?.Any() == true)
         {
-            await _repository.AttachWorkflows(project.Id, dto.WorkflowIds, cancellationToken);
+            if (!await _repository.AttachWorkflows(project.Id, dto.WorkflowIds, cancellationToken))
+            {
+                return new ProjectCommandResponse
+                {
+                    Result = HandlerResponse.ResultType.Error,
+                    ResponseKey = "REST_API_MSG_AN_ERROR_OCCURRED",
+                    ResponseMessage = "Failed to attach workflows to project."
+                };
+            }
         }
 
         if (dto.StorageIds?.Any() == true)
         {
-            await _repository.AttachStorages(project.Id, dto.StorageIds, cancellationToken);
+            if (!await _repository.AttachStorages(project.Id, dto.StorageIds, cancellationToken))
+            {
+                return new ProjectCommandResponse
+                {
+                    Result = HandlerResponse.ResultType.Error,
+                    ResponseKey = "REST_API_MSG_AN_ERROR_OCCURRED",
+                    ResponseMessage = "Failed to attach storages to project."
+                };
+            }
         }
 
         // The response echoes the requested IDs rather than re-reading them from storage.
