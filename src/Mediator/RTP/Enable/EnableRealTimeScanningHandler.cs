@@ -154,10 +154,16 @@ public class EnableRealTimeScanningHandler : IRequestHandler<EnableRealTimeScann
         // the scan id that the create returns.
         var configureResponse = await SendConfigureRtpScanEvent(request, workflow, createRtpScanResponse.ScanId, cancellationToken);
 
-        // If configuration fails here, the scan already created on the bus is left in place and no
+        // If configuration fails here, the scan already created on the bus is deleted and no
         // statistics are written.
         if (configureResponse.Result != RpcResponse.ResultType.Success)
         {
+            _logger.LogError("Could not configure RTP with id : {ScanId}. Deleting scan.", createRtpScanResponse.ScanId);
+            await _mediator.Send(new DeleteScansCommandRequest
+            {
+                ScanIds = [createRtpScanResponse.ScanId],
+                UserInfo = request.UserInfo
+            }, cancellationToken);
             return new EnableRealTimeScanningResponse
             {
                 RepositoryName = request.RepositoryName,
