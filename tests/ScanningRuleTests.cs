@@ -79,15 +79,17 @@ public sealed class ScanningRuleTests(GatewayFixture gateway)
         var old = await Insert(Scan(ScanningState.Completed, ScanType.ScanNow, TimeSpan.FromDays(2), stopped: true));
         var running = await Insert(Scan(ScanningState.Running, ScanType.ScanNow, TimeSpan.FromDays(2), stopped: true));
         var recent = await Insert(Scan(ScanningState.Completed, ScanType.ScanNow, TimeSpan.FromMinutes(10), stopped: true));
+        // The hour frames count hours: a scan stopped three hours ago is older than the one-hour cut-off.
+        var hoursOld = await Insert(Scan(ScanningState.Completed, ScanType.ScanNow, TimeSpan.FromHours(3), stopped: true));
 
         var cleaned = await Send(new CleanupScansByTimeFrameCommandRequest { TimeFrame = TimeFrame.Hour1, UserInfo = Admin });
-        Assert.Equal((1, 1), (cleaned.TotalScansFound, cleaned.DeletedScansCount));
-        for (var attempt = 0; attempt < 50 && await Db(db => db.Scans.AnyAsync(s => s.Id == old)); attempt++)
+        Assert.Equal((2, 2), (cleaned.TotalScansFound, cleaned.DeletedScansCount));
+        for (var attempt = 0; attempt < 50 && await Db(db => db.Scans.AnyAsync(s => s.Id == old || s.Id == hoursOld)); attempt++)
         {
             await Task.Delay(100);
         }
 
-        var left = await Db(db => db.Scans.Where(s => s.Id == old || s.Id == running || s.Id == recent).Select(s => s.Id).ToListAsync());
+        var left = await Db(db => db.Scans.Where(s => s.Id == old || s.Id == hoursOld || s.Id == running || s.Id == recent).Select(s => s.Id).ToListAsync());
         Assert.Equal(new[] { recent, running }.Order(), left.Order());
 
         await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() =>

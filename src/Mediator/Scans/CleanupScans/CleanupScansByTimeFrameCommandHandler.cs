@@ -134,16 +134,16 @@ public class CleanupScansByTimeFrameCommandHandler(
     }
 
     /// <summary>
-    /// Maps a time frame to a UTC cutoff. The Hour values subtract days, e.g. Hours2 gives now
-    /// minus 2 days. ClearAll uses DateTime.MaxValue so every finished scan matches the filter.
+    /// Maps a time frame to a UTC cutoff. The Hour values subtract hours, e.g. Hours2 gives now
+    /// minus 2 hours. ClearAll uses DateTime.MaxValue so every finished scan matches the filter.
     /// </summary>
     private static DateTime CalculateCutoffDate(TimeFrame timeFrame)
     {
         return timeFrame switch
         {
-            TimeFrame.Hour1 => DateTime.UtcNow.AddDays(-1),
-            TimeFrame.Hours2 => DateTime.UtcNow.AddDays(-2),
-            TimeFrame.Hours3 => DateTime.UtcNow.AddDays(-3),
+            TimeFrame.Hour1 => DateTime.UtcNow.AddHours(-1),
+            TimeFrame.Hours2 => DateTime.UtcNow.AddHours(-2),
+            TimeFrame.Hours3 => DateTime.UtcNow.AddHours(-3),
             TimeFrame.Days7 => DateTime.UtcNow.AddDays(-7),
             TimeFrame.Days30 => DateTime.UtcNow.AddDays(-30),
             TimeFrame.Days90 => DateTime.UtcNow.AddDays(-90),
