@@ -248,12 +248,12 @@ public sealed class GetScansQueryHandler : IRequestHandler<GetScansQueryRequest,
                     statistics: scan.Statistics,
                     repositoryIdOverride: null);
 
-                // Missing package counts are reported as 0. Statistics are dereferenced without a
-                // null check here, so a null Statistics throws and is caught by Handle.
+                // Missing package counts are reported as 0, including when a scan has no
+                // statistics at all.
                 var packageInformation = new PackageInformation
                 {
-                    TotalPackages = scan.Statistics.TotalPackages ?? 0,
-                    VulnerablePackages = scan.Statistics.PackagesWithVulnerabilities ?? 0
+                    TotalPackages = scan.Statistics?.TotalPackages ?? 0,
+                    VulnerablePackages = scan.Statistics?.PackagesWithVulnerabilities ?? 0
                 };
 
                 dto.ScanInformation.Package = packageInformation;
