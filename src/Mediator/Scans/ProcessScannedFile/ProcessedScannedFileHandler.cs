@@ -28,8 +28,8 @@ public class ProcessedScannedFileHandler : IRequestHandler<ProcessScannedFileReq
         var scanStats = GetScanStats(request.File);
         var auditLog = scanStats.BuildLog(request.File.Name);
         
-        // Only a Failed state is logged at Information, and every other state is logged at Error.
-        var logLevel = scanStats.ScanningState == ScanningState.Failed ? LogLevel.Information : LogLevel.Error;
+        // Only a Failed state is logged at Error, and every other state is logged at Information.
+        var logLevel = scanStats.ScanningState == ScanningState.Failed ? LogLevel.Error : LogLevel.Information;
         await _auditLogger.Log(logLevel, LogType.Scan, "System", auditLog, cancellationToken);
         return new RpcResponse{Result = RpcResponse.ResultType.Ok};
     }
