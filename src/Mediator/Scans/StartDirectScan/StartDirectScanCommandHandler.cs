@@ -95,7 +95,17 @@ public class StartDirectScanCommandHandler : IRequestHandler<StartDirectScanComm
 
         // Runs only after every name has been checked, so a rejected request leaves no partial
         // files behind.
-        var filePaths = await SaveFiles(plannedFiles, cancellationToken);
+        List<string> filePaths;
+        try
+        {
+            filePaths = await SaveFiles(plannedFiles, cancellationToken);
+        }
+        catch (Exception)
+        {
+            RejectInvalidUpload(scanPath);
+            cancellationToken.ThrowIfCancellationRequested();
+            return ErrorResponse("Failed to save uploaded files.");
+        }
 
         var scanName = BuildScanName(files, request.JobName);
         var repositoryName = DirectFileDisplayName.FromFileNames(plannedFiles.Select(planned => planned.SafeFileName));
@@ -215,16 +225,17 @@ public class StartDirectScanCommandHandler : IRequestHandler<StartDirectScanComm
         {
             try
             {
-                // The path is added before the write, so a file that fails partway is still
-                // returned and tracked for cleanup.
+                // The path is added before the write; a file that fails partway is removed with
+                // the whole staging folder by the caller.
                 filePaths.Add(filePath);
                 await SaveFile(file, filePath, cancellationToken);
             }
             catch (Exception e)
             {
-                // A failed file is logged and skipped, and the remaining files are still saved and
-                // scanned.
+                // A failed file is logged and the error is passed on, so no scan starts on
+                // partial files.
                 _logger.LogError(e, "Failed to process for direct scan {FileName}", file.FileName);
+                throw;
             }
         }
 
