@@ -91,7 +91,7 @@ namespace Jalridex.Mddso.Api.Mediator.Statistics
 
             try
             {
-                await policy.ExecuteAsync(async (CancellationToken token) =>
+                var saved = await policy.ExecuteAsync(async (CancellationToken token) =>
                 {
                     // The read and the create use the caller's token, but the update uses the
                     // policy token. Only the update and the waits between retries react to the
@@ -125,6 +125,12 @@ namespace Jalridex.Mddso.Api.Mediator.Statistics
                     // A false result from Update is retried like an exception.
                     return await _statisticsRepository.Update(existingStatistic, policyCancellationTokenSource.Token);
                 }, policyCancellationTokenSource.Token);
+
+                if (!saved)
+                {
+                    _logger.LogError("Package statistics were not saved for Scan ID: {ScanId}", request.ScanId);
+                    return new UpdatePackageStatisticsResponse { Result = HandlerResponse.ResultType.Error };
+                }
             }
             catch (OperationCanceledException) when (policyCancellationTokenSource.IsCancellationRequested && !cancellationToken.IsCancellationRequested)
             {
