@@ -73,7 +73,10 @@ public sealed class IdentityJobTests(GatewayFixture gateway)
             Host = "localhost", Port = 25, SenderAddress = "noreply@example.com", SenderName = "Platform", IsEnabled = true
         }));
 
-        await gateway.PostJson("/api/v1/user/password/request-reset", new { emailInput = "carol@example.com" });
+        var known = await gateway.PostJson("/api/v1/user/password/request-reset", new { emailInput = "carol@example.com" });
+        // An unknown e-mail is answered as a known one is, so the answer does not tell which e-mails have accounts.
+        Assert.Equal(known.ToJsonString(),
+            (await gateway.PostJson("/api/v1/user/password/request-reset", new { emailInput = "nobody@example.com" })).ToJsonString());
         var token = await gateway.InScope(async services =>
         {
             await using var context = await services.GetRequiredService<IDbContextFactory<CommonDbContext>>().CreateDbContextAsync();

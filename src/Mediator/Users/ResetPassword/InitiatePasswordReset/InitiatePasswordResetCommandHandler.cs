@@ -61,14 +61,14 @@ public class InitiatePasswordResetCommandHandler(
         // 3. Check if user has an email and fetch user object
         var user = await userQueryFactory.CreateGetUserQuery().GetUserByEmail(request.EmailInput, cancellationToken);
 
-        // An unknown e-mail gets a distinct NotFound result, unlike the success answer below.
+        // An unknown e-mail gets the same answer as the success answer below.
         if (user == null)
         {
             return new InitiatePasswordResetCommandResponse
             {
-                Result = HandlerResponse.ResultType.NotFound,
-                ResponseKey = "REST_API_MSG_FAILED_USER_WITH_EMAIL_NOT_FOUND",
-                ResponseMessage = "We were unable to find the user with the requested email address."
+                Result = HandlerResponse.ResultType.Success,
+                ResponseKey = "REST_API_MSG_SUCCESS",
+                ResponseMessage = "Successful request"
             };
         }
 
