@@ -34,8 +34,9 @@ public class ValidatePasswordResetCommandHandler(
         
         // Null should be handled in RpcHandler by returning GetResetTokenRpcResponse.Result = RpcResponse.ResultType.Error.
         // [Required] attribute in PasswordResetToken class should be applied by if (this.User?.PasswordResetToken is null) check in RpcHandler
-        ResetTokenDto resetToken = getResetTokenRpcResponse.ResetToken ??
-                                   throw new InvalidOperationException("Password reset token cannot be null or empty!");
+        var resetToken = getResetTokenRpcResponse.ResetToken;
+        if (resetToken is null)
+            return new ValidatePasswordResetCommandResponse() { Result = HandlerResponse.ResultType.Error };
 
         // Only the validator decides whether the link is valid; its failure details are not
         // included in the response.
