@@ -26,16 +26,16 @@ public class CreateWorkflowCommandHandler : IRequestHandler<CreateWorkflowComman
     }
 
     /// <summary>
-    /// Catches only exceptions thrown synchronously before CreateWorkflow's first await; later
-    /// faults travel in the returned task and are not logged here.
+    /// Catches exceptions thrown while CreateWorkflow runs, including those raised after its
+    /// awaits, and logs them here.
     /// </summary>
-    public Task<CreateWorkflowCommandResponse> Handle(CreateWorkflowCommandRequest request, CancellationToken cancellationToken)
+    public async Task<CreateWorkflowCommandResponse> Handle(CreateWorkflowCommandRequest request, CancellationToken cancellationToken)
     {
         var addWorkflowDto = request.AddWorkflowDto;
 
         try
         {
-            return CreateWorkflow(request, cancellationToken);
+            return await CreateWorkflow(request, cancellationToken);
         }
         catch (Exception e)
         {
@@ -43,11 +43,11 @@ public class CreateWorkflowCommandHandler : IRequestHandler<CreateWorkflowComman
                 e,
                 "Failed to create workflow {WorkflowName}",
                 addWorkflowDto.Name);
-            return Task.FromResult(new CreateWorkflowCommandResponse
+            return new CreateWorkflowCommandResponse
             {
                 WorkflowId = string.Empty,
                 Result = HandlerResponse.ResultType.Error
-            });
+            };
         }
     }
 
