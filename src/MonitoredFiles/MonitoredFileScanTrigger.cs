@@ -58,8 +58,8 @@ public class MonitoredFileScanTrigger(
 
         // Stage the group's current content into a fresh directory for the downstream scanner.
         var stagingDir = Path.Combine(CommonEnvironmentVariables.GetStagingRoot(), Guid.CreateVersion7().ToString());
-        // Staging is created before any copy; if every copy fails it stays behind, since it is
-        // tracked only once a scan id comes back.
+        // Staging is created before any copy; it is removed again if nothing is staged, a copy
+        // fails or no scan id comes back, and is otherwise tracked under the scan id.
         Directory.CreateDirectory(stagingDir);
 
         var stagedCount = 0;
@@ -85,15 +85,24 @@ public class MonitoredFileScanTrigger(
             }
 
             var stagedPath = Path.Combine(stagingDir, safeName);
-            await using var source = await artifactStore.Get(member.StorageRef, cancellationToken);
-            await using var destination = File.Create(stagedPath);
-            await source.CopyToAsync(destination, cancellationToken);
+            try
+            {
+                await using var source = await artifactStore.Get(member.StorageRef, cancellationToken);
+                await using var destination = File.Create(stagedPath);
+                await source.CopyToAsync(destination, cancellationToken);
+            }
+            catch
+            {
+                DeleteStaging(stagingDir);
+                throw;
+            }
             stagedCount++;
         }
 
         if (stagedCount == 0)
         {
             logger.LogError("Monitored re-scan {Anchor}: no stored bytes available for any member", anchor.Id);
+            DeleteStaging(stagingDir);
             return null;
         }
 
@@ -138,8 +147,24 @@ public class MonitoredFileScanTrigger(
             // reading it when the scan returns.
             resourceTracker.TrackFolder(scanId, stagingDir);
         }
+        else
+        {
+            DeleteStaging(stagingDir);
+        }
 
         return scanId;
+    }
+
+    private void DeleteStaging(string stagingDir)
+    {
+        try
+        {
+            Directory.Delete(stagingDir, recursive: true);
+        }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+        {
+            logger.LogWarning(ex, "Could not delete staging folder {StagingDir}", stagingDir);
+        }
     }
 
     private async Task<Workflow?> ResolveWorkflow(string workflowId, CancellationToken cancellationToken)
