@@ -308,7 +308,7 @@ public sealed class MonitoredFilesController : ControllerBase
 
     /// <summary>
     ///     Computes each run's new CVE delta by comparing against the immediately preceding scan (the runs are newest first).
-    ///     The oldest run is compared against an empty set; runs with a delta already computed are skipped.
+    ///     A file's first run is compared against an empty set; runs with a delta already computed are skipped.
     /// </summary>
     private async Task PopulateDiffs(IReadOnlyList<MonitoredFileRun> runs, CancellationToken cancellationToken)
     {
@@ -323,9 +323,16 @@ public sealed class MonitoredFilesController : ControllerBase
             }
 
             var current = await _scanCveReader.GetCveIds(run.ScanId, cancellationToken);
-            // The oldest run in the window has no predecessor here, so all its CVEs count as new;
-            // with limit 2 in List that is the case for a file's first scan.
-            var previous = i + 1 < runs.Count ? await _scanCveReader.GetCveIds(runs[i + 1].ScanId, cancellationToken) : Array.Empty<string>();
+            // The oldest run in the window looks up its predecessor outside the window; only a
+            // file's first scan has none, so all its CVEs count as new.
+            MonitoredFileRun? previousRun = i + 1 < runs.Count ? runs[i + 1] : null;
+            if (previousRun == null)
+            {
+                var wider = await _repository.GetLatestRuns(run.MonitoredFileId, take: runs.Count + 1, cancellationToken);
+                previousRun = wider.Count > runs.Count ? wider[runs.Count] : null;
+            }
+
+            var previous = previousRun != null ? await _scanCveReader.GetCveIds(previousRun.ScanId, cancellationToken) : Array.Empty<string>();
             // The delta holds CVEs present in the current scan but not in the previous one; CVEs
             // that disappeared are not recorded here.
             var delta = _scanComparison.Diff(previous, current);
