@@ -35,9 +35,8 @@ public class ScanCveReader : IScanCveReader
         catch (Exception exception)
         {
             _logger.LogWarning(exception, "Failed to read CVEs for scan {ScanId}", scanId);
-            // Any failure yields an empty list, which callers cannot tell apart from a scan with
-            // no CVEs.
-            return [];
+            // Any failure is logged and passed on to the caller.
+            throw;
         }
     }
 }
