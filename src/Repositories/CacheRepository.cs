@@ -116,6 +116,8 @@ public class CacheRepository(
                 await SetValue(key, cacheValue, newExpirationOptions, cancellationToken);
             }
         }
+
+        await SetValue(keyName, keysList, newExpirationOptions, cancellationToken);
     }
 
     public async Task DeleteCacheEntries(string userId, CancellationToken cancellationToken)
