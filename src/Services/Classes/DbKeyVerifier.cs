@@ -66,6 +66,11 @@ public class DbKeyVerifier : IDbKeyVerifier
                 {
                     Log.Information("Database encryption key was found.");
                 }
+                else
+                {
+                    Log.Error("Database encryption key was not found after {Attempts} retries.", WaitForDbKeyInitializationLimit);
+                    throw new InvalidOperationException("Database encryption key was not found. Cannot continue startup.");
+                }
             }
         }
     }
