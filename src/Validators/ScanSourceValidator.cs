@@ -107,11 +107,12 @@ public sealed class ScanSourceValidator : IScanSourceValidator
                     }
 
                     _logger.LogError("Not all selected branches/tags found for repository with Id: {id} !{newLine} Selected for scan: {selected} and available for repository: {available}", repo.RepositoryId, Environment.NewLine, string.Join(", ", repo.ReferencesToScan), string.Join(", ", references));
+                    return false;
                 }
             }
         }
 
-        // The outcome depends only on whether the source has any repositories. A source with none
+        // Once all selected references are found, the outcome depends on whether the source has any repositories. A source with none
         // fails.
         if (scanSource.Repositories.Any())
         {
