@@ -1,35 +1,48 @@
-using System.ComponentModel.DataAnnotations;
-using System.Diagnostics.CodeAnalysis;
-using Mddso.Common.Events.Discovery;
 using jalridex.mdss.eventbus.common;
 
 namespace Jalridex.Mddso.Api.EventBus.Events.Storage;
 
 /// <summary>
-/// StorageInformation is both a required member and [Required]. The first is enforced at object
-/// construction, the second under data-annotation validation.
+/// All storage routes share the "storages" exchange with direct routing, so each routing key must
+/// exactly match its queue's binding.
 /// </summary>
-[Serializable]
-[ExcludeFromCodeCoverage(Justification = "We do not have unit tests for Requests")]
-public sealed class AddStorageEvent : EventBusInternalLogMessage
+internal static class StorageEvents
 {
-    [Required] public required StorageInformation StorageInformation { get; init; }
-}
+    public const string AddStorageEvent = "AddStorageEvent";
+    public const string UpdateStorageEvent = "UpdateStorageEvent";
+    public const string DeleteStorageEvent = "DeleteStorageEvent";
+    public const string StorageDbQueryEvent = "StorageDbQueryEvent";
 
-[Serializable]
-[ExcludeFromCodeCoverage(Justification = "We do not have unit tests for Requests")]
-public sealed class DeleteStorageEvent : EventBusInternalLogMessage
-{
-    public required string StorageId { get; init; }
-}
+    /// <summary>
+    /// Throws KeyNotFoundException for a name not registered below.
+    /// </summary>
+    public static EventBusOptions GetOptions(string key) => Options[key];
 
-/// <summary>
-/// A full StorageInformation is sent along with the id of the storage being updated.
-/// </summary>
-[Serializable]
-[ExcludeFromCodeCoverage(Justification = "We do not have unit tests for Requests")]
-public sealed class UpdateStorageEvent : EventBusInternalLogMessage
-{
-    public required string StorageId { get; init; }
-    public required StorageInformation StorageInformation { get; init; }
+    private static EventBusOptions GetDirectEventBusOptions(
+        string queueName,
+        string exchange,
+        string routingKey)
+    {
+        return new EventBusOptions(queueName, exchange, "direct", routingKey);
+    }
+
+    private static readonly Dictionary<string, EventBusOptions> Options = new()
+    {
+        {
+            StorageEvents.AddStorageEvent,
+            GetDirectEventBusOptions("add_storage_queue", "storages", "add_storage")
+        },
+        {
+            StorageEvents.UpdateStorageEvent,
+            GetDirectEventBusOptions("update_storage_queue", "storages", "update_storage")
+        },
+        {
+            StorageEvents.DeleteStorageEvent,
+            GetDirectEventBusOptions("delete_storage_queue", "storages", "delete_storage")
+        },
+        {
+            StorageEvents.StorageDbQueryEvent,
+            GetDirectEventBusOptions("storage_db_query_queue", "storages", "storage_db_query")
+        },
+    };
 }
