@@ -20,7 +20,7 @@ public class PdfBuilder : IPdfBuilder
     /// <summary>
     /// Supplies the report data and the text-height measurements used for wrapped cells.
     /// </summary>
-    private IPdfBuilderHelper buz;
+    private IPdfBuilderHelper _pdfBuilderHelper;
 
     /// <summary>
     /// Evaluated once when the type is initialised, so the footer year stays the same for the life
@@ -112,7 +112,7 @@ public class PdfBuilder : IPdfBuilder
 
     public PdfBuilder(IPdfBuilderHelper pdfBuilderHelper)
     {
-        buz = pdfBuilderHelper;
+        _pdfBuilderHelper = pdfBuilderHelper;
         // Used only through FontUsageXl, for text that IsSpecialLanguage matches.
         _combinedFontXl = new XFont("NotoSansCombined", 12, XFontStyleEx.Regular);
         _fontXs = new XFont(Roboto, 6, XFontStyleEx.Regular);
@@ -139,7 +139,7 @@ public class PdfBuilder : IPdfBuilder
         // stream stays open after the document is disposed.
         var stream = new MemoryStream();
 
-        var pdfInformation = await buz.GetPdfAllScansInformation(queryParams, cancellationToken);
+        var pdfInformation = await _pdfBuilderHelper.GetPdfAllScansInformation(queryParams, cancellationToken);
 
         // NOTE: Many hardcoded X and Y positions down the methods, using the upper left corner as (0,0)
         foreach (var scanInformation in pdfInformation.ConnectionScans)
@@ -185,7 +185,7 @@ public class PdfBuilder : IPdfBuilder
         var gfx = XGraphics.FromPdfPage(pdfPage);
         var tf = new XTextFormatter(gfx);
 
-        var pdfInformation = await buz.GetPdfOverviewInformation(scanId, productAddress, cancellationToken);
+        var pdfInformation = await _pdfBuilderHelper.GetPdfOverviewInformation(scanId, productAddress, cancellationToken);
 
         DrawJalridexBranding(gfx);
         DrawReportDate(gfx, pdfInformation.Summary.ScannedOn);
@@ -213,7 +213,7 @@ public class PdfBuilder : IPdfBuilder
         var gfx = XGraphics.FromPdfPage(pdfPage);
         var tf = new XTextFormatter(gfx);
 
-        var pdfInformation = await buz.GetPdfSbomInformation(scanId, productAddress, cancellationToken);
+        var pdfInformation = await _pdfBuilderHelper.GetPdfSbomInformation(scanId, productAddress, cancellationToken);
 
         DrawJalridexBranding(gfx);
         DrawReportDate(gfx, pdfInformation.Summary.ScannedOn);
@@ -242,7 +242,7 @@ public class PdfBuilder : IPdfBuilder
         var gfx = XGraphics.FromPdfPage(pdfPage);
         var tf = new XTextFormatter(gfx);
 
-        var pdfInformation = await buz.GetPdfSbomInformationByFileId(fileId, productAddress, cancellationToken);
+        var pdfInformation = await _pdfBuilderHelper.GetPdfSbomInformationByFileId(fileId, productAddress, cancellationToken);
 
         DrawJalridexBranding(gfx);
         DrawReportDate(gfx, pdfInformation.Summary.ScannedOn);
@@ -430,10 +430,10 @@ public class PdfBuilder : IPdfBuilder
         // 101 points is the 111-point column minus padding, matching the rectangles the texts are
         // later drawn in.
         var availableWidthWorkflow = new XRect(0, 0, 101, 1000);
-        var workflowUsedMeasured = buz.MeasureTextHeight(pdfSummary.WorkflowUsed, _fontM, availableWidthWorkflow);
+        var workflowUsedMeasured = _pdfBuilderHelper.MeasureTextHeight(pdfSummary.WorkflowUsed, _fontM, availableWidthWorkflow);
         var remediationsText = string.Join(", ", pdfSummary.Remediations);
         var availableWidthRem = new XRect(0, 0, 101, 1000);
-        var remediationsMeasured = buz.MeasureTextHeight(remediationsText != "" ? remediationsText : "-", _fontM, availableWidthRem);
+        var remediationsMeasured = _pdfBuilderHelper.MeasureTextHeight(remediationsText != "" ? remediationsText : "-", _fontM, availableWidthRem);
         var maxNeededHeight = Math.Max(workflowUsedMeasured, remediationsMeasured);
 
         // The lower summary box is 43 points tall and grows once either wrapped text exceeds 15
@@ -744,15 +744,15 @@ public class PdfBuilder : IPdfBuilder
 
                 // Heights are measured at the 0.7-column width these cells are drawn with.
                 var availableWidthThreatSummary = new XRect(xPositionScans2 + (widthScans2 * 1.9) + (widthScans2 * 0.7) + (widthScans2 * 1.2), yPoint, widthScans2 * 0.7, 1000);
-                var workflowHeight = buz.MeasureTextHeight(workflowUsedScans, _fontXs, availableWidthThreatSummary);
+                var workflowHeight = _pdfBuilderHelper.MeasureTextHeight(workflowUsedScans, _fontXs, availableWidthThreatSummary);
 
                 var availableWidthLicenseRisk = new XRect(xPositionScans2 + (widthScans2 * 1.9) + (widthScans2 * 0.7) + (widthScans2 * 1.2) + (widthScans2 * 0.7),
                     yPoint, widthScans2 * 0.7, 1000);
-                var updateRemediationsHeight = buz.MeasureTextHeight(updateRemediationsTextScans != "" ? updateRemediationsTextScans : "-", _fontXs, availableWidthLicenseRisk);
+                var updateRemediationsHeight = _pdfBuilderHelper.MeasureTextHeight(updateRemediationsTextScans != "" ? updateRemediationsTextScans : "-", _fontXs, availableWidthLicenseRisk);
 
                 var availableWidthUpdateRemediationsScans = new XRect(xPositionScans2 + (widthScans2 * 1.9) + (widthScans2 * 0.7) + (widthScans2 * 1.2) + (widthScans2 * 0.7) + (widthScans2 * 0.7),
                     yPoint, widthScans2 * 0.7, 1000);
-                var updateRemediationsHeightHeight = buz.MeasureTextHeight(updateRemediations, _fontXs, availableWidthUpdateRemediationsScans);
+                var updateRemediationsHeightHeight = _pdfBuilderHelper.MeasureTextHeight(updateRemediations, _fontXs, availableWidthUpdateRemediationsScans);
 
                 // Row height is the tallest of the three wrapped cells, at least 20, scaled by
                 // 1.2. A 30-point workflow text gives 36, and the minimum row is 24.
@@ -1041,7 +1041,7 @@ public class PdfBuilder : IPdfBuilder
         var cellX = Margin + colWidth * 8.5;
         var cellWidth = colWidth * 1.5;
         var availableWidth = new XRect(cellX, yPoint, cellWidth, 1000);
-        var measuredTextHeight = buz.MeasureTextHeight(updateRemediationsText != "" ? updateRemediationsText : "-", _fontM, availableWidth);
+        var measuredTextHeight = _pdfBuilderHelper.MeasureTextHeight(updateRemediationsText != "" ? updateRemediationsText : "-", _fontM, availableWidth);
 
         // Only the License Risk text can make a file row taller. The row is 20 points unless the
         // wrapped text is taller, in which case it is 1.2 times that height (30 becomes 36).
@@ -1244,7 +1244,7 @@ public class PdfBuilder : IPdfBuilder
             {
                 wrappedValues[columnIndex] = WrapMetadataValue(metadataRows[rowStart + columnIndex].Value, maxTextLength);
                 var availableWidth = new XRect(0, 0, gridColumnWidth - TwoTimesMultiplier * cellPadding, 1000);
-                valueHeights[columnIndex] = buz.MeasureTextHeight(wrappedValues[columnIndex], _fontS, availableWidth);
+                valueHeights[columnIndex] = _pdfBuilderHelper.MeasureTextHeight(wrappedValues[columnIndex], _fontS, availableWidth);
             }
 
             // Row height is the label line plus the tallest wrapped value among the (up to) three
