@@ -1,6 +1,7 @@
 using System.ComponentModel.DataAnnotations;
 using System.Diagnostics.CodeAnalysis;
 using Jalridex.Mddso.Api.ValidationAttributes;
+using static Jalridex.Mddso.Api.ValidationAttributes.ScanConfigurationConstants.ScanConfigurationsValidationAttributeConstants;
 
 namespace Jalridex.Mddso.Api.Dtos.ScanConfiguration;
 
@@ -20,12 +21,12 @@ public sealed record AddScanConfigurationDto
     /// <summary>
     /// Name must be 3 to 50 characters long.
     /// </summary>
-    [MinLength(3), MaxLength(50)]
+    [MinLength(MinScanConfigurationNameFieldLength), MaxLength(MaxScanConfigurationNameFieldLength)]
     public required string Name { get; init; }
 
     public required string ScanPoolId { get; init; }
 
-    [CollectionMaxCount(50), CollectionValuesMaxLength(255)]
+    [CollectionMaxCount(MaxScanConfigurationRulesCount), CollectionValuesMaxLength(MaxScanConfigurationFieldLength)]
     public required IEnumerable<string> Rules { get; init; }
 
     public string? UserAgent { get; init; }

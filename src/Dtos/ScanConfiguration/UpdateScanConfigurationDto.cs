@@ -1,6 +1,7 @@
 using System.ComponentModel.DataAnnotations;
 using System.Diagnostics.CodeAnalysis;
 using Jalridex.Mddso.Api.ValidationAttributes;
+using static Jalridex.Mddso.Api.ValidationAttributes.ScanConfigurationConstants.ScanConfigurationsValidationAttributeConstants;
 
 namespace Jalridex.Mddso.Api.Dtos.ScanConfiguration;
 
@@ -11,12 +12,12 @@ public sealed record UpdateScanConfigurationDto
     /// Length limits apply only when Name is supplied, because these attributes treat null as
     /// valid.
     /// </summary>
-    [MinLength(3), MaxLength(50)]
+    [MinLength(MinScanConfigurationNameFieldLength), MaxLength(MaxScanConfigurationNameFieldLength)]
     public string? Name { get; init; }
 
     public string? ScanPoolId { get; init; }
 
-    [CollectionMaxCount(50), CollectionValuesMaxLength(255)]
+    [CollectionMaxCount(MaxScanConfigurationRulesCount), CollectionValuesMaxLength(MaxScanConfigurationFieldLength)]
     public IEnumerable<string>? Rules { get; init; }
 
     public string? UserAgent { get; init; }

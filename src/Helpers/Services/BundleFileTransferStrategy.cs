@@ -19,7 +19,7 @@ public class BundleFileTransferStrategy : IFileTransferStrategy
     ///  8 bytes  chunk offset (uint64)
     /// 32 bytes  SHA-256 of chunk data
     /// </summary>
-    public int ExtraBufferSize => 4 + 8 + 32;
+    public int ExtraBufferSize => ChunkHeader.HeaderSize;
 
     /// <summary>
     /// Each transmission id can be taken only once: Grab removes the entry, so a second call for

@@ -34,6 +34,6 @@ public class PaginationQueryOptions
     /// <summary>
     /// Used to filter the resources by name, maximum allowed length is 256 characters.
     /// </summary>
-    [StringLength(256)]
+    [StringLength(Constants.ValidationConstants.MaxSearchLength)]
     public string? Search { get; init; }
 }

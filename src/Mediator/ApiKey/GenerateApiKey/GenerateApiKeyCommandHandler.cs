@@ -1,6 +1,7 @@
 using System.Data.Common;
 using MediatR;
 using jalridex.mdcs.common;
+using Jalridex.Mddso.Api.Constants;
 
 namespace Jalridex.Mddso.Api.Mediator.ApiKey.GenerateApiKey;
 
@@ -14,7 +15,7 @@ public class GenerateApiKeyCommandHandler : IRequestHandler<GenerateApiKeyComman
         cancellationToken.ThrowIfCancellationRequested();
 
         // 36 is the length argument given to the token generator for every key.
-        var token = SecureToken.GenerateSecureToken(36);
+        var token = SecureToken.GenerateSecureToken(ValidationConstants.ApiKeyLength);
 
         // A null or empty token is reported as FailedGenerateApiKey, so callers never receive an
         // empty key marked as success.

@@ -93,7 +93,7 @@ public class GetCrossDomainLogsQueryHandler : IRequestHandler<GetCrossDomainLogs
         if (options == null)
             return new QueryOptions(
                 Page: 0,
-                PageSize: 10,
+                PageSize: QueryOptions.DefaultPageSize,
                 SortBy: nameof(CrossDomainLog.Timestamp),
                 SortOrder: SortOrder.Descending);
         if (string.IsNullOrEmpty(options.SortBy))

@@ -119,7 +119,7 @@ public class ProcessScanHandler(IFileHelper fileHelper, IAuditLogger auditLogger
         {
             // Only the value 1 keeps AllFailed set. Once it is cleared, no later row can set it
             // again.
-            if (processingState != 1)
+            if (processingState != FileStatisticsProjection.Failed)
             {
                 AllFailed = false;
             }
