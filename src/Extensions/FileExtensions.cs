@@ -99,10 +99,9 @@ public static class FileExtensions
         IReadOnlyDictionary<string, ArchivePendingDto>? archivePendingProgress = null)        
     {
         var licenses = file.CoreResult?.GetLicenses();
-        var cvesHandler = file.CoreResult?.GetCVEs().Select(CveDto.FromCve) ?? [];
         // Hash sets drop duplicate CVEs across members, provided CveDto equality compares by
         // value; otherwise every member's copy is kept.
-        var cves  = cvesHandler.ToHashSet();
+        var cves  = (file.CoreResult?.GetCVEs().Select(CveDto.FromCve) ?? []).ToHashSet();
         var dependencyCves = (file.CoreResult?.GetDependencyCVEs().Select(CveDto.FromCve) ?? []).ToHashSet();
 
         // Packages stay null unless requested, so the response can tell "not requested" from "none

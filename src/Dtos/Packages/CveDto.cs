@@ -42,9 +42,7 @@ public class CveDto
             Id = cve.Id,
             Severity = cve.Severity,
             Source = cve.Source,
-            Cwes = cve.Cwes?
-                .Where(_ => true)
-                .Select(s => s),
+            Cwes = cve.Cwes,
             FixedVersions = ParseFixedVersions(cve.FixedVersions),
             Aliases = cve.Aliases,
             Epss = cve.Epss is not null ? EpssDto.FromModel(cve.Epss) : null,

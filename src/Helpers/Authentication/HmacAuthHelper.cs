@@ -10,7 +10,7 @@ internal class HmacAuthHelper : IHmacAuthHelper
         // both accepted.
         if (signatureHeader.StartsWith("sha256=", StringComparison.OrdinalIgnoreCase))
         {
-            signatureHeader = signatureHeader["sha256=".Length..].ToString().ToString();
+            signatureHeader = signatureHeader["sha256=".Length..];
         }
 
         // Convert received signature from hex to byte array

@@ -38,9 +38,7 @@ public class DeleteApiKeyCommandHandler: IRequestHandler<DeleteApiKeyCommandRequ
             .PublishRpc<GetApiKeyRpcEvent, GetApiKeyRpcResponse>(rpcEvent, cancellationToken);
 
         // A null response and a response with no key both count as not found.
-        var response = await HandleDelete(rpcResponse?.ApiKey, cancellationToken);
-        
-        return response;
+        return await HandleDelete(rpcResponse?.ApiKey, cancellationToken);
     }
 
     /// <summary>

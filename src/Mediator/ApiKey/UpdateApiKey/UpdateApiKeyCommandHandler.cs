@@ -98,11 +98,9 @@ namespace Jalridex.Mddso.Api.Mediator.ApiKey.UpdateApiKey
             }, cancellationToken);
 
             // Any result other than Success maps to FailedToUpdateApiKey.
-            var response = result.Result == RpcResponse.ResultType.Success 
+            return result.Result == RpcResponse.ResultType.Success 
                 ? new UpdateApiKeyCommandResponse { Result = UpdateApiKeyCommandResponse.ResultType.Success, ResponseKey = "REST_API_MSG_SUCCESS", ResponseMessage = "API Key was updated succesfully." }
                 : new UpdateApiKeyCommandResponse { Result = UpdateApiKeyCommandResponse.ResultType.FailedToUpdateApiKey, ResponseKey = "REST_API_MSG_FAILED_TO_UPDATE_API_KEY", ResponseMessage = "We were unable to update the requested API Key." };
-
-            return response;
         }
     }
 }

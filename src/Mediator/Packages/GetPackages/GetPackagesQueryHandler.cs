@@ -120,7 +120,7 @@ namespace Jalridex.Mddso.Api.Mediator.Packages.GetPackages
 
             // A page of zero or below falls back to 1, so the skip count in Handle is never
             // negative.
-            var pageToUseInt = pageToUse > 0 ? (int)pageToUse : 1;
+            var pageToUseInt = pageToUse > 0 ? pageToUse : 1;
             return new PagingResult(pageToUseInt, pageSizeToUse, HandlerResponse.ResultType.Success, null);
         }
 
@@ -272,7 +272,7 @@ namespace Jalridex.Mddso.Api.Mediator.Packages.GetPackages
             // Allowed alone keeps packages with allowed licenses and no blocked ones; Blocked
             // alone keeps any package with a blocked license; both keep packages with either.
             // Values other than these two leave the list unchanged.
-            return packages = includesAllowed switch
+            return includesAllowed switch
             {
                 true when !includesBlocked => packages
                     .Where(p => p.Licenses?.Allowed != null && p.Licenses.Allowed.Any() &&

@@ -24,8 +24,7 @@ public class EventTriggeredScanHandler(ILogger<EventTriggeredScanHandler> logger
     public async Task<EventTriggeredScanResponse> Handle(EventTriggeredScanRequest request, CancellationToken cancellationToken)
     {
         logger.LogDebug("Received an authenticated event trigger scan request with following header:\n{RequestHeader}", request.HttpPostHeader);
-        var result = await ProcessScanRequest(request.WorkflowId, request.ServiceId, request.UserInfo, request.HttpPostBody, cancellationToken);
-        return result;
+        return await ProcessScanRequest(request.WorkflowId, request.ServiceId, request.UserInfo, request.HttpPostBody, cancellationToken);
     }
 
     private async Task<EventTriggeredScanResponse> ProcessScanRequest(string workflowId, string serviceId, UserInfo userInfo, string httpPostBody, CancellationToken cancellationToken = default)

@@ -70,7 +70,7 @@ public class GetScanOverviewQueryHandler: IRequestHandler<GetScanOverviewQueryRe
         jalridex.mdss.core.infrastructure.NewStorage? storage = null;
         
         // Content is deserialized only on Success; any other result leaves storage null.
-        if (((RpcResponse)result).Result == jalridex.mdss.eventbus.common.RpcResponse.ResultType.Success)
+        if (result.Result == jalridex.mdss.eventbus.common.RpcResponse.ResultType.Success)
         {
             storage = JsonSerializer.Deserialize<jalridex.mdss.core.infrastructure.NewStorage>(result.Content);
         }

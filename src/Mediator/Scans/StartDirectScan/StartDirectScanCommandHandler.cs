@@ -293,10 +293,8 @@ public class StartDirectScanCommandHandler : IRequestHandler<StartDirectScanComm
             AdditionalProperties = System.Text.Json.JsonSerializer.Serialize(additionalProperties),
         };
 
-        var response = await _eventBus.PublishRpc<StartScanEvent, StartScanRpcResponse>(
+        return await _eventBus.PublishRpc<StartScanEvent, StartScanRpcResponse>(
             startScanRequest, cancellationToken);
-
-        return response;
     }
 
     private StartScanCommandResponse RejectInvalidUpload(string scanPath)

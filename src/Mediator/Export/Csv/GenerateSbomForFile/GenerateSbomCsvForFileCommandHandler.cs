@@ -24,11 +24,9 @@ public class GenerateSbomCsvForFileCommandHandler(IMediator mediator, IFileRepos
             };
         }
 
-        var result = await mediator.Send(new GenerateSbomCsvCommandRequest
+        return await mediator.Send(new GenerateSbomCsvCommandRequest
         {
             ScanId = file.ScanId,
         }, cancellationToken);
-
-        return result;
     }
 }

@@ -26,7 +26,7 @@ public class GenerateSpdxForFileCommandHandler(
             };
         }
 
-        var result = await mediator.Send(new GenerateSpdxCommandRequest
+        return await mediator.Send(new GenerateSpdxCommandRequest
         {
             ScanId = file.ScanId,
             Version = request.Version,
@@ -34,7 +34,5 @@ public class GenerateSpdxForFileCommandHandler(
             UserInfo = request.UserInfo,
             File = file,
         }, cancellationToken);
-
-        return result;
     }
 }
