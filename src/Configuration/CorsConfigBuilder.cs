@@ -5,7 +5,7 @@ namespace Jalridex.Mddso.Api.Configuration;
 public static class CorsConfigBuilder
 {
     private const string AllowCorsEnvVariableName = "ALLOW_CORS";
-    private static readonly string[] SetupAction =
+    private static readonly string[] AllowedOrigins =
     [
         "http://localhost:8002",
         "http://localhost:8802",
@@ -19,7 +19,7 @@ public static class CorsConfigBuilder
         {
             services.AddCors(options =>
             {
-                string[] origins = SetupAction;
+                string[] origins = AllowedOrigins;
                 // AllowCredentials needs explicit origins because ASP.NET Core rejects it with
                 // any-origin. All listed origins are plain-http localhost.
                 options.AddDefaultPolicy(opt =>

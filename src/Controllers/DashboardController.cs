@@ -43,7 +43,7 @@ namespace Jalridex.Mddso.Api.Controllers
             cancellationToken.ThrowIfCancellationRequested();
             // Window and timezone pass through unparsed; validating them and deciding the 400 is
             // left to the query handler.
-            var _ = await _mediator.Send(new GetDashboardQuery()
+            var response = await _mediator.Send(new GetDashboardQuery()
             {
                 ConnectionId = connectionId,
                 Window = window,
@@ -51,7 +51,7 @@ namespace Jalridex.Mddso.Api.Controllers
             }, cancellationToken);
             // The helper maps the handler result to a status code and, on success, returns only
             // the Dashboard part as the body.
-            return this.ReturnStatusCodesForHandlerResponse(_, r => r.Dashboard);
+            return this.ReturnStatusCodesForHandlerResponse(response, r => r.Dashboard);
         }
 
         [HttpGet("top-risky")]        
@@ -66,12 +66,12 @@ namespace Jalridex.Mddso.Api.Controllers
         {
             // Bails out before dispatching if the client already disconnected.
             cancellationToken.ThrowIfCancellationRequested();
-            var _ = await _mediator.Send(new GetTopRiskyRepositoriesQuery
+            var response = await _mediator.Send(new GetTopRiskyRepositoriesQuery
             {
                 Window = window,
                 Count = count
             }, cancellationToken);
-            return this.ReturnStatusCodesForHandlerResponse(_, r => r.TopRiskyRepositories);
+            return this.ReturnStatusCodesForHandlerResponse(response, r => r.TopRiskyRepositories);
         }
 
     }

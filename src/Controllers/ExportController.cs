@@ -172,8 +172,8 @@ public class ExportController : ControllerBase
         cancellationToken.ThrowIfCancellationRequested();
         return await ExportHelper.HandlePdfExport(async ct =>
         {
-            var pdfBuilderHelper = new PdfBuilder(_pdfBuilderHelper);
-            var pdfStream = await pdfBuilderHelper.GenerateOverviewPdf(scanId, queryParams.ProductAddress, PdfType.Overview, ct);
+            var pdfBuilder = new PdfBuilder(_pdfBuilderHelper);
+            var pdfStream = await pdfBuilder.GenerateOverviewPdf(scanId, queryParams.ProductAddress, PdfType.Overview, ct);
             // The file name is built only after the PDF stream exists; if generation throws, no
             // name lookup is done.
             var fileName = await _pdfBuilderHelper.CreateReportFileName(scanId, ct);
@@ -191,8 +191,8 @@ public class ExportController : ControllerBase
         cancellationToken.ThrowIfCancellationRequested();
         return await ExportHelper.HandlePdfExport(async ct =>
         {
-            var pdfBuilderHelper = new PdfBuilder(_pdfBuilderHelper);
-            var pdfStream = await pdfBuilderHelper.GenerateSbomPdf(scanId, queryParams.ProductAddress, PdfType.Sbom, ct);
+            var pdfBuilder = new PdfBuilder(_pdfBuilderHelper);
+            var pdfStream = await pdfBuilder.GenerateSbomPdf(scanId, queryParams.ProductAddress, PdfType.Sbom, ct);
             var fileName = await _pdfBuilderHelper.CreateReportFileName(scanId, ct);
             return File(pdfStream, "application/pdf", fileName);
         }, cancellationToken);
@@ -209,10 +209,10 @@ public class ExportController : ControllerBase
 
         return await ExportHelper.HandlePdfExport(async ct =>
         {
-            var pdfBuilderHelper = new PdfBuilder(_pdfBuilderHelper);
+            var pdfBuilder = new PdfBuilder(_pdfBuilderHelper);
             // The file id is used both to build the SBOM PDF and as the key for the file name,
             // unlike the scan exports which key both on the scan id.
-            var pdfStream = await pdfBuilderHelper.GenerateSbomPdfForFile(fileId, queryParams.ProductAddress, PdfType.Sbom, ct);
+            var pdfStream = await pdfBuilder.GenerateSbomPdfForFile(fileId, queryParams.ProductAddress, PdfType.Sbom, ct);
             // CreateReportFileName receives the file id in the position the scan exports fill with
             // a scan id.
             var fileName = await _pdfBuilderHelper.CreateReportFileName(fileId, ct);

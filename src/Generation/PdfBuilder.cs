@@ -584,14 +584,14 @@ public class PdfBuilder : IPdfBuilder
         var lowNumber = gfx.MeasureString(lowText, font3).Width;
         vulnerabilityXPosition += lowNumber + 5;
         // The LOW badge, drawn the same way as the others but with LowBrush.
-        const string unknownLabelShort = "LOW";
-        var unknownLabelMeasuredShort = gfx.MeasureString(unknownLabelShort, _fontMBold);
-        var unknownWidthShort = unknownLabelMeasuredShort.Width + ThinMargin;
-        gfx.DrawRectangle(LowBrush, vulnerabilityXPosition, vulnerabilityYPosition, unknownWidthShort, 14);
-        gfx.DrawString(unknownLabelShort, _fontMBold, XBrushes.White, new XRect(vulnerabilityXPosition, vulnerabilityYPosition, unknownWidthShort, 16),
+        const string lowLabel = "LOW";
+        var lowLabelMeasured = gfx.MeasureString(lowLabel, _fontMBold);
+        var lowWidth = lowLabelMeasured.Width + ThinMargin;
+        gfx.DrawRectangle(LowBrush, vulnerabilityXPosition, vulnerabilityYPosition, lowWidth, 14);
+        gfx.DrawString(lowLabel, _fontMBold, XBrushes.White, new XRect(vulnerabilityXPosition, vulnerabilityYPosition, lowWidth, 16),
             XStringFormats.Center);
 
-        vulnerabilityXPosition += unknownWidthShort + ThinMargin;
+        vulnerabilityXPosition += lowWidth + ThinMargin;
 
         var unknownText = pdfSummary.VulnerabilityIssues.Unknown.ToString() ?? "0";
         gfx.DrawString(unknownText, font3, _textBrush, new XRect(

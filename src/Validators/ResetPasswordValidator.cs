@@ -31,7 +31,7 @@ public class ResetPasswordValidator : AbstractValidator<PasswordResetCommandRequ
 
         // This is a whole-request rule, so the stop mode does not skip it when UserId fails; it
         // repeats the lookup and passes for a missing user, leaving that error to the UserId rule.
-        RuleFor(password => password)
+        RuleFor(request => request)
             .MustAsync(async (request, cancellationToken) =>
             {
                 var user = await _userRepository.GetById(request.UserId, cancellationToken);

@@ -30,7 +30,7 @@ namespace Jalridex.Mddso.Api.Mediator.Projects
             // c] minus [b] gives [a, c].
             var remainingStorageIds = currentStorageIds.Except(request.StorageIds);
 
-            var response = new ProjectDto
+            var dto = new ProjectDto
             {
                 Id = existing.Id,
                 Name = existing.Name,
@@ -43,7 +43,7 @@ namespace Jalridex.Mddso.Api.Mediator.Projects
                 Result = HandlerResponse.ResultType.Success,
                 ResponseKey = "REST_API_MSG_SUCCESS",
                 ResponseMessage = "Successful request",
-                Project = response
+                Project = dto
             };
         }
     }

@@ -22,14 +22,14 @@ public class GetCurrentUserQueryHandler(IUserRepository userRepository, IAuthTok
     {
         // Stops before any token validation or bus traffic if the caller already cancelled.
         cancellationToken.ThrowIfCancellationRequested();
-        var AccessTokenDto = new AccessTokenDto() { AccessToken = request.AccessToken };
+        var accessTokenDto = new AccessTokenDto() { AccessToken = request.AccessToken };
 
         ClaimsPrincipal claimsPrincipal;
         try
         {
             // An invalid or expired token surfaces as a SecurityTokenException, which is mapped to
             // an error response rather than propagated.
-            claimsPrincipal = await authTokenHelper.GetPrincipalFromAccessTokenAsync(AccessTokenDto.AccessToken);
+            claimsPrincipal = await authTokenHelper.GetPrincipalFromAccessTokenAsync(accessTokenDto.AccessToken);
         }
         catch (Microsoft.IdentityModel.Tokens.SecurityTokenException e)
         {
@@ -44,12 +44,12 @@ public class GetCurrentUserQueryHandler(IUserRepository userRepository, IAuthTok
 
         // The name identifier claim is sent as the lookup key with GetById; if the claim is absent
         // the value is null and is still sent.
-        var userEmail = claimsPrincipal.FindFirstValue("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/nameidentifier");
+        var userId = claimsPrincipal.FindFirstValue("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/nameidentifier");
 
         var getUserRequest = new GetUserQueryRpcEvent
         {
             TenantId = tenantProvider.TenantId,
-            Input = userEmail,
+            Input = userId,
             QueryToCall = UserQueryToCall.GetById,
         };
 

@@ -86,11 +86,11 @@ internal sealed partial class ValidateUserHelper(IUserRepository userRepository,
 
     public static bool ValidateEmail(string email)
     {
-        var regex = MyRegex();
+        var regex = EmailRegex();
         return regex.IsMatch(email);
     }
 
     [System.Text.RegularExpressions.GeneratedRegex(@"^[a-zA-Z0-9._%+-]+@[a-zA-Z0-9.-]+\.[a-zA-Z]{2,50}$",
         System.Text.RegularExpressions.RegexOptions.Compiled)]
-    private static partial System.Text.RegularExpressions.Regex MyRegex();
+    private static partial System.Text.RegularExpressions.Regex EmailRegex();
 }

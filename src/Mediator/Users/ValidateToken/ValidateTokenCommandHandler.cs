@@ -75,10 +75,10 @@ public class ValidateTokenCommandHandler : IRequestHandler<ValidateTokenCommandR
         UserComposite? user = string.IsNullOrWhiteSpace(userId) ? null : await _userRepository.GetById(userId, cancellationToken);
         
         // Stored AuthTokens are encrypted, we need to decrypt the token before using it
-        IManagedAes _managedAes = _managedAesFactory.CreateManagedAes();
+        IManagedAes managedAes = _managedAesFactory.CreateManagedAes();
         // A missing UserData claim is decrypted as an empty string rather than null, so the lookup
         // below still runs and simply finds no token.
-        string refreshToken = _managedAes.DecryptUtf8FromBase64(principal.FindFirstValue(ClaimTypes.UserData) ?? string.Empty);
+        string refreshToken = managedAes.DecryptUtf8FromBase64(principal.FindFirstValue(ClaimTypes.UserData) ?? string.Empty);
 
         AuthToken? tokenEntity = await _tokenRepository.GetTokenByTokenString(refreshToken, cancellationToken);
 

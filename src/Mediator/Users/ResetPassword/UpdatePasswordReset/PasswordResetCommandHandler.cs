@@ -77,9 +77,9 @@ public sealed class PasswordResetCommandHandler(
 
         // This runs after the refresh tokens are deleted, so a rejected password still ends the
         // user's existing sessions.
-        var response = await resetPasswordValidator.ValidateAsync(request, cancellationToken);
+        var validationResult = await resetPasswordValidator.ValidateAsync(request, cancellationToken);
 
-        if (!response.IsValid)
+        if (!validationResult.IsValid)
         {
             // The message joins every validation failure into one string, so the caller sees all
             // broken rules together.
@@ -88,7 +88,7 @@ public sealed class PasswordResetCommandHandler(
                 User = null,
                 Result = HandlerResponse.ResultType.Error,
                 ResponseKey = "REST_API_MSG_FAILED_PASSWORD_IS_INVALID",
-                ResponseMessage = response.ToString()
+                ResponseMessage = validationResult.ToString()
             };
         }
 

@@ -40,10 +40,10 @@ public class ValidatePasswordResetCommandHandler(
 
         // Only the validator decides whether the link is valid; its failure details are not
         // included in the response.
-        var validateRpcResponse = await resetTokenValidator.ValidateAsync(resetToken, cancellationToken);
+        var validationResult = await resetTokenValidator.ValidateAsync(resetToken, cancellationToken);
 
         // An invalid token returns Error with no response key or message.
-        return validateRpcResponse.IsValid
+        return validationResult.IsValid
             ? new ValidatePasswordResetCommandResponse
             {
                 Result = HandlerResponse.ResultType.Success
