@@ -320,9 +320,9 @@ public class ServicesController(
         // least 3 characters long.
         if (search != null)
         {
-            if (search.Length < 3)
+            if (search.Length < Constants.ValidationConstants.MinSearchLength)
             {
-                return BadRequest($"Search must be at least {3} characters");
+                return BadRequest($"Search must be at least {Constants.ValidationConstants.MinSearchLength} characters");
             }
         }
 
@@ -406,11 +406,11 @@ public class ServicesController(
         // removes the record it comes from. A missing record throws before any delete is sent.
         var serviceInfo = await storageClient.GetStorageInfo(serviceId, cancellationToken);
         var serviceInfoOrException = serviceInfo ?? throw new ServiceContentLoaderException("Failed to deserialize getStorageByIdResponse Content");
-        var serviceIcapProfile = serviceInfoOrException.AccountId;
+        var accountId = serviceInfoOrException.AccountId;
         var deleteAccountEvent = new global::Mddso.Common.Events.Accounts.DeleteAccount.DeleteAccountEvent
         {
             TenantId = tenantProvider.TenantId,
-            AccountId = serviceIcapProfile,
+            AccountId = accountId,
             UserInfo = userInfo
         };
         // The storage is deleted first and the account second. If the account delete fails, the
@@ -420,10 +420,10 @@ public class ServicesController(
         {
             return deleteStorageResponse.ToActionResult();
         }
-        var deleteIcapResponse = await eventBusService.PublishRpc<global::Mddso.Common.Events.Accounts.DeleteAccount.DeleteAccountEvent, global::Mddso.Common.Events.Accounts.DeleteAccount.DeleteAccountRpcResponse>(deleteAccountEvent, cancellationToken);
-        if (deleteIcapResponse.Result is not RpcResponse.ResultType.Success)
+        var deleteAccountResponse = await eventBusService.PublishRpc<global::Mddso.Common.Events.Accounts.DeleteAccount.DeleteAccountEvent, global::Mddso.Common.Events.Accounts.DeleteAccount.DeleteAccountRpcResponse>(deleteAccountEvent, cancellationToken);
+        if (deleteAccountResponse.Result is not RpcResponse.ResultType.Success)
         {
-            return deleteIcapResponse.ToActionResult();
+            return deleteAccountResponse.ToActionResult();
         }
         // Clean up workflow isolation rules after successful service deletion
         await serviceHelper.UpdateWorkflowsAfterServiceDeletion(serviceId, cancellationToken);
@@ -779,6 +779,6 @@ public class ServicesController(
             {
                 processDataAction(data);
             }
-        }, 10, cancellationToken);
+        }, Constants.ServiceQueryConstants.ServiceAsyncThreadCap, cancellationToken);
     }
 }
