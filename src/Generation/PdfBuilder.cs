@@ -737,26 +737,26 @@ public class PdfBuilder : IPdfBuilder
                 }
 
                 var workflowUsedScans = scan.WorkflowUsed;
-                var updateRemediationsTextScans = string.Join(", ", scan.LicenseRisk);
+                var licenseRiskTextScans = string.Join(", ", scan.LicenseRisk);
                 var updateRemediations = scan.Remediations != null && scan.Remediations.Count > 0
                     ? string.Join(", ", scan.Remediations)
                     : "-";
 
                 // Heights are measured at the 0.7-column width these cells are drawn with.
-                var availableWidthThreatSummary = new XRect(xPositionScans2 + (widthScans2 * 1.9) + (widthScans2 * 0.7) + (widthScans2 * 1.2), yPoint, widthScans2 * 0.7, 1000);
-                var workflowHeight = _pdfBuilderHelper.MeasureTextHeight(workflowUsedScans, _fontXs, availableWidthThreatSummary);
+                var availableWidthWorkflowScans = new XRect(xPositionScans2 + (widthScans2 * 1.9) + (widthScans2 * 0.7) + (widthScans2 * 1.2), yPoint, widthScans2 * 0.7, 1000);
+                var workflowHeight = _pdfBuilderHelper.MeasureTextHeight(workflowUsedScans, _fontXs, availableWidthWorkflowScans);
 
                 var availableWidthLicenseRisk = new XRect(xPositionScans2 + (widthScans2 * 1.9) + (widthScans2 * 0.7) + (widthScans2 * 1.2) + (widthScans2 * 0.7),
                     yPoint, widthScans2 * 0.7, 1000);
-                var updateRemediationsHeight = _pdfBuilderHelper.MeasureTextHeight(updateRemediationsTextScans != "" ? updateRemediationsTextScans : "-", _fontXs, availableWidthLicenseRisk);
+                var licenseRiskHeight = _pdfBuilderHelper.MeasureTextHeight(licenseRiskTextScans != "" ? licenseRiskTextScans : "-", _fontXs, availableWidthLicenseRisk);
 
                 var availableWidthUpdateRemediationsScans = new XRect(xPositionScans2 + (widthScans2 * 1.9) + (widthScans2 * 0.7) + (widthScans2 * 1.2) + (widthScans2 * 0.7) + (widthScans2 * 0.7),
                     yPoint, widthScans2 * 0.7, 1000);
-                var updateRemediationsHeightHeight = _pdfBuilderHelper.MeasureTextHeight(updateRemediations, _fontXs, availableWidthUpdateRemediationsScans);
+                var remediationsHeight = _pdfBuilderHelper.MeasureTextHeight(updateRemediations, _fontXs, availableWidthUpdateRemediationsScans);
 
                 // Row height is the tallest of the three wrapped cells, at least 20, scaled by
                 // 1.2. A 30-point workflow text gives 36, and the minimum row is 24.
-                var maxHeight = Math.Max(20, Math.Max(workflowHeight, Math.Max(updateRemediationsHeight, updateRemediationsHeightHeight)));
+                var maxHeight = Math.Max(20, Math.Max(workflowHeight, Math.Max(licenseRiskHeight, remediationsHeight)));
 
                 maxHeight *= 1.2;
 
@@ -891,15 +891,15 @@ public class PdfBuilder : IPdfBuilder
 
                 var licenseX = xPositionScans2;
                 tf.Alignment = XParagraphAlignment.Center;
-                var licenseY = (maxHeight - updateRemediationsHeight) / 2;
-                tf.DrawString(updateRemediationsTextScans != "" ? updateRemediationsTextScans : "-", _fontXs, _textBrush,
+                var licenseY = (maxHeight - licenseRiskHeight) / 2;
+                tf.DrawString(licenseRiskTextScans != "" ? licenseRiskTextScans : "-", _fontXs, _textBrush,
                     new XRect(licenseX, yPoint + licenseY, widthScans2 * 0.7, maxHeight));
 
                 xPositionScans2 += widthScans2 * 0.7;
 
                 var remediationX = xPositionScans2;
                 tf.Alignment = XParagraphAlignment.Center;
-                var remediationY = (maxHeight - updateRemediationsHeightHeight) / 2;
+                var remediationY = (maxHeight - remediationsHeight) / 2;
                 tf.DrawString(updateRemediations, _fontXs, _textBrush,
                     new XRect(remediationX, yPoint + remediationY, widthScans2 * 0.7, maxHeight));
 
@@ -1035,22 +1035,22 @@ public class PdfBuilder : IPdfBuilder
         var formTextHash = hash.Length > 10 ? $"{hash.AsSpan(0, 5)}...{hash.AsSpan(hash.Length - 5)}" : hash;
         gfx.DrawString(formTextHash, _fontM, _textBrush, new XRect(Margin + colWidth * 7, yPoint, colWidth * 1.5, RowHeight), XStringFormats.Center);
 
-        var updateRemediationsText = string.Join(", ", file.LicenseRisk);
+        var licenseRiskText = string.Join(", ", file.LicenseRisk);
 
         tf.Alignment = XParagraphAlignment.Center;
         var cellX = Margin + colWidth * 8.5;
         var cellWidth = colWidth * 1.5;
         var availableWidth = new XRect(cellX, yPoint, cellWidth, 1000);
-        var measuredTextHeight = _pdfBuilderHelper.MeasureTextHeight(updateRemediationsText != "" ? updateRemediationsText : "-", _fontM, availableWidth);
+        var measuredTextHeight = _pdfBuilderHelper.MeasureTextHeight(licenseRiskText != "" ? licenseRiskText : "-", _fontM, availableWidth);
 
         // Only the License Risk text can make a file row taller. The row is 20 points unless the
         // wrapped text is taller, in which case it is 1.2 times that height (30 becomes 36).
-        var updateRemediationsTextHeight = measuredTextHeight > RowHeight ? measuredTextHeight * 1.2 : RowHeight;
-        var yUpdateRemediations = (updateRemediationsTextHeight - measuredTextHeight) / 2;
+        var licenseRiskTextHeight = measuredTextHeight > RowHeight ? measuredTextHeight * 1.2 : RowHeight;
+        var yLicenseRisk = (licenseRiskTextHeight - measuredTextHeight) / 2;
 
-        tf.DrawString(updateRemediationsText != "" ? updateRemediationsText : "-", _fontM, _textBrush, new XRect(cellX, yPoint + yUpdateRemediations, cellWidth, updateRemediationsTextHeight));
+        tf.DrawString(licenseRiskText != "" ? licenseRiskText : "-", _fontM, _textBrush, new XRect(cellX, yPoint + yLicenseRisk, cellWidth, licenseRiskTextHeight));
 
-        state.YPoint += updateRemediationsTextHeight;
+        state.YPoint += licenseRiskTextHeight;
     }
 
     private void DrawFileVulnerabilityBoxes(XGraphics gfx, VulnerabilityCountsRest counts, double yPoint)
