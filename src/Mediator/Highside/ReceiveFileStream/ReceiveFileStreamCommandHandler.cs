@@ -167,9 +167,10 @@ public class ReceiveFileStreamCommandHandler(
             FileInfo = fileInfo,
             BundleEvent = bundleEvent
         }, cancellationToken);
+        ForwardFileStream.ForwardFileStreamCommandResponse forwardResponse;
         try
         {
-            await forwardTask;
+            forwardResponse = await forwardTask;
         }
         catch
         {
@@ -181,7 +182,6 @@ public class ReceiveFileStreamCommandHandler(
             );
             throw;
         }
-        var forwardResponse = await forwardTask;
 
         if (forwardResponse.Result == HandlerResponse.ResultType.Success)
         {
