@@ -47,11 +47,11 @@ public sealed class PasswordResetCommandHandler(
                 QueryType = ResetTokensQueryType.BySecureToken
             }, cancellationToken);
 
-        // The lookup is by secure token alone. An unknown or already deleted token gives null here
-        // and ends the reset with NotFound.
+        // The lookup is by secure token alone. An unknown, already deleted or expired token ends
+        // the reset with NotFound.
         var resetToken = resetTokenDetails.ResetToken;
 
-        if (resetToken == null)
+        if (resetToken == null || resetToken.EndValidityTime <= DateTime.UtcNow)
         {
             return new PasswordResetCommandResponse
             {
