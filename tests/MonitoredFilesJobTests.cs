@@ -3,6 +3,8 @@ using System.Net.Http.Headers;
 using System.Runtime.CompilerServices;
 using System.Text.Json.Nodes;
 using Jalridex.Mddso.Api.MonitoredFiles;
+using Mddso.Common.Data.Contexts;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Jalridex.Mddso.Api.Tests;
@@ -60,7 +62,16 @@ public sealed class MonitoredFilesJobTests(GatewayFixture gateway)
         var grouped = await Upload(jwt, "app.bin", Guid.NewGuid().ToString(), new() { ["groupId"] = $"g-{package}", ["groupName"] = "Group" });
         Assert.Null(grouped["lastRunAt"]);
         var id = single["id"]!.GetValue<string>();
-        await scanning.Finished(await LatestScan(id), jwt);
+        var first = await LatestScan(id);
+        await scanning.Finished(first, jwt);
+        // A thousand files that sort ahead of requirements.txt: its CVEs are read from the second page of results.
+        await gateway.InScope(async services =>
+        {
+            await using var context = await services.GetRequiredService<IDbContextFactory<CommonDbContext>>().CreateDbContextAsync();
+            context.Files.AddRange(Enumerable.Range(0, 1000).Select(i => new jalridex.mdss.database.common.File
+                { Id = $"{first}-{i}", ScanId = first, Name = "empty", Path = "", ProcessingState = jalridex.mdss.database.common.FileProcessingState.Available }));
+            return await context.SaveChangesAsync();
+        });
 
         await File.AppendAllTextAsync(MonitoredFilesSettings.Advisories, $"pypi {package} 1.0 CVE-1000-0002 Low\n");
         Assert.Equal(HttpStatusCode.OK, (await gateway.Send(HttpMethod.Post, $"/api/v1/monitored-files/{id}/scan-now", jwt)).StatusCode);

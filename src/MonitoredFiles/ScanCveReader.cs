@@ -19,18 +19,23 @@ public class ScanCveReader : IScanCveReader
     {
         try
         {
-            // Only what this single query returns is read, and no further pages are requested.
-            var result = await _fileAdvancedRepository.GetScanResultsByScanId(scanId, new QueryOptions(0, 1000, null, null, null, null), cancellationToken);
-
+            // Pages of 1000 files are read until the repository reports no more.
             var ids = new List<string>();
-            ids.AddRange(result.Items
-                .Where(file => file.CoreResult is not null)
-                .SelectMany(file => file.CoreResult!.GetCVEs())
-                .Select(vulnerability => vulnerability.Id)
-                .Where(id => !string.IsNullOrWhiteSpace(id))
-                .Distinct(StringComparer.OrdinalIgnoreCase));
+            for (var page = 0; ; page++)
+            {
+                var result = await _fileAdvancedRepository.GetScanResultsByScanId(scanId, new QueryOptions(page, 1000, null, null, null, null), cancellationToken);
 
-            return ids;
+                ids.AddRange(result.Items
+                    .Where(file => file.CoreResult is not null)
+                    .SelectMany(file => file.CoreResult!.GetCVEs())
+                    .Select(vulnerability => vulnerability.Id)
+                    .Where(id => !string.IsNullOrWhiteSpace(id)));
+
+                if (!result.HasMoreItems)
+                {
+                    return ids.Distinct(StringComparer.OrdinalIgnoreCase).ToList();
+                }
+            }
         }
         catch (Exception exception)
         {
