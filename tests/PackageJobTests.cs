@@ -107,7 +107,7 @@ public sealed class PackageJobTests(GatewayFixture gateway)
     {
         var (jwt, scanId) = await Scanned();
         Assert.Contains("software_packageVersion: 4.18.2", await Download($"/api/v1/Export/spdx/{scanId}?format=TagValue&version=SpdxV3_0", jwt));
-        Assert.Contains("\"name\": \"express\"", await Download($"/api/v1/Export/spdx/{scanId}?format=json&version=SpdxV4_0", jwt));
+        Assert.Contains("\"name\": \"express\"", await Download($"/api/v1/Export/spdx/{scanId}?format=json&version=SpdxV3_0", jwt));
         var fileId = await FileOf(scanId, "package.json");
         Assert.Contains("CVE-2024-29041", await Download($"/api/v1/Export/spdx/file/{fileId}?format=Xml&version=SpdxV3_0", jwt));
         Assert.Contains("3.0.1", await Download($"/api/v1/Export/spdx/file/{fileId}?format=yaml&version=SpdxV3_0", jwt));

@@ -94,7 +94,7 @@ public sealed class PackageRuleTests(GatewayFixture gateway)
             Assert.Equal(["text/spdx", "application/json", "application/yaml", "application/xml"],
                 Enum.GetValues<SpdxFormat>().Select(f => formatters.CreateSpdxFormatter(f).GetContentType()));
             var builders = services.GetRequiredService<ISpdxDocumentBuilderFactory>();
-            Assert.IsType<SpdxV3DocumentBuilder>(builders.CreateSpdxDocumentBuilder(SpdxVersion.SpdxV4_0));
+            Assert.Throws<NotImplementedException>(() => builders.CreateSpdxDocumentBuilder(SpdxVersion.SpdxV4_0));
             Assert.Throws<NotImplementedException>(() => builders.CreateSpdxDocumentBuilder(SpdxVersion.SpdxV2_3));
             return Task.FromResult(0);
         });

@@ -9,7 +9,6 @@ public class SpdxDocumentBuilderFactory : ISpdxDocumentBuilderFactory
         return version switch
         {
             SpdxVersion.SpdxV3_0 => new SpdxV3DocumentBuilder(),
-            SpdxVersion.SpdxV4_0 => new SpdxV3DocumentBuilder(),
             _ => throw new NotImplementedException($"Spdx version {version} is not supported.")
         };
     }
