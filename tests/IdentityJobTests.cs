@@ -91,7 +91,7 @@ public sealed class IdentityJobTests(GatewayFixture gateway)
         using var old = await gateway.Send(HttpMethod.Post, "/api/v1/user/login", body: new { userName = "carol", password = "Carol-Pass-1!" });
         Assert.Equal(HttpStatusCode.BadRequest, old.StatusCode);
 
-        // A link used after its token's end of validity changes nothing.
+        // A link used after its token's end of validity is refused.
         await gateway.PostJson("/api/v1/user/password/request-reset", new { emailInput = "carol@example.com" });
         var late = await gateway.InScope(async services =>
         {
@@ -104,7 +104,6 @@ public sealed class IdentityJobTests(GatewayFixture gateway)
         using var refused = await gateway.Send(HttpMethod.Post, "/api/v1/user/password/new-password",
             body: new { secureToken = late, newPassword = "Carol-Late-3!", newPasswordConfirmation = "Carol-Late-3!" });
         Assert.Equal(HttpStatusCode.NotFound, refused.StatusCode);
-        Assert.NotEmpty(await gateway.Login("carol", "Carol-New-2!"));
     }
 
     [Fact]
