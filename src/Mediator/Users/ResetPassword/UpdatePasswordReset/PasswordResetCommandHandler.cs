@@ -24,13 +24,15 @@ public sealed class PasswordResetCommandHandler(
     IAuditLogger auditLogger,
     IEventBusService eventBusService,
     IEventBusTenantProvider tenantProvider,
-    IValidator<PasswordResetCommandRequest> resetPasswordValidator)
+    IValidator<PasswordResetCommandRequest> resetPasswordValidator,
+    IValidator<ResetTokenDto> resetTokenValidator)
     : IRequestHandler<PasswordResetCommandRequest, PasswordResetCommandResponse>
 {
     private IAuditLogger auditLogger = auditLogger;
     private IEventBusService eventBusService = eventBusService;
     private IEventBusTenantProvider tenantProvider = tenantProvider;
     private IValidator<PasswordResetCommandRequest> resetPasswordValidator = resetPasswordValidator;
+    private IValidator<ResetTokenDto> resetTokenValidator = resetTokenValidator;
 
     public async Task<PasswordResetCommandResponse> Handle(PasswordResetCommandRequest request,
         CancellationToken cancellationToken)
@@ -47,11 +49,11 @@ public sealed class PasswordResetCommandHandler(
                 QueryType = ResetTokensQueryType.BySecureToken
             }, cancellationToken);
 
-        // The lookup is by secure token alone. An unknown, already deleted or expired token ends
-        // the reset with NotFound.
+        // The lookup is by secure token alone. An unknown or already deleted token, or one outside
+        // its validity window (the rule reset-validate applies), ends the reset with NotFound.
         var resetToken = resetTokenDetails.ResetToken;
 
-        if (resetToken == null || resetToken.EndValidityTime <= DateTime.UtcNow)
+        if (resetToken == null || !(await resetTokenValidator.ValidateAsync(resetToken, cancellationToken)).IsValid)
         {
             return new PasswordResetCommandResponse
             {
